@@ -1,0 +1,26 @@
+using System;
+using UnityEngine;
+
+namespace Assets.SimpleAndroidNotifications
+{
+    /// <summary>
+    /// Options for one scheduled notification. Delay is relative to scheduling time, and sound,
+    /// vibration and light default to on.
+    /// </summary>
+    public class NotificationParams
+    {
+        public int Id;
+        public TimeSpan Delay;
+        public string Title;
+        public string Message;
+        public string Ticker;
+
+        public bool Sound = true;
+        public bool Vibrate = true;
+        public bool Light = true;
+
+        public NotificationIcon SmallIcon;
+        public Color SmallIconColor;
+        public string LargeIcon;
+    }
+}

@@ -1,0 +1,143 @@
+using UnityEngine.UI;
+
+/// <summary>
+/// Boss bar that splits total HP into hpbarNum stacked bars, each with its own colour, and shows
+/// the remaining count as "xN".
+/// </summary>
+public class BattleBossHpSlider : BattleMobHpSlider
+{
+	public Text textBossHpBarNum;
+
+	public Image slider_0_img;
+
+	public Image slider_1_img;
+
+	public Image fake_silderImg;
+
+	public UnityEngine.Sprite[] fillImgs;
+
+	public UnityEngine.Sprite[] TweenfillImgs;
+
+	private int maxBarNum;
+
+	private int nowBarNum;
+
+	private int FilledIdx;
+
+	protected override void OnUpdateEnemyHp(params object[] args)
+	{
+		bool isActive = (bool)args[0];
+		BattleMobData battleMobData = null;
+		if (isActive)
+		{
+			battleMobData = (BattleMobData)args[1];
+		}
+		// The boss's bar type must match this slider's; otherwise the slider hides.
+		if (isActive && battleMobData.mobHpBarType == mobHpBarType)
+		{
+			isActive = true;
+			int hpbarNum = battleMobData.hpbarNum;
+			// A value of -1 means one plain bar with no count label.
+			if (hpbarNum == -1)
+			{
+				maxBarNum = 1;
+				textBossHpBarNum.text = string.Empty;
+			}
+			else
+			{
+				maxBarNum = hpbarNum;
+			}
+		}
+		else
+		{
+			isActive = false;
+		}
+		// Activation comes before the update so the LeanTween calls below run on an active object.
+		base.gameObject.SetActive(isActive);
+		if (isActive)
+		{
+			int num = battleMobData.currentHp;
+			int hp = battleMobData.hp;
+			num = ((num >= 0) ? num : 0);
+			textHp.text = num.ToString();
+			// Example: hp 3000 over 3 bars gives 1000 per bar. At currentHp 2500, nowBarNum is 2
+			// and the front bar shows 0.5.
+			int num2 = hp / maxBarNum;
+			nowBarNum = num / num2;
+			ConfirmFillImg();
+			float num3 = (float)(num % num2) / (float)num2;
+			slider_0.value = num3;
+			// Cancelled first so an older trailing tween does not fight the new one.
+			LeanTween.cancel(slider_1.gameObject);
+			// A fill at or above the trail means the hit moved onto a new bar, so the trail
+			// restarts from full.
+			if (num3 >= slider_1.value)
+			{
+				slider_1.value = 1f;
+			}
+			LeanTween.value(slider_1.gameObject, OnTweenSlider, slider_1.value, num3, fillSpeed);
+			// Element sprites are shifted by one: element value n uses entry n + 1.
+			imageElement.sprite = spriteElement[(int)(battleMobData.element + 1)];
+			textEnemyName.text = "Lv." + battleMobData.level + "  " + battleMobData.mobname;
+			int num4 = battleMobData.level - ZalvanoPlayerData.instance.GetCurrentCharacterData().Level;
+			// Names are tinted when the enemy is 8 or more levels above the player, and lighter
+			// from 4 to 7 levels.
+			if (num4 >= 8)
+			{
+				textEnemyName.color = COLOR_LEVELGAP_8;
+			}
+			else if (num4 >= 4)
+			{
+				textEnemyName.color = COLOR_LEVELGAP_4;
+			}
+			else
+			{
+				textEnemyName.color = UnityEngine.Color.white;
+			}
+		}
+		else
+		{
+			slider_0.value = 1f;
+			slider_1.value = 1f;
+			fake_silderImg.gameObject.SetActive(true);
+		}
+	}
+
+	/// <summary>
+	/// Colours cycle every three bars. The fake image behind shows the previous colour, which is
+	/// the bar revealed when this one empties.
+	/// </summary>
+	private void ConfirmFillImg()
+	{
+		if (nowBarNum > 0)
+		{
+			FilledIdx = nowBarNum % 3;
+			slider_0_img.sprite = fillImgs[FilledIdx];
+			slider_1_img.sprite = TweenfillImgs[FilledIdx];
+			if (FilledIdx == 0)
+			{
+				// When the index wraps to 0, the last fill sprite stands for the bar below.
+				fake_silderImg.sprite = fillImgs[fillImgs.Length - 1];
+			}
+			else
+			{
+				fake_silderImg.sprite = fillImgs[FilledIdx - 1];
+			}
+			textBossHpBarNum.text = 'x' + nowBarNum.ToString();
+		}
+		else
+		{
+			// On the last bar there is nothing underneath, so the backing image and count are
+			// hidden.
+			fake_silderImg.gameObject.SetActive(false);
+			slider_0_img.sprite = fillImgs[0];
+			slider_1_img.sprite = TweenfillImgs[0];
+			textBossHpBarNum.text = string.Empty;
+		}
+	}
+
+	private void OnTweenSlider(float value)
+	{
+		slider_1.value = value;
+	}
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+
+namespace Google
+{
+namespace Impl
+{
+/// A simple component to help with handling unity messages.
+public class SignInHelperObject : MonoBehaviour {
+    /// <summary>
+    /// Holds the most recently created helper.
+    /// </summary>
+    static SignInHelperObject instance;
+
+#region Unity Messaging handling
+    public SignInHelperObject() {
+    }
+
+    internal static SignInHelperObject Instance {
+        get {
+            if (Application.isPlaying) {
+                // The helper object is kept across scene loads so its messages keep arriving after
+                // a scene change.
+                GameObject obj = new GameObject("GoogleSignInHelperObject");
+                GameObject.DontDestroyOnLoad(obj);
+                instance = obj.AddComponent<SignInHelperObject>();
+            } else {
+                instance = new SignInHelperObject();
+            }
+            return instance;
+        }
+    }
+#endregion
+}
+}
+}
