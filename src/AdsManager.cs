@@ -90,7 +90,7 @@ public class AdsManager : MonoBehaviour
 		}
 	}
 
-	public void ShowAd(Action<bool> onFinish, bool enableCheckAdsRewardTime)
+	public void ShowAd(Action<bool> onFinish, bool enableCheckAdsRewardTime = true)
 	{
 		// A call made while an ad is running is dropped, and its callback is never invoked.
 		if (isAdShown)

@@ -23,7 +23,7 @@ public class CharacterTachieController : MonoBehaviour
     /// <summary>
     /// Names matching none of the three words are silently ignored.
     /// </summary>
-    public void SetAnimatorState(string state, bool switchingEffect)
+    public void SetAnimatorState(string state, bool switchingEffect = false)
     {
         // The state name picks the animator; an "apaka" name is checked first, so a name
         // containing both words goes only to the apaka animator.

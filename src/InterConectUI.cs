@@ -14,7 +14,7 @@ public class InterConectUI : ZalvanoUIBase
 		animator = base.GetComponent<Animator>();
 	}
 
-	private void OnClickCloseBtn()
+	public override void OnClickCloseBtn()
 	{
 		// The end animation starts first; base.OnClickCloseBtn runs in the same call and does not
 		// wait for it to finish.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DG.Tweening;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>

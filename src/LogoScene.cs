@@ -28,7 +28,7 @@ public class LogoScene : MonoBehaviour
         // The scene changes three seconds after the animation starts, whatever the animation's
         // length.
         yield return new WaitForSeconds(3);
-        SceneManager.LoadScene("Bootup");
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Bootup");
     }
 
     public void OnAnimPlaySound_Logo()

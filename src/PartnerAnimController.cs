@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using FlowCanvas;
 
 // 配置在夥伴身上的 Animator  控制器
 // 負責控制夥伴 Animator 上的動畫, 以及主角需要的一些動畫參數

@@ -135,7 +135,7 @@ public class SceneManager : MonoBehaviour
         }
     }
 
-    public void ChangeScene(string sceneName, LoadingSceneCallback loadingCB, params object[] paramObj)
+    public void ChangeScene(string sceneName, LoadingSceneCallback loadingCB = null, params object[] paramObj)
     {
         // Progress is saved before the duplicate check, so a rejected call still saves.
         ZalvanoPlayerData.SaveToPlayerPrefs(false);

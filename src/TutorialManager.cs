@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using MovementEffects;
 using Zalvano;
-using SelviRel;
 
 /// <summary>
 /// Singleton that runs one tutorial lesson at a time. It steps hint overlays forward through the

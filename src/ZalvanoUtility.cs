@@ -40,7 +40,7 @@ public static class ZalvanoUtility
     /// Sets the layer on the object and, recursively, on every descendant; a null object does
     /// nothing.
     /// </summary>
-    public static void SetAllGameObjectLayer(GameObject go, int layer)
+    public static void SetAllGameObjectLayer(this GameObject go, int layer)
     {
         if (go == null)
         {
