@@ -26,7 +26,9 @@ namespace UnityEngine
             {
                 return false;
             }
-            return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+            // The engine's own components keep their settings in properties, which Unity serializes natively.
+            bool engineProperty = f.DeclaringType.Namespace != null && f.DeclaringType.Namespace.StartsWith("UnityEngine") && f.IsDefined(typeof(CompilerGeneratedAttribute), false);
+            return f.IsPublic || engineProperty || f.IsDefined(typeof(SerializeField), true);
         }
 
         public static Object Clone(Object original, Transform parent, bool worldPositionStays)
