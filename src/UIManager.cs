@@ -60,6 +60,7 @@ public class UIManager : MonoBehaviour {
         DontDestroyOnLoad(this.gameObject);
         m_instance = this;
         this.gameObject.name = "UIManager";
+        VioletAmountWindow.Create(this.transform);
         EventManager.instance.RegisterEvent(EventManager.EventID.UIManagerEnableBlocker, OnUIManagerEnableBlocker);
     }
 
