@@ -215,7 +215,7 @@ public class BagUI : ZalvanoUIBase
         textSpaceWepon.text = string.Format(LocalizationManager.instance.GetString(L10N_UI_BAG_SPACE), listBagEquipData.Count, nowBagSpace);
         
         // 顯示武器
-        Timing.WaitUntilDone(Timing.RunCoroutine(StartSortingData()));
+        yield return Timing.WaitUntilDone(Timing.RunCoroutine(StartSortingData()));
 
         int maxEquipCount = listBagEquipData.Count;
         bool isDismantling = bagMode == BagMode.dismantling ? true : false;
@@ -483,6 +483,7 @@ public class BagUI : ZalvanoUIBase
         // bagSpaceCost.x is the number of slots added and .y is the price shown in the dialog. The
         // value is not clamped to bagSpaceMAX here.
         ZalvanoPlayerData.instance.bagSpace += (int)ZalvanoDefineScriptableObject.instance.bagSpaceCost.x;
+        ZalvanoPlayerData.instance.Violet = ZalvanoPlayerData.instance.Violet - (int)ZalvanoDefineScriptableObject.instance.bagSpaceCost.y;
 
         UIManager.instance.OpenUI<CommonInfoUI>("UI/ui_commonInfo", (ui) => {
             ui.Setup(string.Format(LocalizationManager.instance.GetString(L10N_UI_BAG_SPACE_ADD_MSG2, true), spaceOld, ZalvanoPlayerData.instance.bagSpace));

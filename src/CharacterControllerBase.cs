@@ -339,6 +339,7 @@ public class CharacterControllerBase : MonoBehaviour
 	void UpdateWeaponElementBuff()
 	{
 		battleWeaponElementBuff = 0;
+		battleWeaponElementDoubleAtkBuff = 0;
 		element = ZalvanoElement.none;
 
 		// The element comes only from the main weapon in slot 0. An empty slot 0 leaves the

@@ -335,7 +335,7 @@ public class CharacterUI : MonoBehaviour
     {
         float pressTime = 0.1f;
         int addExp = GetAddExpSpRule(pressTime);
-        while (ZalvanoPlayerData.instance.SP > 0)
+        while (hasNextLevel && ZalvanoPlayerData.instance.SP > 0)
         {
             int sp = ZalvanoPlayerData.instance.SP > addExp ? addExp : (int)ZalvanoPlayerData.instance.SP;
             zalvanoCharacterData.Exp += sp;
@@ -360,7 +360,7 @@ public class CharacterUI : MonoBehaviour
             addExp = GetAddExpSpRule(pressTime);
         }
 
-        // Reached only when SP runs out while the button is still held.
+        // Reached when SP runs out, or the last level is reached, while the button is still held.
         skeletonGraphic.AnimationState.SetAnimation(0, ANIM_SPINE_ZALVANO_NOSPDOYA, false);
         EventManager.instance.SendEvent(EventManager.EventID.StopParticle, CHARACTER_EXP_UP_EFFECT);
 
@@ -439,6 +439,7 @@ public class CharacterUI : MonoBehaviour
             zalvanoCharacterData.Exp = 0;
 
             currentChracterData = characterTable.GetCharacterData(ZalvanoPlayerData.instance.CurrentCharacterID, zalvanoCharacterData.Level);
+            hasNextLevel = characterTable.listTableData.Exists(x => x.characterID == ZalvanoPlayerData.instance.CurrentCharacterID && x.level == zalvanoCharacterData.Level + 1);
             textLevel.text = currentChracterData.level.ToString();
 
             Timing.RunCoroutine(StartSetTextData());

@@ -315,12 +315,10 @@ public class HomeTopUI : MonoBehaviour
         {
             for (i = 0; i < ZalvanoPlayerData.instance.BP_MAX; i++)
             {
-                // Full BP is written only when the whole recovery time has passed. A positive
-                // remaining time only ever breaks out of this loop at i = 0 if the time is not
-                // positive, which cannot happen inside this branch.
+                // i is the number of points still recovering: with 2.5 intervals left, i = 3.
                 if (tempTimeRemain <= ZalvanoDefineScriptableObject.instance.bpRecoverTime * i)
                 {
-                    ZalvanoPlayerData.instance.BP = ZalvanoPlayerData.instance.BP_MAX;
+                    ZalvanoPlayerData.instance.BP = ZalvanoPlayerData.instance.BP_MAX - i;
                     break;
                 }
             }
@@ -514,6 +512,7 @@ public class HomeTopUI : MonoBehaviour
                 break;
             }
         }
+        if (tempTargetValue == ListIndexDialogData[0]) { idx = 0; }
 
         MovementEffects.Timing.RunCoroutine(StartPlayDialog(tempTargetValue));
     }

@@ -34,11 +34,11 @@ public class SettingsSaveUI : ZalvanoUIBase {
     }
 
     /// <summary>
-    /// User cancel gets its own text. Any other return code uses the failure text, with the numeric
-    /// code passed to string.Format. Only a failed login closes this screen.
+    /// A failed login shows a dialog and closes this screen: user cancel gets its own text, any
+    /// other return code the failure text, with the numeric code passed to string.Format.
     /// </summary>
     private void OnLoginResult(bool isSuccess, string msg, ZalvanoLoginManager.ReturnCode returnCode) {
-        UIManager.instance.OpenUI<CommonInfoUI>("UI/ui_commonInfo", delegate (CommonInfoUI ui) {
+        if (!isSuccess) UIManager.instance.OpenUI<CommonInfoUI>("UI/ui_commonInfo", delegate (CommonInfoUI ui) {
             Debug.LogError(msg);
             string message;
             if (returnCode == ZalvanoLoginManager.ReturnCode.User_Cancel) {

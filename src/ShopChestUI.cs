@@ -84,11 +84,11 @@ public class ShopChestUI : ZalvanoUIBase
         isTutorial = p_isTutorial;
         btnSkip.gameObject.SetActive(!isTutorial);
 
-        // A tutorial draw is free. Any other draw needs at least gachaCost Violet.
-        if (!isTutorial && ZalvanoPlayerData.instance.Violet < ZalvanoDefineScriptableObject.instance.gachaCost) OnClickCloseBtn();
-
         this.groupId = p_groupId;
 		this.closeCb = p_cb;
+
+        // A tutorial draw is free. Any other draw needs at least gachaCost Violet, or the screen closes.
+        if (!isTutorial && ZalvanoPlayerData.instance.Violet < ZalvanoDefineScriptableObject.instance.gachaCost) { canTouch = true; OnClickCloseBtn(); return; }
 
 		Timing.RunCoroutine(OnStartSetupChestData());
 	}
@@ -467,6 +467,7 @@ public class ShopChestUI : ZalvanoUIBase
 			// canTouch is forced on so the close below is not ignored.
 			canTouch = true;
 			OnClickCloseBtn();
+			return;
 		}
 
 		chest_layout2.gameObject.SetActive(false);

@@ -287,13 +287,13 @@ public class ShopPackWindowUI : MonoBehaviour
 					Debug.LogError("PartnerTable找不到partner_0資料");
 				}
 			}
+			EventManager.instance.SendEvent(EventManager.EventID.UpdateVioletAmount, (long)(int)tmpShopData.violet);
 			string jsonData = ZalvanoPlayerData.SaveToPlayerPrefs();
 			if (ZalvanoLoginManager.instance.IsLogined)
 			{
 				ZalvanoLoginManager.instance.SaveData(jsonData);
 			}
 			EventManager.instance.SendEvent(EventManager.EventID.MenuUiUpdateSp);
-			EventManager.instance.SendEvent(EventManager.EventID.UpdateVioletAmount, (long)(int)tmpShopData.violet);
 			CloseWindow();
 			if (!ZalvanoPlayerData.instance.IsFirstPurchase)
 			{

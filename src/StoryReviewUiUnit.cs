@@ -156,11 +156,10 @@ public class StoryReviewUiUnit : MonoBehaviour
       this.isClick = true;
       this.Bg.material = this.greyMaterial;
       this.textLocker.text = this.chapterData.unlockText;
-      // In this branch the objLock objects are hidden and the objunLock objects shown.
       for (int i = 0; i < this.objLock.Length; ++i)
-        this.objLock[i].SetActive(!isLock);
+        this.objLock[i].SetActive(isLock);
       for (int i = 0; i < this.objunLock.Length; ++i)
-        this.objunLock[i].SetActive(isLock);
+        this.objunLock[i].SetActive(!isLock);
     }
     yield return Timing.WaitForOneFrame;
   }

@@ -158,11 +158,10 @@ public class TipManager : MonoBehaviour
 	{
 		int tempDataCount = skillTable.listTableData.Count;
 		bool result = false;
-		// Rune ids are checked as 0 to Count-1 of the skill table, so ids outside that range never
-		// raise a badge.
+		// The keys are written per skill id (SkillUnlockUI, SkillInfoUIRuneButton).
 		for (int i = 0; i < tempDataCount; i++)
 		{
-			if (CheckSingleRuneTip(i))
+			if (CheckSingleRuneTip(skillTable.listTableData[i].id))
 			{
 				result = true;
 				break;

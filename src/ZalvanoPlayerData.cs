@@ -322,7 +322,7 @@ public class ZalvanoPlayerData {
 				Debug.LogError("齁齁");
 				IsCheater = true;
 				// Also writes the PlayerPrefs backup, so the cheater flag survives the save file
-				// being removed.
+				// being unreadable (a missing file still starts a new player).
 				SaveToPlayerPrefs(true);
 				return false;
 			}

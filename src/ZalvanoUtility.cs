@@ -80,6 +80,6 @@ public static class ZalvanoUtility
 
     public static bool IsNullOrDestroyed(this System.Object value)
     {
-        return value == null || ReferenceEquals(value, null);
+        return value == null || (value is UnityEngine.Object o && o == null);
     }
 }

@@ -33,6 +33,8 @@ public class BattleTests : GameTest
 
         foreach (string model in new[] { "mob_slime", "mob_goblin", "boss_guardian", "boss_king", "boss_realm", "mob_wolf" })
         {
+            if (Resources.Load("AssetBundles/Battle/" + model) != null)
+                continue;                                 // a boss model the test made
             GameObject mob = new GameObject(model);
             Engine.RegisterResource("AssetBundles/Battle/" + model, mob);
             mob.AddComponent<Animator>();
@@ -135,18 +137,254 @@ public class BattleTests : GameTest
         }
     }
 
+    /// <summary>Taps until the current mob is dead and plays its death animation's event.</summary>
+    BattleMobData KillMob()
+    {
+        BattleMobData mob = Mob;
+        RunUntil(() => { scene.OnClickTapAttack(); return mob.currentHp <= 0; });
+        RunUntil(() => mob.animator.currentState == "die");
+        // No clips in the stand-in: the mob's death animation would call this event handler.
+        mob.OnAnimMobDie();
+        return mob;
+    }
+
     [Fact]
-    public void TapAttackKillsAreaMobAndLootsSpAndDrops()
+    public void TapAttackKillsAreaMobAndLootsSpAndFirstDrop()
     {
         StartOnArea(1);
+        Listen(EventManager.EventID.MenuUiUpdateMap);
         BattleMobData mob = Mob;
-        Assert.Contains(mob.mobid, new[] { 1, 2 });        // area 1 -> mob group 1
-        Assert.InRange(mob.level, 1, 2);                  // minLv..maxLv
+        Assert.Contains(mob.mobid, new[] { 1, 2 });        // area 1 -> mob group 1 -> mobs 1, 2
+        Assert.InRange(mob.level, 1, 2);                  // area minLv..maxLv
         Assert.Equal(mob.hp, mob.currentHp);
 
-        int hp = mob.currentHp;
+        Hero.battleCri = 0;
+        int hp = mob.currentHp, tp = Hero.battleTP;
         scene.OnClickTapAttack();
+        Assert.InRange(hp - mob.currentHp, 9, 11);        // atk 10 x defMod 1 x none element x 0.9..1.1
+        Assert.Equal(tp + 1, Hero.battleTP);              // battleAtkTp
+
+        long sp = ZalvanoPlayerData.instance.SP;
+        KillMob();
+        RunUntil(() => Mob != null && Mob != mob);
+        Assert.Equal(sp + mob.sp, (long)ZalvanoPlayerData.instance.SP);
+        Assert.Equal(2, ZalvanoPlayerData.instance.GetItemCount(1));  // first-kill drop group 2: item 1 x2
+        Assert.Contains(mob.mobid, ZalvanoPlayerData.instance.ListNoFirstDropMobID);
+        Assert.Equal(1f / 3, (float)sent[sent.Count - 1][2]);         // one wave of three
+    }
+
+    [Fact]
+    public void LastWaveOfMinionAreaMovesOnToNextArea()
+    {
+        StartOnArea(1);
+        for (int wave = 0; wave < 3; wave++)
+        {
+            BattleMobData mob = KillMob();
+            RunUntil(() => Mob != null && Mob != mob);
+            Mob.OnAnimMobShow();
+        }
+        Assert.Equal(2, ZalvanoPlayerData.instance.CurrentAreaID);
+        Assert.Equal(2, ZalvanoPlayerData.instance.LastAreaID);
+        Assert.Equal(3, Mob.mobid);                       // area 2 -> mob group 2 -> boss guardian
+    }
+
+    [Fact]
+    public void BossChangeAreaClearsMapAndGoesToNextMap()
+    {
+        StartOnArea(6);
+        GameObject clear = new GameObject("QuestClearUI");
+        clear.AddComponent<CanvasGroup>();
+        QuestClearUI clearUI = clear.AddComponent<QuestClearUI>();
+        clearUI.skeletonGraphic = clear.AddComponent<Spine.Unity.SkeletonGraphic>();
+        clearUI.blackAnim = clear.AddComponent<Animator>();
+
+        BattleMobData boss = KillMob();
+        RunUntil(() => Mob != null && Mob != boss, 6000);
+        Assert.Equal(1L << 1, ZalvanoPlayerData.instance.ClearMap);   // map 1 cleared
+        Assert.Equal(7, ZalvanoPlayerData.instance.CurrentAreaID);   // first area of map 2
+        Assert.Contains(Mob.mobid, new[] { 2, 8 });                   // area 7 -> mob group 3
+    }
+
+    /// <summary>Sets the player's rune per skill slot (0 = locked) before the battle starts.</summary>
+    static void SetRunes(params int[] runes)
+    {
+        runes.CopyTo(ZalvanoPlayerData.instance.GetCurrentCharacterData().CurrentSkillRuneList, 0);
+    }
+
+    BattleSkillButton SkillButton()
+    {
+        return new GameObject("skillButton").AddComponent<BattleSkillButton>();
+    }
+
+    [Fact]
+    public void SkillButtonSpendsTpStartsCooldownAndHitsWithRune()
+    {
+        SetRunes(102, 0, 0, 0);                           // skill 0 with add_cri_damage (+50% on crit)
+        StartOnArea(1);
+        Listen(EventManager.EventID.MenuUiUpdateSkillCooldown);
+        Hero.battleTP = 20;
+        Hero.battleCri = 100;
+        Mob.currentHp = 1000;
+
+        SkillButton().OnClickSkillBtn(0);
         Engine.Step();
-        Assert.InRange(hp - mob.currentHp, 1, hp);
+        Assert.Equal(15, Hero.battleTP);                  // cost 5
+        Assert.Equal(0, (int)Assert.Single(sent)[1]);     // cooldown of button 0 started
+        RunUntil(() => Mob.currentHp < 1000);
+        // atk 10 x power 3 x sdefMod 1 x 0.9..1.1, crit x1.5, rune x1.5
+        Assert.InRange(1000 - Mob.currentHp, 60, 74);
+    }
+
+    [Fact]
+    public void SkillIsRefusedWhenTpIsShort()
+    {
+        SetRunes(100, 0, 0, 0);
+        StartOnArea(1);
+        Listen(EventManager.EventID.MenuUiUpdateSkillCooldown);
+        Hero.battleTP = 4;                                // cost 5
+        int hp = Mob.currentHp;
+
+        SkillButton().OnClickSkillBtn(0);
+        Engine.Run(() => false, 60);
+        Assert.Equal(4, Hero.battleTP);
+        Assert.Empty(sent);
+        Assert.Equal(hp, Mob.currentHp);
+    }
+
+    [Fact]
+    public void FairyAttackHitsDropsSpAndHeals()
+    {
+        SetRunes(100, 0, 300, 0);                         // fairy skill power 0.3
+        ZalvanoPlayerData.instance.fairyHideTimeFactor = 0;   // the fairy shows without the random wait
+        StartOnArea(1);
+        FairyAnimController fairy = scene.fairyAnimController;
+        RunUntil(() => fairy.goButton.activeSelf);
+        Mob.currentHp = 5000;
+        long sp = ZalvanoPlayerData.instance.SP;
+
+        scene.OnClickFairy();
+        Assert.Equal("anim_fairy_atk", fairy.animatorFairy.currentState);
+        // No clips in the stand-in: the fairy's attack animation would call this event handler.
+        fairy.OnAnimAtk(1f);
+        Assert.Equal(5000 - 10 * 100, Mob.currentHp);     // atk 10 x factor 1 x fairyAtkMultiplier 100
+        Assert.Equal(sp + 100, (long)ZalvanoPlayerData.instance.SP);   // max(Lv1^2 x 10, 100)
+
+        Hero.battleHP = 10;
+        // As the fairy's skill animation would: heal max HP 100 x power 0.3.
+        fairy.OnAnimRecoverHp();
+        Assert.Equal(40, Hero.battleHP);
+    }
+
+    [Fact]
+    public void PartnerLoopAttacksWithTotalPartnerAtk()
+    {
+        ZalvanoPlayerData data = ZalvanoPlayerData.instance;
+        data.ListPartnerData.Add(new ZalvanoPartnerData(701, 2));
+        data.ListPartnerData.Add(new ZalvanoPartnerData(702, 1));
+        data.CurrentPartnerID = 701;
+        GameObject model = new GameObject("pt_701");
+        Engine.RegisterResource("AssetBundles/BattlePartner/pt_701", model);
+        model.AddComponent<PartnerAnimController>().animator = model.AddComponent<Animator>();
+        StartOnArea(1);
+
+        PartnerAnimController partner = (PartnerAnimController)Get(scene, "currentPartnerAnimController");
+        RunUntil(() => partner.animator.currentState == "anim_pt_atk");   // every atkpen 3 s
+        Mob.currentHp = 1000;
+        // No clips in the stand-in: the partner's attack animation would call these event handlers.
+        partner.OnAnimAtkMultiple(2f);
+        Engine.Step();
+        partner.OnAnimAtkEnd();
+        // (rank 2 star 1: 20 x atkmod 1) + (rank 1 star 2: 15 x atkmod 1.2) = 38, x factor 2 x 0.9..1.1
+        Assert.InRange(1000 - Mob.currentHp, 68, 83);
+    }
+
+    /// <summary>Registers a prefab at AssetBundles/path, adds its components through add, and returns add's result.</summary>
+    static T Prefab<T>(string path, Func<GameObject, T> add)
+    {
+        GameObject go = new GameObject(path);
+        Engine.RegisterResource("AssetBundles/" + path, go);
+        go.AddComponent<RectTransform>();
+        go.AddComponent<CanvasGroup>();
+        go.AddComponent<Animator>();
+        return add(go);
+    }
+
+    /// <summary>Makes the boss model of area 4 (boss_guardian) carry the boss class T.</summary>
+    static void BossModel<T>() where T : BattleMobData
+    {
+        Prefab("Battle/boss_guardian", go => go.AddComponent<T>());
+    }
+
+    [Fact]
+    public void BossKillsHeroAndVioletBuysContinue()
+    {
+        BossModel<BattleBoss_03>();
+        RetireUI retire = Prefab("UI/ui_retire", go => go.AddComponent<RetireUI>());
+        retire.costBtn = Child<Button>(retire.gameObject, "cost");
+        retire.textCost = Child<Text>(retire.gameObject, "costText");
+        CommonCostInfoUI cost = Prefab("UI/ui_commonCostInfo", go => go.AddComponent<CommonCostInfoUI>());
+        cost.YesBtn = Child<Button>(cost.gameObject, "yes");
+        Child<Text>(cost.YesBtn.gameObject, "text");
+        cost.NoBtn = Child<Button>(cost.gameObject, "no");
+        Child<Text>(cost.NoBtn.gameObject, "text");
+        cost.imgCost = Child<Image>(cost.gameObject, "img");
+        typeof(CommonInfoUI).GetField("textTitle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cost, Child<Text>(cost.gameObject, "title"));
+        ZalvanoPlayerData.instance.Violet = 60;
+        StartOnArea(4);
+
+        BattleBossBase boss = (BattleBossBase)Mob;
+        RunUntil(() => new List<string>(boss.animator.triggers).Contains("isAtk"));   // every aspd 2 s
+        // No clips in the stand-in: the boss's attack animation would call this event handler.
+        boss.OnAnimMobAtkMultiple(100f);
+        Assert.True(Hero.battleHP <= 0);
+        RunUntil(() => UnityEngine.Object.FindObjectOfType<RetireUI>() != null);
+        retire = UnityEngine.Object.FindObjectOfType<RetireUI>();
+        Assert.Equal("50", retire.textCost.text);
+        Assert.True(retire.costBtn.interactable);          // 60 Violet >= 50
+
+        retire.OnClickContinueBtn();
+        RunUntil(() => UnityEngine.Object.FindObjectOfType<CommonCostInfoUI>() != null);
+        UnityEngine.Object.FindObjectOfType<CommonCostInfoUI>().OnClickYesBtn();
+        Assert.Equal(10L, (long)ZalvanoPlayerData.instance.Violet);
+        Assert.Equal(Hero.battleHPMax, Hero.battleHP);
+        Assert.True(CanAttack);
+    }
+
+    [Fact]
+    public void RetireGoesBackOneAreaAndJumpReturnsToBoss()
+    {
+        BossModel<BattleBoss_03>();
+        StartOnArea(4);
+        BattleMobData boss = Mob;
+
+        EventManager.instance.SendEvent(EventManager.EventID.RetireUiBossBtn);
+        RunUntil(() => Mob != null && Mob != boss);
+        Assert.Equal(3, ZalvanoPlayerData.instance.CurrentAreaID);
+        Assert.True(ZalvanoPlayerData.instance.CanJumpToBossArea);
+        Assert.Contains(Mob.mobid, new[] { 1, 2 });        // area 3 -> mob group 1
+        Mob.OnAnimMobShow();
+        RunUntil(() => CanAttack);
+
+        BattleMobData minion = Mob;
+        EventManager.instance.SendEvent(EventManager.EventID.BattleJumpToBossArea);
+        RunUntil(() => Mob != null && Mob != minion);
+        Assert.Equal(4, ZalvanoPlayerData.instance.CurrentAreaID);
+        Assert.False(ZalvanoPlayerData.instance.CanJumpToBossArea);
+        Assert.Equal(3, Mob.mobid);
+    }
+
+    [Fact]
+    public void FleeingBossGivesNoRewardAndNoProgress()
+    {
+        BossModel<BattleBoss_05>();
+        StartOnArea(4);
+        BattleMobData boss = Mob;
+        long sp = ZalvanoPlayerData.instance.SP;
+
+        RunUntil(() => boss.animator.currentState == "flee", 1000);   // fleeTime 20 s
+        RunUntil(() => Mob != null && Mob != boss, 1000);
+        Assert.Equal(sp, (long)ZalvanoPlayerData.instance.SP);
+        Assert.Empty(ZalvanoPlayerData.instance.ListNoFirstDropMobID);
+        Assert.Equal(4, ZalvanoPlayerData.instance.CurrentAreaID);   // the boss comes again
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Anti-Cheat Toolkit's ObscuredPrefs (CodeStage.AntiCheat.ObscuredTypes): the string helpers pass text through unchanged.
+// Stand-in for Anti-Cheat Toolkit's ObscuredPrefs (CodeStage.AntiCheat.ObscuredTypes): the string helpers pass text through unchanged (an empty value decrypts to null).
 using UnityEngine;
 
 namespace CodeStage.AntiCheat.ObscuredTypes
@@ -10,9 +10,10 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             return value;
         }
 
+        // An empty value cannot be decrypted: null, as the toolkit answers for unreadable data.
         public static string DecryptStringValue(string key, string encryptedInput)
         {
-            return encryptedInput;
+            return string.IsNullOrEmpty(encryptedInput) ? null : encryptedInput;
         }
 
         public static void DeleteAll()

@@ -1,5 +1,6 @@
-// Stand-in for Google Mobile Ads (AdMob) rewarded video, old API (GoogleMobileAds.Api): an ad loads at once and, when shown, is watched to the end.
+// Stand-in for Google Mobile Ads (AdMob) rewarded video, old API (GoogleMobileAds.Api): an ad loads on the next frame (as a real load answers after the call) and, when shown, is watched to the end.
 using System;
+using System.Collections.Generic;
 
 namespace GoogleMobileAds.Api
 {
@@ -47,6 +48,12 @@ namespace GoogleMobileAds.Api
                 Raise(OnAdFailedToLoad, new AdFailedToLoadEventArgs { Message = "Invalid request" });
                 return;
             }
+            MovementEffects.Timing.RunCoroutine(LoadNextFrame());
+        }
+
+        private IEnumerator<float> LoadNextFrame()
+        {
+            yield return MovementEffects.Timing.WaitForOneFrame;
             m_loaded = true;
             Raise(OnAdLoaded, EventArgs.Empty);
         }

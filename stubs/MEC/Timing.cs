@@ -102,17 +102,20 @@ namespace MovementEffects
             Routine routine = new Routine { id = ++m_nextId, enumerator = coroutine, resumeTime = float.NegativeInfinity };
             timing.m_routines.Add(routine);
             timing.m_byId.Add(routine.id, routine);
-            if (!m_running)
+            // As in MEC, the first step runs at once, also when started from another coroutine.
+            bool wasRunning = m_running;
+            m_running = true;
+            try
             {
-                m_running = true;
-                try
-                {
-                    timing.Step(routine);
-                }
-                finally
-                {
-                    m_running = false;
-                }
+                timing.Step(routine);
+            }
+            finally
+            {
+                m_running = wasRunning;
+            }
+            if (!m_running && routine.done)
+            {
+                timing.m_routines.Remove(routine);
             }
             return new CoroutineHandle(routine.id);
         }
@@ -165,8 +168,8 @@ namespace MovementEffects
             m_running = true;
             try
             {
-                // Coroutines started during this pass are appended and get their first step in it.
-                for (int i = 0; i < m_routines.Count; ++i)
+                // Coroutines started during this pass have run their first step already.
+                for (int i = 0, count = m_routines.Count; i < count; ++i)
                 {
                     Routine routine = m_routines[i];
                     if (routine.done)

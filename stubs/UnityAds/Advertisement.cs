@@ -1,5 +1,6 @@
-// Stand-in for Unity Ads, legacy API (UnityEngine.Advertisements): initializes at once, is always ready, and every ad shown is watched to the end.
+// Stand-in for Unity Ads, legacy API (UnityEngine.Advertisements): initializes at once, is always ready, and every ad shown is watched to the end, reported on the next frame.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
@@ -32,6 +33,12 @@ namespace UnityEngine.Advertisements
         public static void Show(string placementId, ShowOptions showOptions)
         {
             ShowResult result = IsReady(placementId) ? ShowResult.Finished : ShowResult.Failed;
+            MovementEffects.Timing.RunCoroutine(ReportNextFrame(showOptions, result));
+        }
+
+        private static IEnumerator<float> ReportNextFrame(ShowOptions showOptions, ShowResult result)
+        {
+            yield return MovementEffects.Timing.WaitForOneFrame;
             if (showOptions != null && showOptions.resultCallback != null)
             {
                 showOptions.resultCallback(result);

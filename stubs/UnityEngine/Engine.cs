@@ -131,9 +131,10 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in s_objects.ToArray())
+            // OnDisable/OnDestroy may make new objects (lazy singletons): destroy until none is left.
+            for (List<GameObject> live = AllObjects(); live.Count > 0; live = AllObjects())
             {
-                if (go.transform.parent == null)
+                foreach (GameObject go in live)
                 {
                     Lifecycle.DestroyGameObject(go);
                 }

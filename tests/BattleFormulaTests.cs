@@ -1,0 +1,131 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The rules the battle rests on: BattleFormula's element and crit rules, drop categories, boss rules.</summary>
+public class BattleFormulaTests : GameTest
+{
+    static CharacterControllerBase Hero(int atk, ZalvanoElement element)
+    {
+        CharacterControllerBase hero = new GameObject("hero").AddComponent<CharacterControllerBase>();
+        hero.battleAtk = atk;
+        hero.battleHP = 100;
+        hero.element = element;
+        hero.battleWeaponElementBuff = 1f;
+        hero.battlePartnerElementBuff = 1f;
+        return hero;
+    }
+
+    /// <summary>A mob set up from the shipped mob and mob_stats rows, as BattleScene does.</summary>
+    static T Mob<T>(int mobID, int level) where T : BattleMobData
+    {
+        MobData mobData = LoadTable<MobTable>("mob").dicTableData[mobID];
+        MobStatsData stats = LoadTable<MobStatsTable>("mob_stats").dicTableData[level];
+        GameObject go = new GameObject("mob");
+        T mob = go.AddComponent<T>();
+        mob.animator = go.AddComponent<Animator>();
+        mob.Setup(mobData, stats);
+        return mob;
+    }
+
+    [Fact]
+    public void ElementInhibitFollowsTheCycleAndHolyDark()
+    {
+        Assert.Equal(1.5f, BattleFormula.ElementInhibit(ZalvanoElement.fire, ZalvanoElement.wind));
+        Assert.Equal(1.5f, BattleFormula.ElementInhibit(ZalvanoElement.wind, ZalvanoElement.ice));
+        Assert.Equal(1.5f, BattleFormula.ElementInhibit(ZalvanoElement.ice, ZalvanoElement.fire));
+        Assert.Equal(0.5f, BattleFormula.ElementInhibit(ZalvanoElement.wind, ZalvanoElement.fire));
+        Assert.Equal(0.5f, BattleFormula.ElementInhibit(ZalvanoElement.ice, ZalvanoElement.wind));
+        Assert.Equal(0.5f, BattleFormula.ElementInhibit(ZalvanoElement.fire, ZalvanoElement.ice));
+        Assert.Equal(1.5f, BattleFormula.ElementInhibit(ZalvanoElement.holy, ZalvanoElement.dark));
+        Assert.Equal(1.5f, BattleFormula.ElementInhibit(ZalvanoElement.dark, ZalvanoElement.holy));
+        Assert.Equal(1f, BattleFormula.ElementInhibit(ZalvanoElement.fire, ZalvanoElement.fire));
+        Assert.Equal(1f, BattleFormula.ElementInhibit(ZalvanoElement.none, ZalvanoElement.wind));
+        Assert.Equal(1f, BattleFormula.ElementInhibit(ZalvanoElement.holy, ZalvanoElement.fire));
+    }
+
+    [Fact]
+    public void TapDamageAppliesElementDefenseCritAndDeadHero()
+    {
+        BattleMobData guardian = Mob<BattleMobData>(3, 4);            // wind, defMod 0.8
+        CharacterControllerBase hero = Hero(100, ZalvanoElement.fire);
+        Assert.InRange(BattleFormula.CalculateAtkDamage(hero, guardian), 107, 132);        // 100 x 0.8 x 1.5 x 0.9..1.1
+        Assert.InRange(BattleFormula.CalculateAtkDamage(hero, guardian, true), 161, 198);  // x1.5 on crit
+        ZalvanoPlayerData.instance.fairySkillCriMultiplier = 2f;
+        Assert.InRange(BattleFormula.CalculateAtkDamage(hero, guardian, true), 323, 396);  // fairy crit multiplier
+        hero.battleWeaponElementBuff = 2f;
+        Assert.InRange(BattleFormula.CalculateAtkDamage(hero, guardian), 215, 264);        // weapon element buff
+        hero.battleHP = 0;
+        Assert.Equal(0, BattleFormula.CalculateAtkDamage(hero, guardian));
+    }
+
+    [Fact]
+    public void SkillDamageRuneAddsOnlyOnCritAndTrialUsesRuneValue()
+    {
+        SkillTable skills = LoadTable<SkillTable>("skill");
+        SkillData critRune = skills.GetSkillData(102);                // power 3, add_cri_damage 0.5
+        BattleMobData slime = Mob<BattleMobData>(1, 1);               // none, sdefMod 1
+        CharacterControllerBase hero = Hero(100, ZalvanoElement.none);
+        Assert.InRange(BattleFormula.CalculateSkillDamage(hero, critRune, slime, false), 269, 331);
+        Assert.InRange(BattleFormula.CalculateSkillDamage(hero, critRune, slime, true), 606, 743);  // x1.5 x1.5
+        Assert.InRange(BattleFormula.CalculateSkillDamage(hero, skills.GetSkillData(100), slime, true), 404, 496);
+        // The trial overload: atk x rune_value, no spread, no crit.
+        Assert.Equal(1500, BattleFormula.CalculateSkillDamage(hero, skills.GetSkillData(202), slime));
+    }
+
+    [Fact]
+    public void DropCategoriesWeightChancesAndCardChances()
+    {
+        DropgroupTable drops = LoadTable<DropgroupTable>("dropgroup");
+        Random.InitState(7);
+        int item2 = 0, chance = 0, card = 0;
+        for (int i = 0; i < 2000; i++)
+        {
+            DropgroupData weighted = Assert.Single(drops.GetDropgroupDataListByDropGroupId(new[] { 4 }));  // weight 70/30
+            item2 += weighted.itemId == 2 ? 1 : 0;
+            chance += drops.GetDropgroupDataListByDropGroupId(new[] { 1 }).Count;   // chances 3000 = 30%
+            card += drops.GetDropgroupDataListByDropGroupId(new[] { 3 }).Count;     // cardChances 500 = 5%
+        }
+        Assert.InRange(item2, 1300, 1500);
+        Assert.InRange(chance, 500, 700);
+        Assert.InRange(card, 60, 140);
+        // The partner card-drop multiplier scales card chances only: 5% x 20 always drops.
+        Assert.Equal(new[] { 3, 7 }, drops.GetDropgroupDataListByDropGroupId(new[] { 3, 6 }, 20f).Select(d => d.id));
+        Assert.Empty(drops.GetDropgroupDataListByDropGroupId(new[] { 99 }));
+    }
+
+    [Fact]
+    public void FixedHpBossLosesOneHpPerHit()
+    {
+        BattleBoss_04 king = Mob<BattleBoss_04>(4, 7);
+        Assert.Equal(10, king.currentHp);
+        Assert.Equal(1, king.CalculateDamage(9999));
+        Assert.Equal(9, king.currentHp);
+    }
+
+    [Fact]
+    public void DefenseBossTakesATenthUntilSkillZeroBreaksItThenDouble()
+    {
+        GameObject ui = new GameObject("UIManager");
+        ui.SetActive(false);
+        UIManager uiManager = ui.AddComponent<UIManager>();
+        uiManager.goBlocker = new GameObject("Blocker");
+        uiManager.UIParent = new GameObject("UIParent").transform;
+        ui.SetActive(true);
+        GameObject banner = new GameObject("ui_boss_skill_effect");
+        Engine.RegisterResource("AssetBundles/UI/ui_boss_skill_effect", banner);
+        banner.AddComponent<RectTransform>();
+        banner.AddComponent<BossSkillEffectUI>().textSkillName = banner.AddComponent<UnityEngine.UI.Text>();
+        ZalvanoPlayerData.instance.ListTutorialFlag.Add((int)TutorialManager.TUTORIAL_STATE.SKILL_BREAK);
+        BattleBoss_02 boss = Mob<BattleBoss_02>(3, 4);                // hp 120 x 5 = 600
+        Engine.Step();
+
+        Assert.Equal(200, boss.CalculateDamage(200));                 // to 400, under 80%: defense
+        Assert.Equal(10, boss.CalculateDamage(100));
+        EventManager.instance.SendEvent(EventManager.EventID.BattleSkillStart, 1);
+        Assert.Equal(10, boss.CalculateDamage(100));                  // only skill 0 breaks it
+        EventManager.instance.SendEvent(EventManager.EventID.BattleSkillStart, 0);
+        Assert.Equal(100, boss.CalculateDamage(100));                 // the breaking hit lands in full
+        Assert.Equal(100, boss.CalculateDamage(50));                  // BREAK doubles
+    }
+}
