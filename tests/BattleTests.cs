@@ -219,7 +219,7 @@ public class BattleTests : GameTest
     [Fact]
     public void SkillButtonSpendsTpStartsCooldownAndHitsWithRune()
     {
-        SetRunes(102, 0, 0, 0);                           // skill 0 with add_cri_damage (+50% on crit)
+        SetRunes(3, 0, 0, 0);                             // skill 0 with add_cri_damage (+50% on crit)
         StartOnArea(1);
         Listen(EventManager.EventID.MenuUiUpdateSkillCooldown);
         Hero.battleTP = 20;
@@ -238,7 +238,7 @@ public class BattleTests : GameTest
     [Fact]
     public void SkillIsRefusedWhenTpIsShort()
     {
-        SetRunes(100, 0, 0, 0);
+        SetRunes(1, 0, 0, 0);
         StartOnArea(1);
         Listen(EventManager.EventID.MenuUiUpdateSkillCooldown);
         Hero.battleTP = 4;                                // cost 5
@@ -254,7 +254,7 @@ public class BattleTests : GameTest
     [Fact]
     public void FairyAttackHitsDropsSpAndHeals()
     {
-        SetRunes(100, 0, 300, 0);                         // fairy skill power 0.3
+        SetRunes(1, 0, 11, 0);                            // fairy skill power 0.3
         ZalvanoPlayerData.instance.fairyHideTimeFactor = 0;   // the fairy shows without the random wait
         StartOnArea(1);
         FairyAnimController fairy = scene.fairyAnimController;
@@ -386,5 +386,57 @@ public class BattleTests : GameTest
         Assert.Equal(sp, (long)ZalvanoPlayerData.instance.SP);
         Assert.Empty(ZalvanoPlayerData.instance.ListNoFirstDropMobID);
         Assert.Equal(4, ZalvanoPlayerData.instance.CurrentAreaID);   // the boss comes again
+    }
+
+    [Fact]
+    public void ChallengedRealmTakesTheBattleToItsArea()
+    {
+        ZalvanoPlayerData data = ZalvanoPlayerData.instance;
+        StartOnArea(3);
+        data.ListRealmId = new List<int> { 1 };                          // Shadow Den: area 50
+        data.ListRealmRemainTime = new List<long> { ZalvanoPlayerData.GetUnixTimeNow + 3600 };
+        BattleMobData minion = Mob;
+
+        // As RealmUI's "challenge now" on the first realm.
+        EventManager.instance.SendEvent(EventManager.EventID.RealmUIClose, true, 0);
+        RunUntil(() => Mob != null && Mob != minion);
+        Assert.Equal(50, data.CurrentAreaID);
+        Assert.Equal(0, data.SelectRealmIdx);
+        Assert.Equal(3, data.LastAreaID);                 // where clearing or retiring returns
+        Assert.Equal(5, Mob.mobid);                       // area 50 -> mob group 5 -> Shadow Lord
+    }
+
+    const string AdsWaitKey = "ZALVANO_ADS_WAITTIME";
+
+    [Fact]
+    public void AdsChestWaitEndsAndNextMinionKillDropsAChestFromLevelTen()
+    {
+        PlayerPrefs.SetFloat(AdsWaitKey, 2f);             // left from the last session
+        ZalvanoCharacterData chara = ZalvanoPlayerData.instance.GetCurrentCharacterData();
+        chara.Level = 10;
+        SetRunes(1, 6, 11, 16);
+        chara.CurrentSkillRuneUnlockList = new[] { 10, 10, 10, 10 };   // no unlock pop-ups
+        StartOnArea(1);
+        Assert.False(PlayerPrefs.HasKey(AdsWaitKey));     // taken once
+
+        RunUntil(() => (bool)Get(scene, "dropAdsChest"));
+        Assert.False(scene.chestOffset.activeSelf);
+        KillMob();
+        RunUntil(() => scene.chestOffset.activeSelf);
+        Assert.False((bool)Get(scene, "dropAdsChest"));
+    }
+
+    [Fact]
+    public void BelowLevelTenAdsChestWaitStartsAgainAndIsKeptWhenTheBattleCloses()
+    {
+        PlayerPrefs.SetFloat(AdsWaitKey, 1f);
+        StartOnArea(1);
+        RunUntil(() => (float)Get(scene, "currentAdsWaitTime") > 1f);   // a new random wait
+        Assert.False((bool)Get(scene, "dropAdsChest"));
+        float wait = (float)Get(scene, "currentAdsWaitTime");
+        Assert.InRange(wait, 280f, 900f);                 // AdsRewardTime 300..900 s, counting down
+
+        scene.gameObject.SetActive(false);
+        Assert.Equal(wait, PlayerPrefs.GetFloat(AdsWaitKey));
     }
 }

@@ -237,20 +237,20 @@ public class CharacterTests : GameTest
         ui.OnPressDownBtnAddExp();
         GearKit.Run(() => Chara.Level == 2);
         // The unlock pop-up stops the hold as a release would.
-        GearKit.Run(() => UIManager.instance.unlockUiList.Count == 1);
+        GearKit.Run(() => UIManager.instance.unlockUiList.Count == 2);
         ui.OnPressUpBtnAddExp();
 
         Assert.Equal(90, ZalvanoPlayerData.instance.SP + Chara.Exp);   // level 1 lvupsp is 10
         Assert.Equal("2", ui.textLevel.text);
-        Assert.Equal(new[] { 100, 200, 0, 0 }, Chara.CurrentSkillRuneList);
-        Assert.Equal("Flash Slash", ((Text)GearKit.Get(UIManager.instance.unlockUiList[0], "m_name")).text);
+        Assert.Equal(new[] { 1, 6, 0, 0 }, Chara.CurrentSkillRuneList);
+        Assert.Equal("Flash Slash", ((Text)GearKit.Get(UIManager.instance.unlockUiList[1], "m_name")).text);
     }
 
     [Fact]
     public void SpPastTheLevelCostGoesBackToSpAndTopLevelSpendsNothing()
     {
         Chara.Level = 11;   // lvupsp 400; level 12 is the last row
-        Chara.CurrentSkillRuneList = new[] { 100, 200, 300, 400 };
+        Chara.CurrentSkillRuneList = new[] { 1, 6, 11, 16 };
         Chara.CurrentSkillRuneUnlockList = new[] { 11, 11, 11, 11 };
         ZalvanoPlayerData.instance.SP = 1000;
         CharacterUI ui = OpenCharacter();
@@ -268,7 +268,7 @@ public class CharacterTests : GameTest
     }
 
     [Fact]
-    public void SkillsAndRunesUnlockOnceByLevelLevelOneQuietly()
+    public void SkillsAndRunesUnlockOnceByLevel()
     {
         GearKit.Menu();
         GearKit.SkillUnlockPrefab();
@@ -276,14 +276,14 @@ public class CharacterTests : GameTest
         Chara.Level = 3;
 
         skills.UpdateSkillUnlock();
-        GearKit.Run(() => UIManager.instance.unlockUiList.Count == 4);
+        GearKit.Run(() => UIManager.instance.unlockUiList.Count == 5);
         skills.UpdateSkillUnlock();
         Engine.Run(() => false, 10);
 
-        // Skill 100 (level 1) without a pop-up; skills 200, 300 and runes 101, 201 (level 3) with one.
-        Assert.Equal(new[] { 100, 200, 300, 0 }, Chara.CurrentSkillRuneList);
+        // Skills 1, 6 (level 2), 11 and runes 2, 7 (level 3), each with a pop-up.
+        Assert.Equal(new[] { 1, 6, 11, 0 }, Chara.CurrentSkillRuneList);
         Assert.Equal(new[] { 3, 3, 0, 0 }, Chara.CurrentSkillRuneUnlockList);
-        Assert.Equal(4, UIManager.instance.unlockUiList.Count);
+        Assert.Equal(5, UIManager.instance.unlockUiList.Count);
     }
 
     SkillInfoUIv2 OpenSkillScreen(int level)
@@ -311,9 +311,9 @@ public class CharacterTests : GameTest
         SkillInfoItemUI fairy = screen.listSkillInfoItemUI[2];
         Assert.Equal("Fairy Potion", fairy.textSkillName.text);
 
-        fairy.listBtnRune[1].OnClickBtn();   // 302 Iron Potion, level 6
+        fairy.listBtnRune[1].OnClickBtn();   // 13 Iron Potion, level 6
 
-        Assert.Equal(302, Chara.CurrentSkillRuneList[2]);
+        Assert.Equal(13, Chara.CurrentSkillRuneList[2]);
         Assert.Equal("Take 25% less damage for 10 s.", fairy.textRuneDes.text);
     }
 
@@ -323,12 +323,12 @@ public class CharacterTests : GameTest
         SkillInfoUIv2 screen = OpenSkillScreen(10);
         SkillInfoItemUI fairy = screen.listSkillInfoItemUI[2];
 
-        fairy.listBtnRune[3].OnClickBtn();   // 304 sustain_add_tp, rune_value 1
-        Assert.Equal(304, Chara.CurrentSkillRuneList[2]);
+        fairy.listBtnRune[3].OnClickBtn();   // 15 sustain_add_tp, rune_value 1
+        Assert.Equal(15, Chara.CurrentSkillRuneList[2]);
         Assert.Equal(1, ZalvanoPlayerData.instance.characterAutoRevertTp);
 
         fairy.listBtnRune[3].OnClickBtn();
-        Assert.Equal(300, Chara.CurrentSkillRuneList[2]);
+        Assert.Equal(11, Chara.CurrentSkillRuneList[2]);
         Assert.Equal(0, ZalvanoPlayerData.instance.characterAutoRevertTp);
     }
 
@@ -338,10 +338,10 @@ public class CharacterTests : GameTest
         SkillInfoUIv2 screen = OpenSkillScreen(4);
 
         SkillInfoItemUI fairy = screen.listSkillInfoItemUI[2];
-        Assert.True(fairy.listBtnRune[0].button.interactable);      // 301 at level 4
-        Assert.False(fairy.listBtnRune[1].button.interactable);     // 302 at level 6
+        Assert.True(fairy.listBtnRune[0].button.interactable);      // 12 at level 4
+        Assert.False(fairy.listBtnRune[1].button.interactable);     // 13 at level 6
         Assert.Equal("6級解鎖", fairy.listTextRuneName[1].text);
-        SkillInfoItemUI last = screen.listSkillInfoItemUI[3];       // skill 400 unlocks at 5
+        SkillInfoItemUI last = screen.listSkillInfoItemUI[3];       // skill 16 unlocks at 5
         Assert.False(last.itemDesGroup.activeSelf);
         Assert.Equal("5級解鎖", last.textLocked.text);
     }

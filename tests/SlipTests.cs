@@ -322,18 +322,15 @@ public class CharacterSlipTests : SlipTest
     [Fact]
     public void MainWeaponWithoutElementDropsTheDoubleHitChance()
     {
-        // The shipped Flame Blade has its double hit as skill 2, which this buff never reads (skill 1 only).
-        WeaponData flame = LoadTable<WeaponTable>("weapon").dicTableData[2001];
-        flame.skill1type = WeaponSkillType.WpnFireDouble;
-        flame.skill1value = 0.1f;
+        // Weapon 2002 has an ice double hit as its first skill.
         ZalvanoPlayerData data = ZalvanoPlayerData.instance;
         ZalvanoCharacterData hero = data.GetCurrentCharacterData();
-        data.ListEquipData.Add(new ZalvanoEquipData(2001, 1) { uid = 7001 });
+        data.ListEquipData.Add(new ZalvanoEquipData(2002, 1) { uid = 7001 });
         data.ListEquipData.Add(new ZalvanoEquipData(1001, 1) { uid = 7002 });
         hero.SetEquip(0, 7001);
 
         CharacterControllerBase character = new GameObject("Character").AddComponent<CharacterControllerBase>();
-        RunUntil(() => character.element == ZalvanoElement.fire);
+        RunUntil(() => character.element == ZalvanoElement.ice);
         Assert.True(character.battleWeaponElementDoubleAtkBuff > 0f);
 
         hero.SetEquip(0, 7002);

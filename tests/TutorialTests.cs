@@ -260,7 +260,7 @@ public class TutorialTests : GameTest
         ZalvanoPlayerData data = ZalvanoPlayerData.instance;
         data.GetCurrentCharacterData().Level = 10;   // ads reward from level 10, never watched
         data.SP = 100000;                            // enough to level up and to enhance
-        PlayerPrefs.SetInt("zalvano_tips_rune_new_101", 0);
+        PlayerPrefs.SetInt("zalvano_tips_rune_new_2", 0);
         data.AddItemCount(702, 3);                   // enough cards to summon MoonMoon (star 2)
         data.AddWeapon(1001);                        // owned, not equipped, slots free
         PlayerPrefs.SetInt("zalvano_tips_home_top_setting701", 0);
@@ -274,7 +274,7 @@ public class TutorialTests : GameTest
         Assert.Equal("red", Badge(badges[TipManager.TipLocation.BTN_INDEX]));
 
         data.SP = 0;
-        PlayerPrefs.SetInt("zalvano_tips_rune_new_101", 1);
+        PlayerPrefs.SetInt("zalvano_tips_rune_new_2", 1);
         data.AddItemCount(702, -3);
         data.ListEquipData.Clear();
         data.LastAdsRewardTime = DateTime.UtcNow.Ticks;
@@ -300,12 +300,12 @@ public class TutorialTests : GameTest
         Assert.Equal("green", Badge(character));
 
         // The rune unlock screen stores the rune as new under its skill id and opens the badge.
-        PlayerPrefs.SetInt(string.Format(TipManager.instance.KEY_TIP_RUNE_NEW, 201), 0);
+        PlayerPrefs.SetInt(string.Format(TipManager.instance.KEY_TIP_RUNE_NEW, 7), 0);
         Assert.True(TipManager.instance.CheckAllRuneTip(true));
         Assert.Equal("red", Badge(character));
         Assert.Equal("red", Badge(badges[TipManager.TipLocation.CHARACTER_UI_RUNE]));
 
-        PlayerPrefs.SetInt(string.Format(TipManager.instance.KEY_TIP_RUNE_NEW, 201), 1);
+        PlayerPrefs.SetInt(string.Format(TipManager.instance.KEY_TIP_RUNE_NEW, 7), 1);
         Assert.False(TipManager.instance.CheckAllRuneTip(true));
         Engine.Step();
         Assert.Equal("green", Badge(character));
