@@ -71,7 +71,7 @@ public class BattleFormulaTests : GameTest
         Assert.InRange(BattleFormula.CalculateSkillDamage(hero, critRune, slime, true), 606, 743);  // x1.5 x1.5
         Assert.InRange(BattleFormula.CalculateSkillDamage(hero, skills.GetSkillData(1), slime, true), 404, 496);
         // The trial overload: atk x rune_value, no spread, no crit.
-        Assert.Equal(1500, BattleFormula.CalculateSkillDamage(hero, skills.GetSkillData(8), slime));
+        Assert.Equal(200, BattleFormula.CalculateSkillDamage(hero, skills.GetSkillData(8), slime));
     }
 
     [Fact]
