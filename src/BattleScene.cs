@@ -187,6 +187,7 @@ public class BattleScene : MonoBehaviour
         EventManager.instance.RegisterEvent(EventManager.EventID.BattleFairyRecoverHp, OnBattleFairyRecoverHp);
         EventManager.instance.RegisterEvent(EventManager.EventID.BattleGetExp, OnBattleGetExp);
         EventManager.instance.RegisterEvent(EventManager.EventID.MenuUiClickSkillBtn, OnBattleClickSkillBtn);
+        EventManager.instance.RegisterEvent(EventManager.EventID.BattleClickPartner, OnBattleClickPartner);
         EventManager.instance.RegisterEvent(EventManager.EventID.BattleBossAtk, OnBattleBossAtk);
         EventManager.instance.RegisterEvent(EventManager.EventID.UI_OpenMissionUI, OnOpenMissionUI);
         EventManager.instance.RegisterEvent(EventManager.EventID.BattleJumpToBossArea, OnBattleJumpToBossArea);
@@ -305,6 +306,7 @@ public class BattleScene : MonoBehaviour
         EventManager.instance.UnRegisterEvent(EventManager.EventID.BattleFairyRecoverHp, OnBattleFairyRecoverHp);
         EventManager.instance.UnRegisterEvent(EventManager.EventID.BattleGetExp, OnBattleGetExp);
         EventManager.instance.UnRegisterEvent(EventManager.EventID.MenuUiClickSkillBtn, OnBattleClickSkillBtn);
+        EventManager.instance.UnRegisterEvent(EventManager.EventID.BattleClickPartner, OnBattleClickPartner);
         EventManager.instance.UnRegisterEvent(EventManager.EventID.BattleBossAtk, OnBattleBossAtk);
         EventManager.instance.UnRegisterEvent(EventManager.EventID.UI_OpenMissionUI, OnOpenMissionUI);
         EventManager.instance.UnRegisterEvent(EventManager.EventID.BattleJumpToBossArea, OnBattleJumpToBossArea);
@@ -2483,54 +2485,86 @@ public class BattleScene : MonoBehaviour
                 // subAtkPen 1 gives a hit every 2 seconds.
                 yield return Timing.WaitForSeconds(currentPartnerData.atkpen - subAtkPen);
                 if (currentPartnerData != null && currentBattleMobData != null && currentBattleMobData.currentHp > 0 &&
-                    currentPartnerAnimController != null && !isShowNextPhaseMob && characterControllerBase.battleHP > 0 && !isPause)
+                    currentPartnerAnimController != null && !isShowNextPhaseMob && characterControllerBase.battleHP > 0 && !isPause && !isPartnerAttackMob)
                 {
-                    // Drops stale partner events so the new attack only reacts to its own
-                    // animation.
-                    receivedAnimAtkEvent.RemoveAll((BattleAnimEvent partnerEvent) =>
-                    {
-                        return partnerEvent == BattleAnimEvent.PartnerAtkMultiple || partnerEvent == BattleAnimEvent.PartnerAtkEnd;
-                    });
-
-                    currentPartnerAnimController.Attack();
-                    while (true)
-                    {
-                        if (receivedAnimAtkEvent.Remove(BattleAnimEvent.PartnerAtkMultiple))
-                        {
-                            //因攻速改
-                            if (currentBattleMobData != null && currentBattleMobData.currentHp > 0 && CalculatePartnerAtkDamage(currentPartnerComboSkillFactor) > 0)
-                            {
-                                EventManager.instance.SendEvent(EventManager.EventID.BattleMobHit);
-                            }
-                        }
-
-                        // Also stops if a mob death or the next mob starts, so the loop cannot
-                        // wait on an attack that will never end.
-                        if (receivedAnimAtkEvent.Remove(BattleAnimEvent.PartnerAtkEnd) || isShowMobDie || isShowNextPhaseMob)
-                        {
-                            break;
-                        }
-                        yield return Timing.WaitForOneFrame;
-                    }
-
-                    // The partner multiplier is per attack and reset so the next attack starts at
-                    // 1.
-                    currentPartnerComboSkillFactor = 1;
-
-                    if (currentBattleMobData != null && currentBattleMobData.currentHp <= 0)
-                    {
-                        if (isShowMobDie || isSkillAttackMob)
-                        {
-                            Debug.LogError("State_PartnerBuffAttackMob  isShowMobDie=" + isShowMobDie + "  isSkillAttackMob=" + isSkillAttackMob);
-                        }
-                        else
-                        {
-                            isShowMobDie = true;
-                            Timing.RunCoroutine(MECExtensionMethods.CancelWith(State_ShowMobDie(BattleMobDieType.PartnerKill), gameObject));
-                        }
-                    }
+                    yield return Timing.WaitUntilDone(Timing.RunCoroutine(MECExtensionMethods.CancelWith(State_PartnerAttackMob(), gameObject)));
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// 點擊夥伴技能按鈕: 夥伴攻擊一次, 結束後按鈕開始冷卻
+    /// </summary>
+    void OnBattleClickPartner(params object[] args)
+    {
+        if (currentBattleMobData != null && currentBattleMobData.currentHp > 0 && characterControllerBase.battleHP > 0 &&
+            currentPartnerAnimController != null && !isSkillAttackMob && !isPartnerAttackMob)
+        {
+            Timing.RunCoroutine(MECExtensionMethods.CancelWith(State_PartnerAttackMob(true), gameObject));
+        }
+    }
+
+    /// <summary>
+    /// 夥伴攻擊一次 (夥伴循環攻擊, 或 isPartnerSkill: 夥伴技能按鈕)
+    /// </summary>
+    IEnumerator<float> State_PartnerAttackMob(bool isPartnerSkill = false)
+    {
+        isPartnerAttackMob = true;
+        if (isPartnerSkill)
+        {
+            EventManager.instance.SendEvent(EventManager.EventID.BattlePartnerAttackStart);
+        }
+
+        // Drops stale partner events so the new attack only reacts to its own
+        // animation.
+        receivedAnimAtkEvent.RemoveAll((BattleAnimEvent partnerEvent) =>
+        {
+            return partnerEvent == BattleAnimEvent.PartnerAtkMultiple || partnerEvent == BattleAnimEvent.PartnerAtkEnd;
+        });
+
+        currentPartnerAnimController.Attack();
+        while (true)
+        {
+            if (receivedAnimAtkEvent.Remove(BattleAnimEvent.PartnerAtkMultiple))
+            {
+                //因攻速改
+                if (currentBattleMobData != null && currentBattleMobData.currentHp > 0 && CalculatePartnerAtkDamage(currentPartnerComboSkillFactor) > 0)
+                {
+                    EventManager.instance.SendEvent(EventManager.EventID.BattleMobHit);
+                }
+            }
+
+            // Also stops if a mob death or the next mob starts, so the loop cannot
+            // wait on an attack that will never end.
+            if (receivedAnimAtkEvent.Remove(BattleAnimEvent.PartnerAtkEnd) || isShowMobDie || isShowNextPhaseMob)
+            {
+                break;
+            }
+            yield return Timing.WaitForOneFrame;
+        }
+
+        // The partner multiplier is per attack and reset so the next attack starts at
+        // 1.
+        currentPartnerComboSkillFactor = 1;
+
+        if (currentBattleMobData != null && currentBattleMobData.currentHp <= 0)
+        {
+            if (isShowMobDie || isSkillAttackMob)
+            {
+                Debug.LogError("State_PartnerAttackMob  isShowMobDie=" + isShowMobDie + "  isSkillAttackMob=" + isSkillAttackMob);
+            }
+            else
+            {
+                isShowMobDie = true;
+                Timing.RunCoroutine(MECExtensionMethods.CancelWith(State_ShowMobDie(BattleMobDieType.PartnerKill), gameObject));
+            }
+        }
+
+        isPartnerAttackMob = false;
+        if (isPartnerSkill)
+        {
+            EventManager.instance.SendEvent(EventManager.EventID.BattlePartnerAttackEnd);
         }
     }
 

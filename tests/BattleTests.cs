@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -275,16 +276,21 @@ public class BattleTests : GameTest
         Assert.Equal(40, Hero.battleHP);
     }
 
-    [Fact]
-    public void PartnerLoopAttacksWithTotalPartnerAtk()
+    /// <summary>Makes Aria (701) of this rank the current partner and registers her battle model.</summary>
+    static void SetAria(int rank)
     {
-        ZalvanoPlayerData data = ZalvanoPlayerData.instance;
-        data.ListPartnerData.Add(new ZalvanoPartnerData(701, 2));
-        data.ListPartnerData.Add(new ZalvanoPartnerData(702, 1));
-        data.CurrentPartnerID = 701;
+        ZalvanoPlayerData.instance.ListPartnerData.Add(new ZalvanoPartnerData(701, rank));
+        ZalvanoPlayerData.instance.CurrentPartnerID = 701;
         GameObject model = new GameObject("pt_701");
         Engine.RegisterResource("AssetBundles/BattlePartner/pt_701", model);
         model.AddComponent<PartnerAnimController>().animator = model.AddComponent<Animator>();
+    }
+
+    [Fact]
+    public void PartnerLoopAttacksWithTotalPartnerAtk()
+    {
+        SetAria(2);
+        ZalvanoPlayerData.instance.ListPartnerData.Add(new ZalvanoPartnerData(702, 1));
         StartOnArea(1);
 
         PartnerAnimController partner = (PartnerAnimController)Get(scene, "currentPartnerAnimController");
@@ -296,6 +302,59 @@ public class BattleTests : GameTest
         partner.OnAnimAtkEnd();
         // (rank 2 star 1: 20 x atkmod 1) + (rank 1 star 2: 15 x atkmod 1.2) = 38, x factor 2 x 0.9..1.1
         Assert.InRange(1000 - Mob.currentHp, 68, 83);
+    }
+
+    [Fact]
+    public void PartnerButtonAttacksOnceAndCoolsDown()
+    {
+        SetAria(1);
+        Prefab("PartnerIcon/pt_icon_701", go => go.AddComponent<Image>());
+        StartOnArea(1);
+        Listen(EventManager.EventID.BattlePartnerAttackStart);
+        // The battle menu's partner button with blank parts, its onClick wired as in the prefab.
+        GameObject go = new GameObject("btnPartnerSkill");
+        go.SetActive(false);
+        BtnPartnerSkill btn = go.AddComponent<BtnPartnerSkill>();
+        btn.button = go.AddComponent<Button>();
+        btn.imgCooldownMask = Child<Image>(go, "mask");
+        btn.m_rune = Child<Image>(go, "rune");
+        btn.runeSprites = new Sprite[5];
+        btn.button.onClick.AddListener(btn.OnClickSkillBtn);
+        go.SetActive(true);
+        PartnerAnimController partner = (PartnerAnimController)Get(scene, "currentPartnerAnimController");
+        Mob.currentHp = 1000;
+
+        btn.button.OnPointerClick(new PointerEventData(null));
+        Assert.Equal("anim_pt_atk", partner.animator.currentState);
+        // No clips in the stand-in: the partner's attack animation would call these event handlers.
+        partner.OnAnimAtkMultiple(1f);
+        Engine.Step();
+        partner.OnAnimAtkEnd();
+        Engine.Step();
+        Assert.InRange(1000 - Mob.currentHp, 9, 11);      // rank 1 star 1: 10 x atkmod 1 x 0.9..1.1
+        Assert.False(btn.button.interactable);            // cooldown running
+        btn.button.OnPointerClick(new PointerEventData(null));
+        Assert.Single(sent);
+    }
+
+    [Fact]
+    public void BossHitMovesTheHeroHpBar()
+    {
+        BossModel<BattleBoss_03>();
+        // The battle menu's hero HP bar with its blank slider, there from the scene's start.
+        GameObject go = new GameObject("hpSlider");
+        go.SetActive(false);
+        BattleHpSlider bar = go.AddComponent<BattleHpSlider>();
+        bar.sliderHp = Child<Slider>(go, "slider");
+        go.SetActive(true);
+        StartOnArea(4);
+        Assert.Equal(Hero.battleHPMax, bar.sliderHp.maxValue);
+        Assert.Equal(Hero.battleHPMax, bar.sliderHp.value);
+
+        // No clips in the stand-in: the boss's attack animation would call this event handler.
+        ((BattleBossBase)Mob).OnAnimMobAtkMultiple(0.5f);
+        Assert.InRange(Hero.battleHP, 1, Hero.battleHPMax - 1);
+        Assert.Equal(Hero.battleHP, bar.sliderHp.value);
     }
 
     /// <summary>Registers a prefab at AssetBundles/path, adds its components through add, and returns add's result.</summary>
