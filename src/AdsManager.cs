@@ -62,10 +62,6 @@ public class AdsManager : MonoBehaviour
 			m_instance = this;
 			base.gameObject.name = "AdsManager";
 		}
-	}
-
-	private void Start()
-	{
 		rewardBasedVideo = RewardBasedVideoAd.Instance;
 		rewardBasedVideo.OnAdLoaded += HandleAdmobLoaded;
 		rewardBasedVideo.OnAdFailedToLoad += HandleAdmobFailedToLoad;

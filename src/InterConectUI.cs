@@ -9,7 +9,7 @@ public class InterConectUI : ZalvanoUIBase
 
 	private Animator animator;
 
-	public void Start()
+	public void OnEnable()
 	{
 		animator = base.GetComponent<Animator>();
 	}

@@ -90,8 +90,8 @@ public class ShopPackWindowUI : MonoBehaviour
 		textLine1.text = LocalizationManager.instance.GetString("SHOP_CHEST_MESSAGE_LINE1");
 		textLine2.text = LocalizationManager.instance.GetString("SHOP_CHEST_MESSAGE_LINE2");
 		textPrice.text = string.Empty;
-		ImgViolet.GetComponentInChildren<Text>().text = ZalvanoDefineScriptableObject.instance.gachaCost.ToString();
 		base.gameObject.SetActive(true);
+		ImgViolet.GetComponentInChildren<Text>().text = ZalvanoDefineScriptableObject.instance.gachaCost.ToString();
 		canvasGroup.alpha = 0f;
 		LeanTween.alphaCanvas(canvasGroup, 1f, 0.2f);
 	}

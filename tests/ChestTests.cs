@@ -56,15 +56,17 @@ public abstract class RealmsScreenTest : GameTest
     }
 }
 
-/// <summary>Job 19: the chest gacha opened from the shop's Violet pack window.</summary>
+/// <summary>Job 19: the chest gacha opened from the shop's chest banner (the Violet pack window).</summary>
 public class ChestTests : RealmsScreenTest
 {
+    ShopUI shop;
     ShopPackWindowUI window;
     ShopChestUI chest;
 
     /// <summary>
-    /// The shop's pack window on its "costViolet" row, the chest screen prefab "UI/ui_chest" and the
-    /// reward icons it loads (WeaponIcon/ with an Image, BattlePartner/ with a SpriteRenderer).
+    /// The shop screen "UI/ui_shop" with its banner rows and its hidden pack window, the chest screen
+    /// prefab "UI/ui_chest" and the reward icons it loads (WeaponIcon/ with an Image, BattlePartner/
+    /// with a SpriteRenderer).
     /// </summary>
     void BuildShop()
     {
@@ -100,11 +102,10 @@ public class ChestTests : RealmsScreenTest
             go.AddComponent<PartnerAnimController>();
         }
 
-        GameObject shopGo = new GameObject("ShopUI");
-        shopGo.SetActive(false);
-        ShopUI shop = shopGo.AddComponent<ShopUI>();
-        GameObject w = new GameObject("packWindow");
-        window = w.AddComponent<ShopPackWindowUI>();
+        ShopUI shopPrefab = Prefab<ShopUI>("UI/ui_shop");
+        shopPrefab.listShopItemUI = Parts<ShopItemUIBase>(shopPrefab.gameObject, "row", 4);
+        window = Part<ShopPackWindowUI>(shopPrefab.gameObject, "packWindow");
+        GameObject w = window.gameObject;
         window.canvasGroup = w.AddComponent<CanvasGroup>();
         window.bannerPos = Part<Transform>(w, "banner");
         window.layouts = Objects(w, "layout", 2);
@@ -114,11 +115,23 @@ public class ChestTests : RealmsScreenTest
         window.textLine1 = Part<Text>(w, "line1");
         window.textLine2 = Part<Text>(w, "line2");
         window.textPrice = Part<Text>(w, "price");
-        window.Setup(new ShopData { id = "costViolet", banner = "banner_chest" }, shop);
+        w.SetActive(false);
+        shopPrefab.packWindow = window;
+        UIManager.instance.OpenUI<ShopUI>("UI/ui_shop", ui => window = (shop = ui).packWindow);
+        RunUntil(() => TutorialManager.instance.TargetUIloadingComplete);
+    }
+
+    /// <summary>The chest offer: the shop's "costViolet" banner opens the pack window on it.</summary>
+    void OpenChestOffer()
+    {
+        shop.listShopItemUI[1].OnClickBanner();
+        RunUntil(() => window.gameObject.activeSelf);
+        Assert.Equal(ZalvanoDefineScriptableObject.instance.gachaCost.ToString(), window.ImgViolet.GetComponentInChildren<Text>().text);
     }
 
     void Buy()
     {
+        OpenChestOffer();
         window.OnClickPackWindowBtnBuy();
         RunUntil(() => (chest = Object.FindObjectOfType<ShopChestUI>()) != null && chest.rewardName.text != string.Empty);
     }
@@ -138,6 +151,9 @@ public class ChestTests : RealmsScreenTest
         data.Violet = 500;
         int weapons = data.ListEquipData.Count;
         BuildShop();
+        OpenChestOffer();
+        window.OnClickPackWindowBtnClose();                          // a closed pack window is left hidden
+        RunUntil(() => !window.gameObject.activeSelf);
         Buy();
 
         Assert.Equal(300L, (long)data.Violet);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
@@ -32,7 +31,10 @@ public class ShopTests : GameTest
 
     // ---- Job 17: ads reward ----
 
-    AdsUI OpenAdsUI()
+    const int SeedAdmobFirst = 1, SeedUnityAdsFirst = 2;
+
+    /// <summary>The ad reward popup and the connecting screen; AdsManager is left for the game to make.</summary>
+    void BuildAdsUI()
     {
         LoadTable<CharacterTable>("character");
         HomeTests.BuildUi();
@@ -43,24 +45,46 @@ public class ShopTests : GameTest
         prefab.textGetSp = Child<Text>(prefab.uiRewardSp, "sp");
         prefab.uiRewardSp.SetActive(false);
         HomeTests.UiPrefab<InterConectUI>("ui_inter_conect").gameObject.AddComponent<Animator>();
-        // The ad service wires its ad object in Start; Unity Ads is ready once initialised.
-        Assert.NotNull(AdsManager.instance);
-        Advertisement.Initialize("UNITY_ADS_GAME_ID");
-        Engine.Step();
         Listen(EventManager.EventID.BattleDropOutAdsSp, EventManager.EventID.StartCountdownAdsChest);
+    }
+
+    AdsUI OpenAdsUI()
+    {
         UIManager.instance.OpenUI<AdsUI>("UI/ui_ads");
         RunUntil(() => HomeTests.Top<AdsUI>() != null);
         Engine.Step();
         return HomeTests.Top<AdsUI>();
     }
 
-    [Fact]
-    public void WatchedAdGivesFiveTimesTheSpAndStartsTheChestCountdown()
+    AdsUI WatchAd()
     {
         AdsUI ads = OpenAdsUI();
-        Assert.Equal("X 3000", ads.textRewardSp.text);            // level 1: at least 3000
         ads.OnClickYesBtn();
         RunUntil(() => ads.uiRewardSp.activeSelf);
+        Assert.False(SettingsKit.IsOpen<InterConectUI>());
+        return ads;
+    }
+
+    /// <summary>
+    /// The session's first ad, AdsManager made by the click. The first turn is random (seeded here): AdMob's
+    /// pays x5; Unity Ads' only starts Unity Ads and answers failure (x1), and the next ad, AdMob's, pays x5.
+    /// </summary>
+    [Theory]
+    [InlineData(SeedAdmobFirst)]
+    [InlineData(SeedUnityAdsFirst)]
+    public void FirstAdOfTheSessionGivesFiveTimesTheSpOnEitherNetworksTurn(int seed)
+    {
+        BuildAdsUI();
+        UnityEngine.Random.InitState(seed);
+        AdsUI ads = WatchAd();
+        Assert.Equal("X 3000", ads.textRewardSp.text);            // level 1: at least 3000
+        if (seed == SeedUnityAdsFirst)
+        {
+            Assert.Equal("X 3000", ads.textGetSp.text);
+            ads.OnClickCloseBtn();
+            sent.Clear();
+            ads = WatchAd();
+        }
         Assert.Equal("X 15000", ads.textGetSp.text);
         Assert.InRange(DateTime.UtcNow.Ticks - (long)ZalvanoPlayerData.instance.LastAdsRewardTime, 0, TimeSpan.TicksPerMinute);
 
@@ -75,9 +99,9 @@ public class ShopTests : GameTest
     {
         long last = DateTime.UtcNow.AddHours(-5.9).Ticks;
         ZalvanoPlayerData.instance.LastAdsRewardTime = last;
-        AdsUI ads = OpenAdsUI();
-        ads.OnClickYesBtn();
-        RunUntil(() => ads.uiRewardSp.activeSelf);
+        BuildAdsUI();
+        UnityEngine.Random.InitState(SeedAdmobFirst);
+        AdsUI ads = WatchAd();
         Assert.Equal("X 3000", ads.textGetSp.text);
         Assert.Equal(last, (long)ZalvanoPlayerData.instance.LastAdsRewardTime);
         ads.OnClickNoBtn();                                        // one choice only

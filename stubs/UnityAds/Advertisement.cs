@@ -25,6 +25,11 @@ namespace UnityEngine.Advertisements
             isInitialized = !string.IsNullOrEmpty(gameId);
         }
 
+        internal static void Reset()
+        {
+            isInitialized = false;
+        }
+
         public static bool IsReady(string placementId)
         {
             return isInitialized;

@@ -156,6 +156,7 @@ namespace UnityEngine
             Input.Reset();
             Application.ResetSettings();
             PlayerPrefs.ClearCache();
+            Advertisements.Advertisement.Reset();
         }
 
         private static bool IsActive(Component c)
