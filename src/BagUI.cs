@@ -532,8 +532,9 @@ public class BagUI : ZalvanoUIBase
 
         dropdown.AddOptions(ListSortingName);
         // Relies on the names list being in the same order as SortingType, so the saved index
-        // picks the right caption.
-        dropdown.captionText.text = ListSortingName[(int)sortingType];
+        // picks the right row and caption. Set without notify: the change handler would rebuild
+        // the weapon layout on the item tab.
+        dropdown.SetValueWithoutNotify((int)sortingType);
     }
 
     public void OnClickDropDownBtn()

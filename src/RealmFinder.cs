@@ -326,22 +326,16 @@ public class RealmFinder : MonoBehaviour
     {
         int index = 0;
 
-        int removeIndex = 0;
-        // Counting only pays off from the front, since realms are added in order and older ones
-        // expire first; the list is assumed sorted by expiry.
-        for ( index = 0; index < ZalvanoPlayerData.instance.ListRealmRemainTime.Count; ++ index)
+        // Each realm keeps its own duration, so an expired one may sit behind a valid one; the
+        // expired entries themselves are removed, walking backwards so removal skips nothing.
+        for ( index = ZalvanoPlayerData.instance.ListRealmRemainTime.Count - 1; index >= 0; -- index)
         {
             if (ZalvanoPlayerData.instance.ListRealmRemainTime[index] < ZalvanoPlayerData.GetUnixTimeNow )
             {
-                removeIndex++;
+                // Both lists are trimmed together to keep them parallel.
+                ZalvanoPlayerData.instance.ListRealmId.RemoveAt(index);
+                ZalvanoPlayerData.instance.ListRealmRemainTime.RemoveAt( index );
             }
-        }
-
-        for (index = 0; index < removeIndex; ++index)
-        {
-            // Both lists are trimmed together to keep them parallel.
-            ZalvanoPlayerData.instance.ListRealmId.RemoveAt(0);
-            ZalvanoPlayerData.instance.ListRealmRemainTime.RemoveAt( 0 );
         }
     }
 }

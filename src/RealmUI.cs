@@ -340,7 +340,7 @@ public class RealmUI : ZalvanoUIBase
         UIManager.instance.OpenUI<CommonCostInfoUI>("UI/ui_commonCostInfo", (ui) =>
         {
             EventManager.instance.SendEvent(EventManager.EventID.UpdateVioletAmountWindow, true);
-            ui.Setup(string.Format(LocalizationManager.instance.GetString(L10N_UI_BAG_SPACE_ADD_MSG1),
+            ui.Setup(string.Format(LocalizationManager.instance.GetString(L10N_UI_BAG_SPACE_ADD_MSG1, true),
                      ZalvanoDefineScriptableObject.instance.bagSpaceCost.y),
                      null,
                      AddSpaceBtnOkCb,

@@ -316,9 +316,8 @@ public class ZalvanoPlayerData {
 			TimeSpan currentOfflineTime = new TimeSpan(DateTime.UtcNow.Ticks - LastOfflineRewardTime);
 			LastOfflineRewardTime = 0;
 			
-			// Hours is the hours component (-23..23), not the total. A clock moved back by 3 hours
-			// gives -3 and flags a cheater, while one moved back by 2h59m gives -2 and does not.
-			if (currentOfflineTime.Hours < -2) {
+			// A clock moved back by more than 2 hours (in total, days included) flags a cheater.
+			if (currentOfflineTime.TotalHours < -2) {
 				Debug.LogError("齁齁");
 				IsCheater = true;
 				// Also writes the PlayerPrefs backup, so the cheater flag survives the save file

@@ -205,6 +205,58 @@ public class BattleTests : GameTest
         Assert.Contains(Mob.mobid, new[] { 2, 8 });                   // area 7 -> mob group 3
     }
 
+    readonly HashSet<string> shownLines = new HashSet<string>();
+
+    /// <summary>
+    /// Waits for the battle to ask for the touch that opens a story dialog (MenuUIv3's touch panel),
+    /// touches, then taps the dialog along until the condition holds.
+    /// </summary>
+    void TouchAndReadDialogUntil(Func<bool> until, int maxFrames = 3000)
+    {
+        bool asked = false;
+        EventManager.instance.RegisterEvent(EventManager.EventID.MenuUiEnableEventTouchUI, args => asked = true);
+        RunUntil(() => asked);
+        EventManager.instance.SendEvent(EventManager.EventID.MenuUiClickEventTouchUI);
+        RunUntil(() =>
+        {
+            DialogManager2 dm = UnityEngine.Object.FindObjectOfType<DialogManager2>();
+            if (dm != null)
+            {
+                shownLines.Add(dm.text_message.text);
+                dm.OnClickDialogButton();
+            }
+            return until();
+        }, maxFrames);
+    }
+
+    [Fact]
+    public void ForestPathPlaysItsStoryBeforeTheFirstMobAndMarksItRead()
+    {
+        StoryTests.RegisterDialog();
+        BuildBattle(3);
+        TouchAndReadDialogUntil(() => ZalvanoPlayerData.instance.ListReadedStoryID.Contains("main_02"));
+        Assert.Null(Mob);                                 // the story comes before the mob
+        Assert.Contains("Too quiet...", shownLines);
+        RunUntil(() => Mob != null);
+        Assert.Contains(Mob.mobid, new[] { 1, 2 });
+    }
+
+    [Fact]
+    public void TowerTopClearPlaysTheEndingAndItsStaffRoll()
+    {
+        StoryTests.RegisterDialog();
+        EdStaffRollUI roll = Prefab("UI/ui_ed_staff_roll", go => go.AddComponent<EdStaffRollUI>());
+        roll.rect = Child<RectTransform>(roll.gameObject, "credits");
+        StartOnArea(10);
+        Mob.currentHp = 1;                                // the Tower King, one tap from defeat
+        KillMob();
+        TouchAndReadDialogUntil(() => UnityEngine.Object.FindObjectOfType<EdStaffRollUI>() != null);
+        Assert.Contains("We made it, Zalvano.", shownLines);
+        Assert.IsType<EdStaffRollUI>(UIManager.instance.UiDataList[UIManager.instance.UiDataList.Count - 1]);
+
+        RunUntil(() => ZalvanoPlayerData.instance.ListReadedStoryID.Contains("main_03"), 20 * 30 + 60);   // after the roll
+    }
+
     /// <summary>Sets the player's rune per skill slot (0 = locked) before the battle starts.</summary>
     static void SetRunes(params int[] runes)
     {
@@ -354,6 +406,7 @@ public class BattleTests : GameTest
     public void RetireGoesBackOneAreaAndJumpReturnsToBoss()
     {
         BossModel<BattleBoss_03>();
+        ZalvanoPlayerData.instance.ListReadedStoryID.Add("main_02");   // read on the way through area 3
         StartOnArea(4);
         BattleMobData boss = Mob;
 
@@ -392,6 +445,7 @@ public class BattleTests : GameTest
     public void ChallengedRealmTakesTheBattleToItsArea()
     {
         ZalvanoPlayerData data = ZalvanoPlayerData.instance;
+        data.ListReadedStoryID.Add("main_02");            // area 3's story, read on arrival
         StartOnArea(3);
         data.ListRealmId = new List<int> { 1 };                          // Shadow Den: area 50
         data.ListRealmRemainTime = new List<long> { ZalvanoPlayerData.GetUnixTimeNow + 3600 };

@@ -344,7 +344,7 @@ public class HomeTests : GameTest
         LoadTable<OfflineRewardTable>("offline_reward");
         ZalvanoPlayerData data = ZalvanoPlayerData.instance;
         data.TotalOfflineRewardSP = 500;
-        data.LastOfflineRewardTime = DateTime.UtcNow.AddHours(5).Ticks;
+        data.LastOfflineRewardTime = DateTime.UtcNow.AddHours(26).Ticks;   // a day and 2 h back
         Assert.False(data.CalculateOfflineReward(250));
         Assert.True(data.IsCheater);
         Assert.False(data.CheckOfflineReward(250));

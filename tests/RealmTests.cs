@@ -304,6 +304,23 @@ public class RealmTests : RealmsScreenTest
         Assert.Equal(realm.areaId, finder.selectRealmAreaId);
     }
 
+    [Fact]
+    public void ChallengeNowWithAFullBagOffersSpaceOnTwoLines()
+    {
+        ZalvanoPlayerData data = ZalvanoPlayerData.instance;
+        RealmFinder finder = BuildRealmFinder();
+        RunUntil(() => LocalizationManager.instance.IsInitialized);
+        finder.OnRealmAcitve(1);
+        RealmUI panel = KillUntilRealmFound(finder);
+        data.bagSpace = 0;
+
+        panel.OnClickChallengeNow();
+        RunUntil(() => Top<CommonCostInfoUI>() != null);
+        Text title = (Text)typeof(CommonInfoUI).GetField("textTitle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Top<CommonCostInfoUI>());
+        Assert.Equal("The bag is full.\nExpand it for 50 Violet?", title.text);
+        Assert.False(finder.isChallenge);
+    }
+
     /// <summary>
     /// The interval, star and realm rolls follow the table weights; the kill count is the interval's
     /// count x 0.8..1.21; no roll while an interval runs, outside any interval, or with three realms kept.
@@ -349,6 +366,12 @@ public class RealmTests : RealmsScreenTest
         finder.OnRealmAcitve(50);
         Assert.Equal(2, data.ListRealmId.Count);
         data.SelectRealmIdx = -1;
+        finder.OnRealmAcitve(50);
+        Assert.Equal(new List<int> { 2 }, data.ListRealmId);
+        Assert.Equal(new List<long> { now + 600 }, data.ListRealmRemainTime);
+        // A shorter realm found after a longer one expires first: only it goes.
+        data.ListRealmId = new List<int> { 2, 1 };
+        data.ListRealmRemainTime = new List<long> { now + 600, now - 1 };
         finder.OnRealmAcitve(50);
         Assert.Equal(new List<int> { 2 }, data.ListRealmId);
         Assert.Equal(new List<long> { now + 600 }, data.ListRealmRemainTime);

@@ -297,21 +297,21 @@ public class SettingsTests : GameTest
         SettingsKit.BuildUIManager();
         SettingsKit.RegisterSettingsPrefabs();
         SettingsUI settings = SettingsKit.Open<SettingsUI>("UI/ui_settings");
-        Assert.Equal(LocalizationManager.instance.GetString("SETTINGSUI_LOGIN"), settings.textLogin.text);
+        Assert.Equal("Login", settings.textLogin.text);
 
         settings.OnClickLoginBtn();
         RunUntil(() => SettingsKit.Top<SettingsLoginUI>() != null);
         main.Run(SettingsKit.Top<SettingsLoginUI>().OnClickYes);
         main.Play(() => PlayerPrefs.HasKey("zalvano_enable_auto_login"));
         Assert.True(ZalvanoLoginManager.instance.IsLogined);
-        Assert.Equal(LocalizationManager.instance.GetString("SETTINGSUI_LOGOUT"), settings.textLogin.text);
+        Assert.Equal("Logout", settings.textLogin.text);
         Assert.False(SettingsKit.IsOpen<InterConectUI>());
         Assert.False(SettingsKit.IsOpen<CommonInfoUI>());   // no failure dialog
 
         settings.OnClickLoginBtn();
         Assert.False(ZalvanoLoginManager.instance.IsLogined);
         Assert.False(PlayerPrefs.HasKey("zalvano_enable_auto_login"));
-        Assert.Equal(LocalizationManager.instance.GetString("SETTINGSUI_LOGIN"), settings.textLogin.text);
+        Assert.Equal("Login", settings.textLogin.text);
     }
 
     /// <summary>At boot the login is made again, silently, only after an earlier login.</summary>

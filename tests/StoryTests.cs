@@ -32,7 +32,7 @@ public class StoryTests : GameTest
     }
 
     /// <summary>The "Dialog/DialogManager2" prefab: blank parts on its fields, the text with its typewriter.</summary>
-    static void RegisterDialog()
+    internal static void RegisterDialog()
     {
         GameObject go = new GameObject("DialogManager2");
         Engine.RegisterResource("AssetBundles/Dialog/DialogManager2", go);

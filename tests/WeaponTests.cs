@@ -22,6 +22,7 @@ public class WeaponTests : GameTest
     static EquipUI OpenEquip()
     {
         GearKit.Menu();
+        GearKit.Run(() => LocalizationManager.instance.IsInitialized);   // loaded at boot
         GearKit.Dialogs();
         EquipUI equip = GearKit.Screen<EquipUI>();
         for (int i = 0; i < 5; i++)
@@ -89,6 +90,7 @@ public class WeaponTests : GameTest
         GearKit.Run(() => GearKit.Top<WeaponChangeUI>() != null && Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
         WeaponChangeUIScrollItem row = Row("Flame Blade");
         Assert.Equal("+45", row.textAtkDiff.text);   // (10 + 20) * 1.5 against an empty slot
+        Assert.Equal("Equip", row.textBtnEquip.text);
         equip.textTotalAtk.text = "-";
         row.OnClickEquipBtn();
         GearKit.Run(() => equip.textTotalAtk.text != "-");
@@ -110,7 +112,9 @@ public class WeaponTests : GameTest
         weapon.OnClickChangeBtn();
         GearKit.Run(() => Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
         Assert.False(Row("Bronze Sword").btnEquip.interactable);
+        Assert.Equal("Equipped", Row("Bronze Sword").textBtnEquip.text);
         Assert.Equal("2", Row("Frost Edge").textSlot.text);
+        Assert.Equal("Swap", Row("Frost Edge").textBtnEquip.text);
         Row("Frost Edge").OnClickEquipBtn();
         GearKit.Run(() => weapon.textWeaponName.text == "Frost Edge");
 
@@ -249,6 +253,24 @@ public class WeaponTests : GameTest
         Assert.Equal(new[] { "ATK 30", "ATK 32", "ATK 45" }, bag.listBagUIItem.Take(3).Select(c => c.textWeaponInfo.text));
         Assert.Equal(7, PlayerPrefs.GetInt("zalvano_bag_ui_sort_type"));
         Assert.Equal(1, PlayerPrefs.GetInt("zalvano_bag_ui_weapon_info_type"));
+    }
+
+    [Fact]
+    public void ReopenedBagSelectsTheSavedSortSoLevelHighCanBePicked()
+    {
+        Weapon(2001, 3);   // star 3
+        Weapon(1001, 1);   // star 1
+        Weapon(2002, 2);   // star 2
+        PlayerPrefs.SetInt("zalvano_bag_ui_sort_type", 7);   // RARE_LOW, chosen last time
+        BagUI bag = OpenBag();
+        bag.dropdown.onValueChanged.AddListener(bag.DropDownIndexChange);   // as the prefab wires it
+        WeaponTab(bag);
+        Assert.Equal(new[] { "LV 1", "LV 2", "LV 3" }, bag.listBagUIItem.Take(3).Select(c => c.textWeaponInfo.text));
+
+        bag.dropdown.value = 0;   // "Level High"
+        GearKit.Run(() => Ready(bag));
+        Assert.Equal(new[] { "LV 3", "LV 2", "LV 1" }, bag.listBagUIItem.Take(3).Select(c => c.textWeaponInfo.text));
+        Assert.Equal(0, PlayerPrefs.GetInt("zalvano_bag_ui_sort_type"));
     }
 
     [Fact]

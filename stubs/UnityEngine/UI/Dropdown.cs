@@ -70,6 +70,16 @@ namespace UnityEngine.UI
             }
         }
 
+        public void SetValueWithoutNotify(int input)
+        {
+            if (m_Options.Count == 0)
+            {
+                return;
+            }
+            m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
+            RefreshShownValue();
+        }
+
         public DropdownEvent onValueChanged
         {
             get { return m_OnValueChanged; }
