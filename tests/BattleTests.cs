@@ -209,15 +209,48 @@ public class BattleTests : GameTest
     readonly HashSet<string> shownLines = new HashSet<string>();
 
     /// <summary>
-    /// Waits for the battle to ask for the touch that opens a story dialog (MenuUIv3's touch panel),
-    /// touches, then taps the dialog along until the condition holds.
+    /// Waits for the battle menu to show the touch panel that opens a story dialog, touches it,
+    /// then taps the dialog along until the condition holds.
     /// </summary>
-    void TouchAndReadDialogUntil(Func<bool> until, int maxFrames = 3000)
+    /// <summary>The battle menu with blank parts and its touch panel hidden, as the battle starts it.</summary>
+    static MenuUIv3 TouchMenu()
     {
-        bool asked = false;
-        EventManager.instance.RegisterEvent(EventManager.EventID.MenuUiEnableEventTouchUI, args => asked = true);
-        RunUntil(() => asked);
-        EventManager.instance.SendEvent(EventManager.EventID.MenuUiClickEventTouchUI);
+        MenuUIv3 menu = SettingsKit.BuildMenu();
+        BlankParts(menu);
+        foreach (BattleSkillButton button in menu.GetComponentsInChildren<BattleSkillButton>())
+            BlankParts(button);
+        menu.uiEventTouch.gameObject.SetActive(false);
+        return menu;
+    }
+
+    /// <summary>Gives each unset public part (an object, a component, an array) a blank one.</summary>
+    static void BlankParts(Component owner)
+    {
+        foreach (FieldInfo f in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (f.GetValue(owner) is UnityEngine.Object set && set != null || f.FieldType.IsArray && f.GetValue(owner) != null)
+                continue;
+            GameObject go = new GameObject(f.Name);
+            go.SetActive(false);
+            go.transform.SetParent(owner.transform);
+            if (f.FieldType == typeof(GameObject))
+                f.SetValue(owner, go);
+            else if (typeof(Component).IsAssignableFrom(f.FieldType))
+            {
+                Component part = go.AddComponent(f.FieldType);
+                f.SetValue(owner, part);
+                BlankParts(part);
+            }
+            go.SetActive(true);
+            if (f.FieldType.IsArray)
+                f.SetValue(owner, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+        }
+    }
+
+    void TouchAndReadDialogUntil(MenuUIv3 menu, Func<bool> until, int maxFrames = 3000)
+    {
+        RunUntil(() => menu.uiEventTouch.gameObject.activeSelf);
+        menu.OnClickEventTouchUI();
         RunUntil(() =>
         {
             DialogManager2 dm = UnityEngine.Object.FindObjectOfType<DialogManager2>();
@@ -234,8 +267,9 @@ public class BattleTests : GameTest
     public void ForestPathPlaysItsStoryBeforeTheFirstMobAndMarksItRead()
     {
         StoryTests.RegisterDialog();
+        MenuUIv3 menu = TouchMenu();
         BuildBattle(3);
-        TouchAndReadDialogUntil(() => ZalvanoPlayerData.instance.ListReadedStoryID.Contains("main_02"));
+        TouchAndReadDialogUntil(menu, () => ZalvanoPlayerData.instance.ListReadedStoryID.Contains("main_02"));
         Assert.Null(Mob);                                 // the story comes before the mob
         Assert.Contains("Too quiet...", shownLines);
         RunUntil(() => Mob != null);
@@ -248,10 +282,11 @@ public class BattleTests : GameTest
         StoryTests.RegisterDialog();
         EdStaffRollUI roll = Prefab("UI/ui_ed_staff_roll", go => go.AddComponent<EdStaffRollUI>());
         roll.rect = Child<RectTransform>(roll.gameObject, "credits");
+        MenuUIv3 menu = TouchMenu();
         StartOnArea(10);
         Mob.currentHp = 1;                                // the Tower King, one tap from defeat
         KillMob();
-        TouchAndReadDialogUntil(() => UnityEngine.Object.FindObjectOfType<EdStaffRollUI>() != null);
+        TouchAndReadDialogUntil(menu, () => UnityEngine.Object.FindObjectOfType<EdStaffRollUI>() != null);
         Assert.Contains("We made it, Zalvano.", shownLines);
         Assert.IsType<EdStaffRollUI>(UIManager.instance.UiDataList[UIManager.instance.UiDataList.Count - 1]);
 
