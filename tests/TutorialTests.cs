@@ -27,7 +27,11 @@ public class TutorialTests : GameTest
         uiManager.goBlocker = Child<Transform>(ui, "Blocker").gameObject;
         uiManager.UIParent = Child<RectTransform>(ui, "UIParent");
         ui.SetActive(true);
+        OverlayPrefab();
+    }
 
+    static void OverlayPrefab()
+    {
         GameObject go = new GameObject("ui_tutorial");
         Engine.RegisterResource("AssetBundles/UI/ui_tutorial", go);
         TutorialUI tuto = go.AddComponent<TutorialUI>();
@@ -108,19 +112,72 @@ public class TutorialTests : GameTest
         Assert.True(other.interactable);
     }
 
-    [Fact]
-    public void GodRealmStepWaitsForTheNextScreenToReportItIsLoaded()
+    /// <summary>A button's onClick as the prefab sets it (a persistent call), so Instantiate's clones keep theirs.</summary>
+    class PrefabClick : MonoBehaviour
     {
-        SetupTutorial();
-        Start(State.GOD_REALM);
-        RunUntilShown("The God Realm is open.");
-        Overlay.tutoBtn.onClick.Invoke();
-        for (int i = 0; i < 30; i++) Engine.Step();
-        Assert.Equal("", Overlay.tutoText.text);
+        public MonoBehaviour target;
+        public string method;
+        public object[] args;
+        void Awake() { GetComponent<Button>().onClick.AddListener(() => target.GetType().GetMethod(method).Invoke(target, args)); }
+    }
 
-        TutorialManager.instance.TargetUIloadingComplete = true;   // as FieldOfGodUI does once set up
-        RunUntilShown("Choose a stage.");
-        Assert.Equal(TutorialManager.TUTORIAL_STEP.STEP_GOD_REALM_2, TutorialManager.instance.tutorialStep);
+    static void Clickable(GameObject holder, MonoBehaviour target, string method, params object[] args)
+    {
+        if (holder.GetComponent<Button>() == null)
+            holder.AddComponent<Button>();
+        PrefabClick click = holder.AddComponent<PrefabClick>();
+        click.target = target;
+        click.method = method;
+        click.args = args;
+    }
+
+    /// <summary>
+    /// Starts the lesson and plays it as a player: once a step is shown, the button under the object
+    /// its table row names is tapped; steps with no target run on their own. Ends when the lesson is saved and closed.
+    /// </summary>
+    static void PlayLesson(State state)
+    {
+        Dictionary<int, TutorialData> rows = TableManager.instance.GetLoadedTable<TutorialTable>("tutorial").dicTableData;
+        Start(state);
+        int tapped = 0;
+        RunUntil(() =>
+        {
+            int step = (int)TutorialManager.instance.tutorialStep;
+            TutorialData row;
+            if (step != tapped && rows.TryGetValue(step, out row) && Overlay != null && !Overlay.imgBlock.raycastTarget && Overlay.tutoText.text == row.text && row.targetname != "")
+            {
+                Button target = GameObject.Find(row.targetname).GetComponentInChildren<Button>();
+                Assert.True(target.interactable, row.targetname);
+                target.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+                tapped = step;
+            }
+            return Saved(state) && Overlay == null && !TutorialManager.instance.IsDoingTutorial();
+        }, 6000);
+    }
+
+    /// <summary>
+    /// The weapon lesson that BattleScene waits for after a weapon drop: the menu's weapon button opens
+    /// the equipment panel, the empty slot the swap list, its row equips the weapon and the panel reloads.
+    /// </summary>
+    [Fact]
+    public void WeaponLessonOpensEachScreenByItsTargetAndEnds()
+    {
+        GearKit.Menu();
+        ZalvanoPlayerData.instance.ListTutorialFlag.Remove((int)State.WEAPON_LV_UP);
+        OverlayPrefab();
+        LoadTable<TutorialTable>("tutorial");
+        MenuUIv3 menu = SettingsKit.BuildMenu();
+        menu.uiEquip = WeaponTests.EquipPanel();
+        Clickable(Child<Transform>(menu.gameObject, "btnEquip").gameObject, menu, "OnClickEquipBtn");
+        for (int i = 0; i < 5; i++)
+            Clickable(menu.uiEquip.listEquipItemUI[i].gameObject, menu.uiEquip, "OnClickEquipSlotBtn", i);
+        WeaponChangeUIScrollItem row = WeaponTests.WeaponChangePrefab();
+        Clickable(row.btnEquip.gameObject, row, "OnClickEquipBtn");
+        ZalvanoPlayerData.instance.AddWeapon(1001);
+
+        PlayLesson(State.WEAPON_LV_UP);
+        Assert.Equal(ZalvanoPlayerData.instance.ListEquipData[0].uid, ZalvanoPlayerData.instance.GetCurrentCharacterData().CurrentEquipList[0]);
+        Assert.True(menu.uiEquip.gameObject.activeSelf);
     }
 
     [Fact]

@@ -23,24 +23,32 @@ public class WeaponTests : GameTest
     {
         GearKit.Menu();
         GearKit.Dialogs();
-        EquipUI equip = GearKit.Screen<EquipUI>();
-        for (int i = 0; i < 5; i++)
-            equip.listEquipItemUI.Add(GearKit.Fill(GearKit.Child<EquipItemUI>(equip.gameObject, "slot" + i)));
+        EquipUI equip = EquipPanel();
         equip.textTotalAtk.text = "-";
         equip.Open();
         GearKit.Run(() => equip.textTotalAtk.text != "-");
         return equip;
     }
 
+    /// <summary>The menu's EquipUI, closed, with five slot views.</summary>
+    internal static EquipUI EquipPanel()
+    {
+        EquipUI equip = GearKit.Screen<EquipUI>();
+        for (int i = 0; i < 5; i++)
+            equip.listEquipItemUI.Add(GearKit.Fill(GearKit.Child<EquipItemUI>(equip.gameObject, "listEquipItemUI" + i)));
+        return equip;
+    }
+
     /// <summary>UI/ui_weaponchange: the list, its row controller, a scroll view and a row prototype.</summary>
-    static void WeaponChangePrefab()
+    internal static WeaponChangeUIScrollItem WeaponChangePrefab()
     {
         WeaponChangeUI change = GearKit.Screen<WeaponChangeUI>("UI/ui_weaponchange");
         change.weaponChangeUIItemController = change.gameObject.AddComponent<WeaponChangeUIItemController>();
         ScrollRect scroll = GearKit.Child<ScrollRect>(change.gameObject, "scroll");
         scroll.content = GearKit.Child<RectTransform>(scroll.gameObject, "content");
-        WeaponChangeUIScrollItem row = GearKit.Fill(GearKit.Child<WeaponChangeUIScrollItem>(change.gameObject, "row"));
+        WeaponChangeUIScrollItem row = GearKit.Fill(GearKit.Child<WeaponChangeUIScrollItem>(change.gameObject, "itemPrototype"));
         GearKit.Set(change, "itemPrototype", row.GetComponent<RectTransform>());
+        return row;
     }
 
     /// <summary>UI/ui_weapon with the parts its code looks up around its fields.</summary>
