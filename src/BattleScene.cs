@@ -1226,6 +1226,7 @@ public class BattleScene : MonoBehaviour
                         ZalvanoPlayerData.instance.CurrentAreaID = -1;
                         ZalvanoPlayerData.instance.LastAreaID = -1;
                         ZalvanoPlayerData.instance.UnlockPartner(713);  //解鎖夥伴: 尤斯提納
+                        TipManager.instance.SaveHomeSettingTarget(713);
                         yield return Timing.WaitUntilDone(Timing.RunCoroutine(SceneManager.instance.StartOpenEdLoadingUI()));
                         yield return Timing.WaitForSeconds(1f);
                         ChangeToHomeTopScene();

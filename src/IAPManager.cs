@@ -155,6 +155,7 @@ public class IAPManager : MonoBehaviour, IStoreListener
 		if (cardId > 0)
 		{
 			ZalvanoPlayerData.instance.UnlockPartner(cardId);
+			TipManager.instance.SaveHomeSettingTarget(cardId);
 		}
 	}
 

@@ -2,9 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// Red or green badge on a menu button. It follows the tip events that TipManager sends for its
-/// location as (TipLocation, TipType, bool show). Red outranks green: green shows only while no
-/// red is up, and TipType.none clears both. Listeners live from Awake to OnDestroy, so a badge
-/// keeps its state while its panel is closed.
+/// location as (TipLocation, TipType, bool show). The colour shown last replaces the other (which
+/// is why TipManager sends green again after clearing red), and TipType.none clears both.
+/// Listeners live from Awake to OnDestroy, so a badge keeps its state while its panel is closed.
 /// </summary>
 public class MenuUITip : MonoBehaviour
 {
@@ -54,9 +54,11 @@ public class MenuUITip : MonoBehaviour
         {
             case TipManager.TipType.green:
                 showGreen = show;
+                if (show) showRed = false;
                 break;
             case TipManager.TipType.red:
                 showRed = show;
+                if (show) showGreen = false;
                 break;
             default:
                 showGreen = false;

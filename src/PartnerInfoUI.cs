@@ -107,6 +107,7 @@ public class PartnerInfoUI : ZalvanoUIBase
         SoundManager.instance.PlaySound(SOUNDFX_PARTNER_RANKUP);
         ZalvanoPlayerData.instance.AddItemCount(cardid, -rankupCardCount);
         ZalvanoPlayerData.instance.UnlockPartner(cardid);
+        TipManager.instance.SaveHomeSettingTarget(cardid);
 
         // A summoned partner starts at rank 1, which unlocks its first skill when it needs no
         // higher rank.

@@ -10,7 +10,7 @@ public class PartnerTests : GameTest
     static ZalvanoPlayerData Player { get { return ZalvanoPlayerData.instance; } }
 
     /// <summary>The menu's PartnerUI with its cell prefab and three Violet coins, opened and listed.</summary>
-    static PartnerUI OpenPartners()
+    internal static PartnerUI OpenPartners()
     {
         GearKit.Menu();
         GearKit.SkillUnlockPrefab();
@@ -33,7 +33,7 @@ public class PartnerTests : GameTest
         return ui;
     }
 
-    static List<PartnerItemUI> Items(PartnerUI ui)
+    internal static List<PartnerItemUI> Items(PartnerUI ui)
     {
         return (List<PartnerItemUI>)GearKit.Get(ui, "listPartnerItemUI");
     }
@@ -43,7 +43,7 @@ public class PartnerTests : GameTest
         return ((PartnerData)GearKit.Get(item, "tmpPartnerData")).cardid;
     }
 
-    static PartnerInfoUI OpenInfo(PartnerItemUI item)
+    internal static PartnerInfoUI OpenInfo(PartnerItemUI item)
     {
         item.OnClickIcon();
         GearKit.Run(() => GearKit.Top<PartnerInfoUI>() != null);

@@ -415,6 +415,22 @@ public class TutorialTests : GameTest
     }
 
     [Fact]
+    public void FirstSummonTurnsThePartnerBadgeGreenForTheRankUpAndRaisesTheHomeSettingBadge()
+    {
+        var badges = SetupBadges();
+        ZalvanoPlayerData.instance.AddItemCount(701, 4);   // star 1: summon 2 cards, rank 1 -> 2 another 2
+        PartnerInfoUI info = PartnerTests.OpenInfo(PartnerTests.Items(PartnerTests.OpenPartners())[0]);
+        Assert.Equal("red", Badge(badges[TipManager.TipLocation.BTN_PARTNER]));
+        Assert.Equal("none", Badge(badges[TipManager.TipLocation.BTN_INDEX]));
+
+        info.OnClickSummonBtn();
+        Engine.Step();
+        Assert.Equal("green", Badge(badges[TipManager.TipLocation.BTN_PARTNER]));
+        Assert.Equal("red", Badge(badges[TipManager.TipLocation.BTN_INDEX]));   // Aria's home appearance is new
+        Assert.True(TipManager.instance.CheckSingleHomeTopSettingTip(701));
+    }
+
+    [Fact]
     public void AdsBadgeWaitsSixHoursAfterTheLastRewardFromLevelTen()
     {
         var badges = SetupBadges();
