@@ -208,10 +208,6 @@ public class BattleTests : GameTest
 
     readonly HashSet<string> shownLines = new HashSet<string>();
 
-    /// <summary>
-    /// Waits for the battle menu to show the touch panel that opens a story dialog, touches it,
-    /// then taps the dialog along until the condition holds.
-    /// </summary>
     /// <summary>The battle menu with blank parts and its touch panel hidden, as the battle starts it.</summary>
     static MenuUIv3 TouchMenu()
     {
@@ -230,23 +226,29 @@ public class BattleTests : GameTest
         {
             if (f.GetValue(owner) is UnityEngine.Object set && set != null || f.FieldType.IsArray && f.GetValue(owner) != null)
                 continue;
+            if (f.FieldType.IsArray)
+                f.SetValue(owner, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+            if (f.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(f.FieldType))
+                continue;
             GameObject go = new GameObject(f.Name);
-            go.SetActive(false);
+            go.SetActive(false);                          // parts are set before the part wakes
             go.transform.SetParent(owner.transform);
             if (f.FieldType == typeof(GameObject))
                 f.SetValue(owner, go);
-            else if (typeof(Component).IsAssignableFrom(f.FieldType))
+            else
             {
                 Component part = go.AddComponent(f.FieldType);
                 f.SetValue(owner, part);
                 BlankParts(part);
             }
             go.SetActive(true);
-            if (f.FieldType.IsArray)
-                f.SetValue(owner, Array.CreateInstance(f.FieldType.GetElementType(), 0));
         }
     }
 
+    /// <summary>
+    /// Waits for the battle menu to show the touch panel that opens a story dialog, touches it,
+    /// then taps the dialog along until the condition holds.
+    /// </summary>
     void TouchAndReadDialogUntil(MenuUIv3 menu, Func<bool> until, int maxFrames = 3000)
     {
         RunUntil(() => menu.uiEventTouch.gameObject.activeSelf);
