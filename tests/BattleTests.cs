@@ -211,38 +211,13 @@ public class BattleTests : GameTest
     /// <summary>The battle menu with blank parts and its touch panel hidden, as the battle starts it.</summary>
     static MenuUIv3 TouchMenu()
     {
-        MenuUIv3 menu = SettingsKit.BuildMenu();
-        BlankParts(menu);
+        MenuUIv3 menu = GearKit.Fill(SettingsKit.BuildMenu());
         foreach (BattleSkillButton button in menu.GetComponentsInChildren<BattleSkillButton>())
-            BlankParts(button);
+            GearKit.Fill(button);
+        menu.battleTpSlider = GearKit.Screen<BattleTpSlider>();
+        menu.battleTpSlider.gameObject.SetActive(true);
         menu.uiEventTouch.gameObject.SetActive(false);
         return menu;
-    }
-
-    /// <summary>Gives each unset public part (an object, a component, an array) a blank one.</summary>
-    static void BlankParts(Component owner)
-    {
-        foreach (FieldInfo f in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-        {
-            if (f.GetValue(owner) is UnityEngine.Object set && set != null || f.FieldType.IsArray && f.GetValue(owner) != null)
-                continue;
-            if (f.FieldType.IsArray)
-                f.SetValue(owner, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-            if (f.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(f.FieldType))
-                continue;
-            GameObject go = new GameObject(f.Name);
-            go.SetActive(false);                          // parts are set before the part wakes
-            go.transform.SetParent(owner.transform);
-            if (f.FieldType == typeof(GameObject))
-                f.SetValue(owner, go);
-            else
-            {
-                Component part = go.AddComponent(f.FieldType);
-                f.SetValue(owner, part);
-                BlankParts(part);
-            }
-            go.SetActive(true);
-        }
     }
 
     /// <summary>
