@@ -212,8 +212,6 @@ public class BattleTests : GameTest
     static MenuUIv3 TouchMenu()
     {
         MenuUIv3 menu = GearKit.Fill(SettingsKit.BuildMenu());
-        foreach (BattleSkillButton button in menu.GetComponentsInChildren<BattleSkillButton>())
-            GearKit.Fill(button);
         menu.battleTpSlider = GearKit.Screen<BattleTpSlider>();
         menu.battleTpSlider.gameObject.SetActive(true);
         menu.uiEventTouch.gameObject.SetActive(false);

@@ -85,7 +85,7 @@ static class SettingsKit
         menu.uiPartner = ClosedPanel<PartnerUI>(go);
         menu.uiEquip = ClosedPanel<EquipUI>(go);
         for (int i = 0; i < 4; i++)
-            Set(menu, "battleSkillButton_" + i, Child<BattleSkillButton>(go, "skill" + i));
+            Set(menu, "battleSkillButton_" + i, GearKit.Fill(Child<BattleSkillButton>(go, "skill" + i)));
         go.SetActive(true);
         return menu;
     }

@@ -91,23 +91,30 @@ public class TutorialTests : GameTest
     }
 
     [Fact]
-    public void LevelUpLessonLocksOtherButtonsClearsOnItsTargetThenOnTheLevelUp()
+    public void LevelUpLessonLocksOtherButtonsOpensTheCharacterMenuThenClearsOnTheLevelUp()
     {
-        SetupTutorial();
+        GearKit.Menu();
+        GearKit.SkillUnlockPrefab();
+        ZalvanoPlayerData.instance.ListTutorialFlag.Remove((int)State.CHARACTER_LV_UP);
+        ZalvanoPlayerData.instance.SP = 100;
+        OverlayPrefab();
+        MenuUIv3 menu = SettingsKit.BuildMenu();
+        menu.uiCharacter = GearKit.Screen<CharacterUI>();
+        menu.uiCharacter.btnAddExpPress.gameObject.AddComponent<Image>();
+        Clickable(Child<Transform>(menu.gameObject, "btnCharacter").gameObject, menu, "OnClickCharacterBtn");
         Button other = new GameObject("btnOther").AddComponent<Button>();
+
         Start(State.CHARACTER_LV_UP);
         RunUntilShown("Open the character menu.");
         Assert.False(other.interactable);
-        Assert.True(Overlay.tutoBtn.gameObject.activeSelf);
-
-        Overlay.tutoBtn.onClick.Invoke();
+        GameObject.Find("btnCharacter").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
         RunUntilShown("Hold the button to spend SP and level up.");
-        Assert.False(Overlay.tutoBtn.gameObject.activeSelf);
+        Assert.True(menu.uiCharacter.gameObject.activeSelf);
         Assert.False(other.interactable);
         for (int i = 0; i < 30; i++) Engine.Step();
         Assert.False(Saved(State.CHARACTER_LV_UP));
 
-        Send(EventManager.EventID.CharacterLevelup);
+        menu.uiCharacter.OnPressDownBtnAddExp();           // the hold on the level-up button
         RunUntil(() => Saved(State.CHARACTER_LV_UP) && Overlay == null);
         Assert.True(other.interactable);
     }
