@@ -53,31 +53,31 @@ namespace UnityEngine.UI
         public int value
         {
             get { return m_Value; }
-            set
-            {
-                if (m_Options.Count == 0)
-                {
-                    return;
-                }
-                int newValue = Mathf.Clamp(value, 0, m_Options.Count - 1);
-                if (m_Value == newValue)
-                {
-                    return;
-                }
-                m_Value = newValue;
-                RefreshShownValue();
-                m_OnValueChanged.Invoke(m_Value);
-            }
+            set { Set(value, true); }
         }
 
         public void SetValueWithoutNotify(int input)
+        {
+            Set(input, false);
+        }
+
+        private void Set(int input, bool notify)
         {
             if (m_Options.Count == 0)
             {
                 return;
             }
-            m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
+            int newValue = Mathf.Clamp(input, 0, m_Options.Count - 1);
+            if (m_Value == newValue)
+            {
+                return;
+            }
+            m_Value = newValue;
             RefreshShownValue();
+            if (notify)
+            {
+                m_OnValueChanged.Invoke(m_Value);
+            }
         }
 
         public DropdownEvent onValueChanged
