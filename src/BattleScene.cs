@@ -2524,7 +2524,8 @@ public class BattleScene : MonoBehaviour
             return partnerEvent == BattleAnimEvent.PartnerAtkMultiple || partnerEvent == BattleAnimEvent.PartnerAtkEnd;
         });
 
-        currentPartnerAnimController.Attack();
+        PartnerAnimController partner = currentPartnerAnimController;
+        partner.Attack();
         while (true)
         {
             if (receivedAnimAtkEvent.Remove(BattleAnimEvent.PartnerAtkMultiple))
@@ -2536,9 +2537,9 @@ public class BattleScene : MonoBehaviour
                 }
             }
 
-            // Also stops if a mob death or the next mob starts, so the loop cannot
-            // wait on an attack that will never end.
-            if (receivedAnimAtkEvent.Remove(BattleAnimEvent.PartnerAtkEnd) || isShowMobDie || isShowNextPhaseMob)
+            // Also stops if a mob death or the next mob starts, or the partner is replaced, so the
+            // loop cannot wait on an attack that will never end.
+            if (receivedAnimAtkEvent.Remove(BattleAnimEvent.PartnerAtkEnd) || isShowMobDie || isShowNextPhaseMob || currentPartnerAnimController != partner)
             {
                 break;
             }

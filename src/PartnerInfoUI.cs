@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using MovementEffects;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -56,7 +58,14 @@ public class PartnerInfoUI : ZalvanoUIBase
 
         UpdateState();
 
-        // The summon tutorial waits for this window to be filled.
+        // The summon tutorial waits for this window to be filled. It is told one frame later, as the
+        // other screens do, because a cached prefab opens inside the tap the tutorial is waiting on.
+        Timing.RunCoroutine(ReportLoadingComplete());
+    }
+
+    private IEnumerator<float> ReportLoadingComplete()
+    {
+        yield return Timing.WaitForOneFrame;
         TutorialManager.instance.TargetUIloadingComplete = true;
     }
 

@@ -341,11 +341,97 @@ public class BattleTests : GameTest
     /// <summary>Makes Aria (701) of this rank the current partner and registers her battle model.</summary>
     static void SetAria(int rank)
     {
-        ZalvanoPlayerData.instance.ListPartnerData.Add(new ZalvanoPartnerData(701, rank));
+        OwnPartner(701, rank);
         ZalvanoPlayerData.instance.CurrentPartnerID = 701;
-        GameObject model = new GameObject("pt_701");
-        Engine.RegisterResource("AssetBundles/BattlePartner/pt_701", model);
+    }
+
+    /// <summary>Gives the player the partner at this rank and registers its battle model (pt_id).</summary>
+    static void OwnPartner(int id, int rank)
+    {
+        ZalvanoPlayerData.instance.ListPartnerData.Add(new ZalvanoPartnerData(id, rank));
+        GameObject model = new GameObject("pt_" + id);
+        Engine.RegisterResource("AssetBundles/BattlePartner/pt_" + id, model);
         model.AddComponent<PartnerAnimController>().animator = model.AddComponent<Animator>();
+    }
+
+    PartnerAnimController Partner { get { return (PartnerAnimController)Get(scene, "currentPartnerAnimController"); } }
+
+    /// <summary>The battle menu with its partner list and partner window (GearKit's menu tables and icons).</summary>
+    static MenuUIv3 PartnerMenu()
+    {
+        GearKit.Menu();
+        MenuUIv3 menu = TouchMenu();
+        menu.uiPartner = PartnerTests.PartnerScreen();
+        return menu;
+    }
+
+    [Fact]
+    public void PartnerChangedDuringItsAttackIsReplacedWhileTheMobLives()
+    {
+        MenuUIv3 menu = PartnerMenu();
+        SetAria(1);
+        OwnPartner(702, 1);
+        StartOnArea(1);
+        PartnerAnimController aria = Partner;
+        RunUntil(() => aria.animator.currentState == "anim_pt_atk");   // every atkpen 3 s
+        Mob.currentHp = 100000;
+
+        menu.OnClickPartnerBtn();
+        RunUntil(() => PartnerTests.Items(menu.uiPartner).Count == 3);
+        PartnerTests.OpenInfo(PartnerTests.Items(menu.uiPartner).Find(i => PartnerTests.CardId(i) == 702)).OnClickSetCurrentBtn();
+        RunUntil(() => Partner != null && Partner != aria && Partner.animator.currentState == "anim_pt_atk");
+        Assert.True(Mob.currentHp > 0);
+    }
+
+    /// <summary>
+    /// A new player's kill in area 5 drops the shipped first Aria card (its chance made sure) and
+    /// starts the partner lesson, played by tapping what each step names until it is saved. The
+    /// partner window was opened once before in the session, so it opens inside the tap.
+    /// </summary>
+    [Fact]
+    public void FirstCardDropRunsThePartnerLessonUntilAriaIsSummoned()
+    {
+        MenuUIv3 menu = PartnerMenu();
+        PartnerItemUI cell = menu.uiPartner.partnerItemUI;
+        TutorialTests.Clickable(cell.button.gameObject, cell, "OnClickIcon");
+        PartnerInfoUI info = Resources.Load<GameObject>("AssetBundles/UI/ui_partner_info").GetComponent<PartnerInfoUI>();
+        TutorialTests.Clickable(info.btnSummon.gameObject, info, "OnClickSummonBtn");
+        TutorialTests.Clickable(Child<Transform>(menu.gameObject, "btnPartner").gameObject, menu, "OnClickPartnerBtn");
+        TutorialTests.OverlayPrefab();
+        menu.OnClickPartnerBtn();
+        RunUntil(() => PartnerTests.Items(menu.uiPartner).Count == 3);
+        PartnerTests.OpenInfo(PartnerTests.Items(menu.uiPartner)[0]).OnClickCloseBtn();
+        menu.OnClickPartnerBtn();
+        menu.uiPartner.OnAnimClose();   // no clips in the stand-in: the list's close animation would call this
+
+        TableManager.instance.GetLoadedTable<DropgroupTable>("dropgroup").dicTableData[3].value = 10000;
+        ZalvanoPlayerData.instance.ListNoFirstDropMobID.AddRange(new[] { 2, 8 });   // area 5's mobs, met before
+        StartOnArea(5);
+        ZalvanoPlayerData.instance.ListTutorialFlag.RemoveAll(t => t == (int)TutorialManager.TUTORIAL_STATE.SUMMON_PARTNER);
+        KillMob();
+        TutorialTests.TapThrough(TutorialManager.TUTORIAL_STATE.SUMMON_PARTNER);
+        Assert.NotNull(ZalvanoPlayerData.instance.GetUnlockPartnerData(701));
+        Assert.Equal(0, ZalvanoPlayerData.instance.GetItemCount(701));
+    }
+
+    /// <summary>The battle that starts after the ten-minute MoonMoon trial has run out shows its end lesson, which opens the shop.</summary>
+    [Fact]
+    public void MoonMoonTrialEndLessonOpensTheShopAndIsSaved()
+    {
+        MenuUIv3 menu = TouchMenu();
+        TutorialTests.Clickable(Child<Transform>(menu.gameObject, "btnShop").gameObject, menu, "OnClickShopBtn");
+        TutorialTests.OverlayPrefab();
+        ShopUI shop = GearKit.Screen<ShopUI>("UI/ui_shop");
+        shop.listShopItemUI = new ShopItemUIBase[4];
+        for (int i = 0; i < 4; i++)
+            shop.listShopItemUI[i] = Child<ShopItemUIBase>(shop.gameObject, "listShopItemUI" + i);
+        ZalvanoPlayerData.instance.tutorialMoonMoonEndingTime = ZalvanoPlayerData.GetUnixTimeNow - 1;
+        BuildBattle(1);
+        ZalvanoPlayerData.instance.ListTutorialFlag.Remove((int)TutorialManager.TUTORIAL_STATE.FREE_MOON_MOON2);
+
+        TutorialTests.TapThrough(TutorialManager.TUTORIAL_STATE.FREE_MOON_MOON2);
+        Assert.NotNull(SettingsKit.Top<ShopUI>());
+        RunUntil(() => Mob != null);
     }
 
     [Fact]

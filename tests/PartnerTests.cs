@@ -13,10 +13,20 @@ public class PartnerTests : GameTest
     internal static PartnerUI OpenPartners()
     {
         GearKit.Menu();
+        PartnerUI ui = PartnerScreen();
+        ui.Open();
+        GearKit.Run(() => Items(ui).Count == 3);
+        Engine.Run(() => false, 3);   // partner icons
+        return ui;
+    }
+
+    /// <summary>The closed PartnerUI with its cell prefab and coins, the partner window and skill-unlock prefabs.</summary>
+    internal static PartnerUI PartnerScreen()
+    {
         GearKit.SkillUnlockPrefab();
         GearKit.Screen<PartnerInfoUI>("UI/ui_partner_info");
         PartnerUI ui = GearKit.Screen<PartnerUI>();
-        ui.partnerItemUI = GearKit.Fill(GearKit.Child<PartnerItemUI>(ui.gameObject, "item"));
+        ui.partnerItemUI = GearKit.Fill(GearKit.Child<PartnerItemUI>(ui.gameObject, "partnerItemUI"));
         ui.partnerItemUI.gameObject.SetActive(false);
         ui.violetObj = new GameObject[3];
         for (int i = 0; i < ui.violetObj.Length; i++)
@@ -27,9 +37,6 @@ public class PartnerTests : GameTest
             ui.violetObj[i] = coin.gameObject;
             coin.gameObject.SetActive(false);
         }
-        ui.Open();
-        GearKit.Run(() => Items(ui).Count == 3);
-        Engine.Run(() => false, 3);   // partner icons
         return ui;
     }
 
@@ -38,7 +45,7 @@ public class PartnerTests : GameTest
         return (List<PartnerItemUI>)GearKit.Get(ui, "listPartnerItemUI");
     }
 
-    static int CardId(PartnerItemUI item)
+    internal static int CardId(PartnerItemUI item)
     {
         return ((PartnerData)GearKit.Get(item, "tmpPartnerData")).cardid;
     }

@@ -30,7 +30,7 @@ public class TutorialTests : GameTest
         OverlayPrefab();
     }
 
-    static void OverlayPrefab()
+    internal static void OverlayPrefab()
     {
         GameObject go = new GameObject("ui_tutorial");
         Engine.RegisterResource("AssetBundles/UI/ui_tutorial", go);
@@ -128,7 +128,7 @@ public class TutorialTests : GameTest
         void Awake() { GetComponent<Button>().onClick.AddListener(() => target.GetType().GetMethod(method).Invoke(target, args)); }
     }
 
-    static void Clickable(GameObject holder, MonoBehaviour target, string method, params object[] args)
+    internal static void Clickable(GameObject holder, MonoBehaviour target, string method, params object[] args)
     {
         if (holder.GetComponent<Button>() == null)
             holder.AddComponent<Button>();
@@ -138,14 +138,19 @@ public class TutorialTests : GameTest
         click.args = args;
     }
 
-    /// <summary>
-    /// Starts the lesson and plays it as a player: once a step is shown, the button under the object
-    /// its table row names is tapped; steps with no target run on their own. Ends when the lesson is saved and closed.
-    /// </summary>
     static void PlayLesson(State state)
     {
-        Dictionary<int, TutorialData> rows = TableManager.instance.GetLoadedTable<TutorialTable>("tutorial").dicTableData;
         Start(state);
+        TapThrough(state);
+    }
+
+    /// <summary>
+    /// Plays the lesson as a player: once a step is shown, the button under the object its table row
+    /// names is tapped; steps with no target run on their own. Ends when the lesson is saved and closed.
+    /// </summary>
+    internal static void TapThrough(State state)
+    {
+        Dictionary<int, TutorialData> rows = TableManager.instance.GetLoadedTable<TutorialTable>("tutorial").dicTableData;
         int tapped = 0;
         RunUntil(() =>
         {
