@@ -462,8 +462,9 @@ public class HomeTopUI : MonoBehaviour
             return;
         }
 
-        // The scene changes only after the fade to black completes. isClick is never set here, so
-        // repeated taps during the fade can each start a scene change.
+        // The scene changes only after the fade to black completes; isClick keeps further taps from
+        // starting another change.
+        isClick = true;
         LeanTween.alpha(FadeBg, 1f, 0.2f).setOnComplete(delegate ()
         {
             MovementEffects.Timing.RunCoroutine(StartChangeScene());
@@ -474,12 +475,11 @@ public class HomeTopUI : MonoBehaviour
 
     /// <summary>
     /// Picks a line by weight. For example, weights 3,1 give a total of 4; a roll of 1-3 picks the
-    /// first line and a roll of 4 picks the second. If the list is empty this throws on element
-    /// [0].
+    /// first line and a roll of 4 picks the second. A character with no line unlocked says nothing.
     /// </summary>
     public void OnClickTachieBtn()
     {
-        if (isClick) { return; }
+        if (isClick || ListIndexDialogData.Count == 0) { return; }
 
         isClick = true;
 

@@ -20,7 +20,7 @@ public class MenuUI : MonoBehaviour {
     }
 
     /// <summary>
-    /// Closes every sub-screen, including those whose reference is null.
+    /// Closes every sub-screen, including those whose reference is null, and forgets them.
     /// </summary>
     void CloseAllSubMenuUI()
     {
@@ -30,6 +30,7 @@ public class MenuUI : MonoBehaviour {
         UIManager.instance.CloseUI(uiStory, null, UIManager.TransferEffect.FADE);
         UIManager.instance.CloseUI(uiShop, null, UIManager.TransferEffect.FADE);
         UIManager.instance.CloseUI(uiSetting, null, UIManager.TransferEffect.FADE);
+        uiCharacter = uiSkillEnhance = uiEquip = uiStory = uiShop = uiSetting = null;
     }
 
 

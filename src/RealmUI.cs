@@ -289,8 +289,8 @@ public class RealmUI : ZalvanoUIBase
     {
         for (int i = 0; i < dots.Length; i++)
         {
-            // Mathf.Cos and Mathf.Sin take radians, so i * 36 is read in radians, not degrees.
-            dots[i].OnMove(r * Mathf.Cos(i * angle), r * Mathf.Sin(i * angle));
+            // angle is in degrees (ten dots 36 degrees apart); Mathf.Cos and Mathf.Sin take radians.
+            dots[i].OnMove(r * Mathf.Cos(i * angle * Mathf.Deg2Rad), r * Mathf.Sin(i * angle * Mathf.Deg2Rad));
         }       
     }
 

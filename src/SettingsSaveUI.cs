@@ -248,8 +248,16 @@ public class SettingsSaveUI : ZalvanoUIBase {
             ZalvanoPlayerData.SaveDataAndQuit(loadResultMsg);
         } else {
             Debug.LogError("OnSaveLastLoadTimeResult: fail");
-            // A failed write discards the pending restore, so nothing is applied.
+            // A failed write discards the pending restore, so nothing is applied, and says so.
             loadResultMsg = null;
+            UIManager.instance.OpenUI<CommonInfoUI>("UI/ui_commonInfo", delegate (CommonInfoUI ui) {
+                ui.Setup(LocalizationManager.instance.GetString("SETTINGSUI_LOAD_FAILED", false));
+            });
+
+            if (interConectUI != null) {
+                interConectUI.OnClickCloseBtn();
+                interConectUI = null;
+            }
         }
     }
 

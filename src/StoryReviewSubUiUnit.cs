@@ -15,12 +15,10 @@ public class StoryReviewSubUiUnit : MonoBehaviour
     this.idx = p_idx;
     this.textTitle.text = p_textTitle;
     this.isLock = p_isLock;
-    // Only locked entries are recoloured and disabled. Unlocked ones keep the prefab's look.
-    if (this.isLock)
-    {
+    // Unlocked entries get the interactable colour; locked ones keep the prefab's look and are disabled.
+    if (!this.isLock)
       this.textTitle.color = this.fontColorInteractable;
-      this.btn.interactable = !this.isLock;
-    }
+    this.btn.interactable = !this.isLock;
     this.m_cb = p_cb;
   }
 

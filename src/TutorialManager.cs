@@ -260,7 +260,10 @@ public class TutorialManager : MonoBehaviour
           // Checked again after the wait, because the flag can be saved while this coroutine waits
           // for menus to close.
           if (ZalvanoPlayerData.instance.ListTutorialFlag.Contains((int)state))
+          {
+            tutorialStep = TUTORIAL_STEP.NONE;
             yield break;
+          }
 
           yield return Timing.WaitUntilDone(Timing.RunCoroutine(StartOpenTutorialUI(true, UpdateTutoCompleteFlag)));
         }
@@ -280,11 +283,15 @@ public class TutorialManager : MonoBehaviour
           if (ZalvanoPlayerData.instance.CurrentPartnerID != 0)
           {
             SaveTutorial(state);
+            tutorialStep = TUTORIAL_STEP.NONE;
             yield break;
           }
 
           if (ZalvanoPlayerData.instance.ListTutorialFlag.Contains((int)state))
-             yield break;
+          {
+            tutorialStep = TUTORIAL_STEP.NONE;
+            yield break;
+          }
 
           yield return Timing.WaitUntilDone(Timing.RunCoroutine(StartOpenTutorialUI(true, UpdateTutoCompleteFlag)));
         }
@@ -294,7 +301,10 @@ public class TutorialManager : MonoBehaviour
           yield return Timing.WaitUntilDone(Timing.RunCoroutine(StartWaitPlayerCloseUI()));
 
           if (ZalvanoPlayerData.instance.ListTutorialFlag.Contains((int)state))
+          {
+            tutorialStep = TUTORIAL_STEP.NONE;
             yield break;
+          }
 
           // Keeps menus from closing during the rune steps. STEP_SKILL_RUNE_2 releases the lock
           // once it clears.

@@ -43,6 +43,8 @@ public class TutorialUI : ZalvanoUIBase
     {
         spriteArrow = rectArrow.GetComponent<SpriteRenderer>();
         rectArrow.gameObject.SetActive(false);
+        // Blocks touches again while a reused overlay fades in for the next step.
+        imgBlock.raycastTarget = true;
 
         // Reparenting under UIManager and moving to last sibling draws the overlay on top of all
         // other UI.
@@ -153,7 +155,7 @@ public class TutorialUI : ZalvanoUIBase
 
             case TutorialTable.ArrowType.left: rot.eulerAngles = rotateZ; spriteArrow.flipX = true; spriteArrow.flipY = true;
                 rectArrow.gameObject.SetActive(true);
-                LeanTween.moveLocalX(rectArrow.gameObject, arrowPos.x + tweenAdd, tweenTime).setLoopPingPong().tweenType = LeanTweenType.easeInOutCubic;
+                LeanTween.moveLocalX(rectArrow.gameObject, arrowPos.x - tweenAdd, tweenTime).setLoopPingPong().tweenType = LeanTweenType.easeInOutCubic;
                 break;
             case TutorialTable.ArrowType.right: rot.eulerAngles = rotateZ; spriteArrow.flipX = true; spriteArrow.flipY = false;
                 rectArrow.gameObject.SetActive(true);

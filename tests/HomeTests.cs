@@ -199,6 +199,23 @@ public class HomeTests : GameTest
         RunUntil(() => Top<CommonCostInfoUI>() != null);
     }
 
+    /// <summary>MenuUI's story button opens the chooser again after the character button closed it.</summary>
+    [Fact]
+    public void MenuStoryButtonReopensTheChooserClosedByTheCharacterButton()
+    {
+        BuildUi();
+        UiPrefab<SelectStoryMenuUI>("ui_menu_select_story");
+        UiPrefab<ZalvanoUIBase>("ui_skill_enhance");
+        MenuUI menu = new GameObject("Menu").AddComponent<MenuUI>();
+
+        menu.OnClickStory();
+        RunUntil(() => Top<SelectStoryMenuUI>() != null);
+        menu.OnClickCharacter();
+        RunUntil(() => Top<ZalvanoUIBase>() != null && Top<ZalvanoUIBase>().name.StartsWith("ui_skill_enhance"));
+        menu.OnClickStory();
+        RunUntil(() => Top<SelectStoryMenuUI>() != null);
+    }
+
     IndexSetUiUnit OpenAppearanceAndPick(int indexSetId)
     {
         IndexSetUI set = UiPrefab<IndexSetUI>("ui_index_set");

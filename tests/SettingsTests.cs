@@ -407,4 +407,22 @@ public class SettingsTests : GameTest
         Assert.False(Engine.quitRequested);
         Assert.Equal(file, File.ReadAllText(ZalvanoPlayerData.PATH_SAVEFILE));
     }
+
+    /// <summary>When the server refuses the new restore time, the restore applies nothing, drops the overlay and says so.</summary>
+    [Fact]
+    public void RestoreWhoseRestoreTimeIsNotWrittenEndsWithTheFailureDialog()
+    {
+        SettingsSaveUI save = OpenSaveWindowAndLogin();
+        Confirm(save.OnClickBtnSave);
+        string file = File.ReadAllText(ZalvanoPlayerData.PATH_SAVEFILE);
+        int open = UIManager.instance.UiDataList.Count;
+        main.Run(save.OnClickBtnLoad);
+        main.Play(() => UIManager.instance.UiDataList.Count > open);
+        main.Run(SettingsKit.Top<CommonInfoUI>().OnClickYesBtn);          // the cloud save is read here
+        using (File.Open(Path.Combine(DataPath, "firebase-database", "database.json"), FileMode.Open, FileAccess.Read, FileShare.None))
+            main.Play(() => !SettingsKit.IsOpen<InterConectUI>());        // the write that follows fails
+        Assert.Equal(LocalizationManager.instance.GetString("SETTINGSUI_LOAD_FAILED"), Title());
+        Assert.False(Engine.quitRequested);
+        Assert.Equal(file, File.ReadAllText(ZalvanoPlayerData.PATH_SAVEFILE));
+    }
 }

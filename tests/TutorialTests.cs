@@ -234,6 +234,7 @@ public class TutorialTests : GameTest
         Start(State.SUMMON_PARTNER);
         RunUntil(() => Saved(State.SUMMON_PARTNER));
         Assert.Null(Overlay);
+        Assert.False(TutorialManager.instance.IsDoingTutorial());
 
         Start(State.PROGRESS);
         RunUntilShown("The bar shows your area progress.");
