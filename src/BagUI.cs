@@ -435,7 +435,11 @@ public class BagUI : ZalvanoUIBase
     {
         TipManager.instance.CheckWeaponTipState();
 
-        SetupWeaponLayout();
+        // The open tab is rebuilt, so the item tab keeps showing items.
+        if (bagMode == BagMode.item)
+            SetupItemLayout();
+        else
+            SetupWeaponLayout();
     }
 
     /// <summary>

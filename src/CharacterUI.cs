@@ -79,8 +79,8 @@ public class CharacterUI : MonoBehaviour
 
     private bool currentTab = true;
     /// <summary>
-    /// False when the table has no row for Level + 1; both press handlers then return at once, so
-    /// nothing is spent at max level.
+    /// False when the table has no row for Level + 1; the press handlers then return at once, so
+    /// nothing is spent at max level, except that a release still ends a hold that reached it.
     /// </summary>
     private bool hasNextLevel = true;
 
@@ -294,7 +294,7 @@ public class CharacterUI : MonoBehaviour
 
     public void OnPressUpBtnAddExp()
     {
-        if (!hasNextLevel) return;
+        if (!hasNextLevel && !coroutineStartAddExp.IsValid) return;
 
         EventManager.instance.SendEvent(EventManager.EventID.MenuUiStopUpdateSp);
         EventManager.instance.SendEvent(EventManager.EventID.StopParticle, CHARACTER_EXP_UP_EFFECT);

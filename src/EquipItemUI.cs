@@ -20,6 +20,9 @@ public class EquipItemUI : MonoBehaviour
 
     private GameObject tmpIcon;
 
+    // Counts the icon loads started by Setup; a load that finishes after a newer Setup is dropped.
+    private int iconLoadCount;
+
     public TipManager.TipType currentTipType
     {
         get;
@@ -29,6 +32,7 @@ public class EquipItemUI : MonoBehaviour
     public void Setup(int slotIndex, TipManager.TipType p_tipType = TipManager.TipType.none, WeaponData weaponData = null, int lv = 0, int atk = 0)
     {
         currentTipType = p_tipType;
+        int iconLoad = ++iconLoadCount;
         // A weapon id of 0 counts as an empty slot, the same as null.
         if (weaponData == null || weaponData.id == 0)
         {
@@ -44,6 +48,11 @@ public class EquipItemUI : MonoBehaviour
             Object.Destroy(tmpIcon);
             // The icon loads asynchronously, so tmpIcon is only updated inside the callback.
             ResourceManager.instance.LoadGameObject("WeaponIcon_S/ui_weaponicon_S2", (WeaponIconUI icon) => {
+                if (iconLoad != iconLoadCount)
+                {
+                    Object.Destroy(icon.gameObject);
+                    return;
+                }
                 tmpIcon = icon.gameObject;
                 icon.transform.SetParent(weaponPos, worldPositionStays: false);
                 icon.Setup(weaponData, 0, false, false, false, true);

@@ -44,11 +44,11 @@ public class ItemIconUI : MonoBehaviour
                 Debug.LogError("Item's star error");
                 break;
         }
-        // The icon arrives later through a callback, so the null check on transform guards against
-        // this UI object having been destroyed before loading finished.
+        // The icon arrives later through a callback, so the null check on this guards against this
+        // UI object having been destroyed before loading finished; the icon is then destroyed too.
         ResourceManager.instance.LoadGameObject<Transform>("ItemIcon/" + itemData.icon, delegate (Transform icon)
         {
-            if (transform != null)
+            if (this != null)
             {
                 icon.SetParent(transform, false);
                 // First sibling so the loaded graphic renders behind the frame, stars and count.
@@ -61,6 +61,10 @@ public class ItemIconUI : MonoBehaviour
                     // tint graphic.
                     transform.parent.GetComponent<Button>().targetGraphic = imageIcon;
                 }
+            }
+            else if (icon != null)
+            {
+                Destroy(icon.gameObject);
             }
         }, checkGameObject ? gameObject : null);
     }

@@ -64,6 +64,7 @@ public class PartnerItemUI : MonoBehaviour
 		{
 			PartnerData partnerData = partnerTable[data.cardid];
 			SetHighlightFrame(enable: false);
+			imageTip_green.SetActive(false);
 			if (needReloadObj)
 			{
 				Object.Destroy(tmpPartnerIcon);
@@ -82,10 +83,7 @@ public class PartnerItemUI : MonoBehaviour
 			slider.value = (float)itemCount / (float)rankupCardCount;
 			// Red shows at exactly the cost or above. The green tip for unlocked partners needs
 			// strictly more than the cost.
-			if (itemCount >= rankupCardCount)
-			{
-				imageTip_red.SetActive(true);
-			}
+			imageTip_red.SetActive(itemCount >= rankupCardCount);
 		}
 		else
 		{
@@ -98,6 +96,7 @@ public class PartnerItemUI : MonoBehaviour
 		if (data == null)
 		{
 			Debug.Log("current partner is empty");
+			SetHighlightFrame(enable: false);
 			Object.Destroy(tmpPartnerIcon);
 			tmpPartnerIcon = null;
 			slider.value = 0f;
@@ -115,6 +114,7 @@ public class PartnerItemUI : MonoBehaviour
 		int id = tmpZalvanoPartnerData.id;
 		tmpPartnerData = partnerTable[id];
 		SetHighlightFrame(enable: false);
+		imageTip_red.SetActive(false);
 		if (needReloadObj)
 		{
 			Object.Destroy(tmpPartnerIcon);
@@ -134,15 +134,13 @@ public class PartnerItemUI : MonoBehaviour
 		{
 			textCardCount.text = "Max Rank";
 			slider.value = 1f;
+			imageTip_green.SetActive(false);
 			return;
 		}
 		int itemCount = ZalvanoPlayerData.instance.GetItemCount(id);
 		textCardCount.text = $"{itemCount}/{rankupCardCount}";
 		slider.value = (float)itemCount / (float)rankupCardCount;
-		if (itemCount > rankupCardCount)
-		{
-			imageTip_green.SetActive(true);
-		}
+		imageTip_green.SetActive(itemCount > rankupCardCount);
 	}
 
 	public void SetHighlightFrame(bool enable)

@@ -67,6 +67,8 @@ public class SkillInfoItemUI : MonoBehaviour
       this.currentSkillID = skillData1.skillid;
       // slot is used directly as the index of the selected rune button.
       this.currentBtnIndex = skillData1.slot;
+      this.itemDesGroup.SetActive(true);
+      ((Component) this.textLocked).gameObject.SetActive(false);
       for (int index = 0; index < 5; ++index)
       {
         SkillData skillData2 = skillDataList[index];
@@ -86,7 +88,10 @@ public class SkillInfoItemUI : MonoBehaviour
             this.listTextRuneName[index - 1].text = string.Format("{0}級解鎖", (object) skillData2.unlocklv);
           }
           else
+          {
+            listBtnRune.SetLock(false);
             this.listTextRuneName[index - 1].text = skillData2.rune_name;
+          }
         }
       }
       this.textSkillName.text = skillData1.skillname;

@@ -174,7 +174,9 @@ public class SkillUnlockUI : ZalvanoUIBase
             else
             {
                 Debug.LogError("Can't load icon from:" + iconPath + p_iconName);
-                // A missing icon closes the pop-up without taking it out of unlockUiList.
+                // A missing icon closes the pop-up and takes it out of unlockUiList, so the
+                // pop-ups queued after it still show.
+                UIManager.instance.unlockUiList.Remove(this);
                 OnClickCloseBtn();
             }
         });

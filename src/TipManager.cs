@@ -108,6 +108,8 @@ public class TipManager : MonoBehaviour
 
 	IEnumerator<float> StartCheckCharacterTip()
 	{
+		// Read again on every check, so a change of the current character is followed.
+		zalvanoCharacterData = ZalvanoPlayerData.instance.GetCurrentCharacterData();
 		CharacterData currentCharaterData = characterTable.GetCharacterData(ZalvanoPlayerData.instance.CurrentCharacterID, zalvanoCharacterData.Level);
 		// A lvupsp of 0 is taken as no further level, so no event is sent and the badge keeps its
 		// last state.
@@ -285,6 +287,7 @@ public class TipManager : MonoBehaviour
 	public void CheckWeaponTipState()
 	{
 		TipType finalTipType = TipType.none;
+		zalvanoCharacterData = ZalvanoPlayerData.instance.GetCurrentCharacterData();
 		List<ZalvanoEquipData> slotDataList = zalvanoCharacterData.GetEquipDataList();
 		bool hasBlankSlot = false;
 		int equipedCount = 0;

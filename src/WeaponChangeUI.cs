@@ -44,6 +44,7 @@ public class WeaponChangeUI : ZalvanoInfiniteScroll
     {
         weaponTable = TableManager.instance.GetLoadedTable<WeaponTable>("weapon").dicTableData;
         weaponStatTable = TableManager.instance.GetLoadedTable<WeaponStatTable>("weapon_stat").dicTableData;
+        WeaponChangeUnitDataList.Clear();
 
         // 정렬된 상태로 사용하기 위해서 복사해와서 정렬해서 사용
         List<ZalvanoEquipData> listEquipData = new List<ZalvanoEquipData>(ZalvanoPlayerData.instance.ListEquipData);
@@ -68,8 +69,6 @@ public class WeaponChangeUI : ZalvanoInfiniteScroll
 
             // 첫번째 아이템으로 생성한다. 현재 무기는 자기자신만 현재 무기로 지정한다.
             SetItemObj(currentEquipData, currentSlotIndex, currentWeaponAtk, 0);
-            // WeaponChangeUnitDataList is never cleared, so a second Setup on the same object
-            // appends to the earlier rows.
             listEquipData.Remove(currentEquipData);
         }
 

@@ -221,16 +221,18 @@ public class WeaponUI : ZalvanoUIBase
             currentEquipData = ZalvanoPlayerData.instance.GetCurrentCharacterData().GetEquipData(currentSlotIndex);
         }
         
-        // A uid of 0 means the slot is empty, so the slot is cleared and the screen closes.
-        if(currentEquipData.uid == 0)
+        // A uid of 0 means the slot is empty, so the slot is cleared and the screen closes. A uid
+        // no longer in the player's list (Find gives null) closes the screen too.
+        if(currentEquipData == null || currentEquipData.uid == 0)
         {
             Debug.LogWarning("No ZalvanoEquipData, currentSlotIndex=" + currentSlotIndex);
-            // With currentSlotIndex -1 this indexes CurrentEquipList at -1. Find also returns null
-            // on no match, and .uid above would then throw.
-            ZalvanoPlayerData.instance.GetCurrentCharacterData().CurrentEquipList[currentSlotIndex] = 0;
+            if(currentSlotIndex != -1)
+                ZalvanoPlayerData.instance.GetCurrentCharacterData().CurrentEquipList[currentSlotIndex] = 0;
             UIManager.instance.CloseUI(gameObject, null, UIManager.TransferEffect.FADE);
             yield break;
         }
+        // The weapon may have changed, so the evolve layout is built again on its next visit.
+        isLayoutSetup_0 = false;
         goBgLayout_0.SetActive(false);
         goBgLayout_2.SetActive(true);
         UpdateWeaponInfoLayout();
@@ -240,8 +242,8 @@ public class WeaponUI : ZalvanoUIBase
 
     private void UpdateWeaponEvoLayout()
     {
-        // The evolve layout is built once per weapon. Evolving clears isLayoutSetup_0 so the next
-        // visit rebuilds it for the new id.
+        // The evolve layout is built once per weapon. Evolving or a new Setup clears isLayoutSetup_0
+        // so the next visit rebuilds it for the new id.
         if(isLayoutSetup_0)
         {
             return;

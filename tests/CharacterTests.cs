@@ -259,9 +259,11 @@ public class CharacterTests : GameTest
         GearKit.Run(() => Chara.Level == 12);
         Engine.Run(() => false, 120);   // still held at the top level
         ui.OnPressUpBtnAddExp();
+        Engine.Run(() => false, 30);
 
         Assert.Equal(600, ZalvanoPlayerData.instance.SP + Chara.Exp);
         Assert.Equal(0, Chara.Exp);
+        Assert.Equal(0f, ui.btnAddExpPress.GetComponent<Image>().color.a);   // the release fades the held button
         ui.OnPressDownBtnAddExp();
         Engine.Run(() => false, 30);
         Assert.Equal(600, ZalvanoPlayerData.instance.SP);
@@ -284,6 +286,25 @@ public class CharacterTests : GameTest
         Assert.Equal(new[] { 1, 6, 11, 0 }, Chara.CurrentSkillRuneList);
         Assert.Equal(new[] { 3, 3, 0, 0 }, Chara.CurrentSkillRuneUnlockList);
         Assert.Equal(5, UIManager.instance.unlockUiList.Count);
+    }
+
+    [Fact]
+    public void UnlockPopUpWhoseIconFailsToLoadLetsTheLaterOnesShow()
+    {
+        GearKit.Menu();
+        GearKit.SkillUnlockPrefab();
+        Engine.RegisterResource("AssetBundles/SkillUnlockIcon/skill_icon_1", null);   // skill 6's icon is missing
+        Chara.Level = 3;
+
+        TableManager.instance.GetLoadedTable<SkillTable>("skill").UpdateSkillUnlock();
+        for (int shown = 0; shown < 4; shown++)   // skill 1, rune 2, rune 7, skill 11
+        {
+            GearKit.Run(() => UIManager.instance.unlockUiList.Count > 0 && UIManager.instance.unlockUiList[0] != null
+                && UIManager.instance.unlockUiList[0].gameObject.activeSelf);
+            UIManager.instance.unlockUiList[0].OnClickConfirmBtn();
+        }
+
+        Assert.Empty(UIManager.instance.unlockUiList);
     }
 
     SkillInfoUIv2 OpenSkillScreen(int level)
@@ -344,5 +365,23 @@ public class CharacterTests : GameTest
         SkillInfoItemUI last = screen.listSkillInfoItemUI[3];       // skill 16 unlocks at 5
         Assert.False(last.itemDesGroup.activeSelf);
         Assert.Equal("5級解鎖", last.textLocked.text);
+    }
+
+    [Fact]
+    public void SkillScreenSetUpAgainAfterALevelUpUnlocksItsRunesAndSkill()
+    {
+        SkillInfoUIv2 screen = OpenSkillScreen(4);
+        Chara.Level = 6;
+        TableManager.instance.GetLoadedTable<SkillTable>("skill").UpdateSkillUnlock();
+
+        screen.Setup();
+
+        SkillInfoUIRuneButton iron = screen.listSkillInfoItemUI[2].listBtnRune[1];   // 13 at level 6
+        Assert.True(iron.button.interactable);
+        Assert.False(iron.imageLock.activeSelf);
+        SkillInfoItemUI last = screen.listSkillInfoItemUI[3];                        // skill 16 at 5
+        Assert.True(last.itemDesGroup.activeSelf);
+        Assert.False(last.textLocked.gameObject.activeSelf);
+        Assert.True(last.listBtnRune[0].button.interactable);
     }
 }

@@ -28,6 +28,8 @@ public class PartnerTests : GameTest
         PartnerUI ui = GearKit.Screen<PartnerUI>();
         ui.partnerItemUI = GearKit.Fill(GearKit.Child<PartnerItemUI>(ui.gameObject, "partnerItemUI"));
         ui.partnerItemUI.gameObject.SetActive(false);
+        ui.partnerItemUI.imageTip_red.SetActive(false);
+        ui.partnerItemUI.imageTip_green.SetActive(false);
         ui.violetObj = new GameObject[3];
         for (int i = 0; i < ui.violetObj.Length; i++)
         {
@@ -111,6 +113,41 @@ public class PartnerTests : GameTest
         moon.OnClickRankupBtn();
         Assert.Equal(5, Player.GetUnlockPartnerData(702).rank);
         Assert.Equal(30, Player.GetItemCount(702));
+    }
+
+    [Fact]
+    public void ReopenedListMovesEachTipWithItsPartner()
+    {
+        Player.ListPartnerData.Add(new ZalvanoPartnerData(702, 1));
+        Player.AddItemCount(702, 4);   // rank 1 costs 3: green
+        Player.AddItemCount(713, 5);   // summon costs 5: red
+        PartnerUI ui = OpenPartners();
+        Assert.Equal(new[] { 702, 713, 701 }, Items(ui).Select(CardId));
+        ui.Close();
+        ui.OnAnimClose();
+
+        Player.UnlockPartner(701);     // gained outside the list, e.g. in battle
+        ui.Open();
+        GearKit.Run(() => Items(ui).Select(CardId).SequenceEqual(new[] { 701, 702, 713 }));
+        Engine.Run(() => false, 3);
+
+        Assert.Equal(new[] { false, true, false }, Items(ui).Select(i => i.imageTip_green.activeSelf));
+        Assert.Equal(new[] { false, false, true }, Items(ui).Select(i => i.imageTip_red.activeSelf));
+    }
+
+    [Fact]
+    public void EmptiedCellKeepsTheSharedHighlight()
+    {
+        Player.UnlockPartner(701);
+        PartnerUI ui = OpenPartners();
+        PartnerItemUI aria = Items(ui)[0];
+        OpenInfo(aria);   // the highlight moves under the cell's icon
+
+        aria.Setup((ZalvanoPartnerData)null, false);
+        Engine.Step();
+
+        Assert.NotNull(ui.imageHighlight);
+        Assert.Same(ui.transform, ui.imageHighlight.transform.parent);
     }
 
     [Fact]

@@ -130,6 +130,37 @@ public class WeaponTests : GameTest
     }
 
     [Fact]
+    public void SwapListSetUpAgainListsEachWeaponOnce()
+    {
+        Weapon(1001, 1, 0);
+        Weapon(2001, 1);
+        Weapon(2002, 1);
+        EquipUI equip = OpenEquip();
+        WeaponChangePrefab();
+        equip.OnClickEquipSlotBtn(1);
+        GearKit.Run(() => GearKit.Top<WeaponChangeUI>() != null && Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
+
+        GearKit.Top<WeaponChangeUI>().Setup(1);
+        Engine.Run(() => false, 3);
+
+        Assert.Equal(3, Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Count(r => r.gameObject.activeInHierarchy));
+    }
+
+    [Fact]
+    public void WeaponOpenedByAUidNoLongerOwnedClosesItsScreen()
+    {
+        ZalvanoEquipData bronze = Weapon(1001, 1, 0);
+        GearKit.Menu();
+        WeaponPrefab();
+
+        UIManager.instance.OpenUI<WeaponUI>("UI/ui_weapon", ui => ui.Setup(bronze.uid + 1));   // as a bag cell opens it
+        Engine.Run(() => false, 5);
+
+        Assert.Null(GearKit.Top<WeaponUI>());
+        Assert.Equal(bronze.uid, Chara.CurrentEquipList[0]);
+    }
+
+    [Fact]
     public void ArrowsMoveAmongTheFiveSetsAndWrapAround()
     {
         Weapon(1001, 1, 0);
@@ -243,6 +274,22 @@ public class WeaponTests : GameTest
         Assert.Equal(ZalvanoDefineScriptableObject.instance.bagSpaceMAX, bag.listBagUIItem.Count);
         Assert.Equal("LV 3", bag.listBagUIItem[0].textWeaponInfo.text);
         Assert.False(bag.listBagUIItem[1].weaponInfo.activeSelf);
+    }
+
+    [Fact]
+    public void BagUpdateOnTheItemTabKeepsItsItemCells()
+    {
+        Player.AddItemCount(1, 4);
+        BagUI bag = OpenBag();
+        DismantlingPrefab();
+        WeaponData silver = TableManager.instance.GetLoadedTable<WeaponTable>("weapon").dicTableData[1002];
+
+        UIManager.instance.OpenUI<DismantlingUI>("UI/ui_dismantling", ui => ui.Setup(silver, new ZalvanoEquipData(1002, 2)));
+        GearKit.Run(() => Object.FindObjectOfType<DismantlingUI>() != null && Object.FindObjectOfType<DismantlingUI>().btnConfirm.interactable);
+        GearKit.Run(() => Ready(bag));
+
+        Assert.Equal(6, bag.listBagUIItem.Count);   // one cell per item row, not the weapon cells
+        Assert.Equal(new Vector2(110, 110), bag.gridLayoutGroup.cellSize);
     }
 
     [Fact]
