@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Holds every row of the "character" table, one per character and level, keyed by row id and kept
@@ -32,7 +33,7 @@ public class CharacterTable : TableBase
 
     /// <summary>
     /// Any missing column or unparsable value throws and aborts the whole load; nothing is skipped.
-    /// Parsing uses the current culture, so a float such as "1.5" depends on the device locale.
+    /// Decimals such as "1.5" are read with the invariant culture, whatever the device locale.
     /// </summary>
     public override void Setup(Dictionary<string, Dictionary<string, string>> dicTableObj)
     {
@@ -50,7 +51,7 @@ public class CharacterTable : TableBase
             tempData.matk = int.Parse(dicRow[FIELD_MATK]);
             tempData.cri = int.Parse(dicRow[FIELD_CRI]);
             tempData.crid = int.Parse(dicRow[FIELD_CRID]);
-            tempData.aspd = float.Parse(dicRow[FIELD_ASPD]);
+            tempData.aspd = float.Parse(dicRow[FIELD_ASPD], CultureInfo.InvariantCulture);
             tempData.CastSpd = int.Parse(dicRow[FIELD_CASTSPD]);
             tempData.mpreg = int.Parse(dicRow[FIELD_MPREG]);
             tempData.mp = int.Parse(dicRow[FIELD_MP]);

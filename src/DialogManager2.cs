@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using MovementEffects;
+using System.Globalization;
 
 public class DialogManager2 : MonoBehaviour {
 
@@ -334,7 +335,7 @@ public class DialogManager2 : MonoBehaviour {
             case FIELD_MOVE_POS: { // 移動圖片至座標
                     // The same seconds drive both the tween and the wait, so the next step starts
                     // when the move ends.
-                    float moveTime = float.Parse(currentDialogData.value2);
+                    float moveTime = float.Parse(currentDialogData.value2, CultureInfo.InvariantCulture);
                     MoveSpritePos(currentDialogData.value0, currentDialogData.value1, moveTime);
 
                     Timing.RunCoroutine(WaitSecAndGotoNextState(moveTime));
@@ -431,7 +432,7 @@ public class DialogManager2 : MonoBehaviour {
                         dynamicBg.transform.SetAsLastSibling();
 
                         // Zero or a negative value gives no fade and moves on at once.
-                        fadeTime = float.Parse(currentDialogData.value1);
+                        fadeTime = float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture);
                         if (fadeTime > 0) { // 底圖淡入
                             RectTransform[] rects = dynamicBg.GetComponentsInChildren<RectTransform>();
                             for (int i = 0; i < rects.Length; i++) {
@@ -455,7 +456,7 @@ public class DialogManager2 : MonoBehaviour {
                             // SetBackgroundZAxis is run after every new background is added, so
                             // the z order covers all images under sprite_bg.
                             SetBackgroundZAxis(sprite_bg);
-                            fadeTime = float.Parse(currentDialogData.value1);
+                            fadeTime = float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture);
                             if (fadeTime > 0) { // 底圖淡入
                                 RectTransform[] rects = comp.GetComponentsInChildren<RectTransform>();
                                 for (int i = 0; i < rects.Length; i++) {
@@ -474,7 +475,7 @@ public class DialogManager2 : MonoBehaviour {
                     break;
                 }
             case FIELD_FADEOUT_BG: { // 底圖淡出(秒數)
-                    fadeTime = float.Parse(currentDialogData.value0);
+                    fadeTime = float.Parse(currentDialogData.value0, CultureInfo.InvariantCulture);
 
                     if (fadeTime > 0) { // 底圖淡出
                         Image[] images = sprite_bg.GetComponentsInChildren<Image>();
@@ -494,7 +495,7 @@ public class DialogManager2 : MonoBehaviour {
                     break;
                 }
             case FIELD_MOVE_DIALOG_UI: { // 對話框淡出/浮現
-                    float moveTime = float.Parse(currentDialogData.value1);
+                    float moveTime = float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture);
 
                     MovePos(currentDialogData.value0, moveTime, image_messagebox.gameObject);
 
@@ -523,7 +524,7 @@ public class DialogManager2 : MonoBehaviour {
                     break;
                 }
             case FIELD_WAIT_SECOND: { // 停頓
-                    Timing.RunCoroutine(WaitSecAndGotoNextState(float.Parse(currentDialogData.value0)));
+                    Timing.RunCoroutine(WaitSecAndGotoNextState(float.Parse(currentDialogData.value0, CultureInfo.InvariantCulture)));
                     break;
                 }
             case FIELD_SET_GREY: { // 設定淡化色彩
@@ -541,23 +542,23 @@ public class DialogManager2 : MonoBehaviour {
                     if (tmpBgmName == null) {
                         tmpBgmName = SoundManager.instance.CurrentPlayingBGM;
                     }
-                    SoundManager.instance.PlayBgm(currentDialogData.value0, float.Parse(currentDialogData.value1), true);
+                    SoundManager.instance.PlayBgm(currentDialogData.value0, float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture), true);
                     State_Next();
                     break;
                 }
             case FIELD_REVERT_BGM: { // 回復為原本對話BGM
                     // After the revert the saved name is cleared, so a later SET_BGM saves the
                     // music playing at that time.
-                    SoundManager.instance.PlayBgm(tmpBgmName, float.Parse(currentDialogData.value0), true);
+                    SoundManager.instance.PlayBgm(tmpBgmName, float.Parse(currentDialogData.value0, CultureInfo.InvariantCulture), true);
                     tmpBgmName = null;
                     State_Next();
                     break;
                 }
             case FIELD_SHAKE_CAMERA: { // 鏡頭震動
-                    Timing.RunCoroutine(StartShakeCamera(float.Parse(currentDialogData.value0), float.Parse(currentDialogData.value1)));
+                    Timing.RunCoroutine(StartShakeCamera(float.Parse(currentDialogData.value0, CultureInfo.InvariantCulture), float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture)));
                     // The wait time is value1, the same as the shake time, so the next step starts
                     // when the shake ends.
-                    Timing.RunCoroutine(WaitSecAndGotoNextState(float.Parse(currentDialogData.value1)));
+                    Timing.RunCoroutine(WaitSecAndGotoNextState(float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture)));
                     break;
                 }
 
@@ -575,7 +576,7 @@ public class DialogManager2 : MonoBehaviour {
                         trans.SetParent(cameraTachieEffect, false);
                         // value1 must have three comma-separated numbers, x, y and z.
                         string[] splitPos = currentDialogData.value1.Split(',');
-                        trans.localPosition = new Vector3(float.Parse(splitPos[0]), float.Parse(splitPos[1]), float.Parse(splitPos[2]));
+                        trans.localPosition = new Vector3(float.Parse(splitPos[0], CultureInfo.InvariantCulture), float.Parse(splitPos[1], CultureInfo.InvariantCulture), float.Parse(splitPos[2], CultureInfo.InvariantCulture));
 
                         State_Next();
                     });
@@ -658,10 +659,10 @@ public class DialogManager2 : MonoBehaviour {
                     // "False" fades it out and then hides it in OnCompleteAlpha_1.
                     if (bool.Parse(currentDialogData.value0)) { // 淡入
                         blockerCenter.color = new Color(0, 0, 0, 0);
-                        LeanTween.alpha(blockerCenter.rectTransform, 1f, float.Parse(currentDialogData.value1)).setOnComplete(OnCompleteAlpha_0);
+                        LeanTween.alpha(blockerCenter.rectTransform, 1f, float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture)).setOnComplete(OnCompleteAlpha_0);
                     } else {
                         blockerCenter.color = new Color(0, 0, 0, 1);
-                        LeanTween.alpha(blockerCenter.rectTransform, 0f, float.Parse(currentDialogData.value1)).setOnComplete(OnCompleteAlpha_1);
+                        LeanTween.alpha(blockerCenter.rectTransform, 0f, float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture)).setOnComplete(OnCompleteAlpha_1);
                     }
                     break;
                 }
@@ -670,10 +671,10 @@ public class DialogManager2 : MonoBehaviour {
                     blockerCenter.gameObject.SetActive(true);
                     if (bool.Parse(currentDialogData.value0)) { // 淡入
                         blockerCenter.color = new Color(1, 1, 1, 0);
-                        LeanTween.alpha(blockerCenter.rectTransform, 1f, float.Parse(currentDialogData.value1)).setOnComplete(OnCompleteAlpha_0);
+                        LeanTween.alpha(blockerCenter.rectTransform, 1f, float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture)).setOnComplete(OnCompleteAlpha_0);
                     } else {
                         blockerCenter.color = new Color(1, 1, 1, 1);
-                        LeanTween.alpha(blockerCenter.rectTransform, 0f, float.Parse(currentDialogData.value1)).setOnComplete(OnCompleteAlpha_1);
+                        LeanTween.alpha(blockerCenter.rectTransform, 0f, float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture)).setOnComplete(OnCompleteAlpha_1);
                     }
                     break;
                 }
@@ -685,7 +686,7 @@ public class DialogManager2 : MonoBehaviour {
                     for (int i = 0; i < images.Length; i++) {
                         Destroy(images[i].gameObject);
                     }
-                    LeanTween.alphaCanvas(GetComponent<CanvasGroup>(), 0f, float.Parse(currentDialogData.value0)).setOnComplete(OnCompleteFadeoutDialog);
+                    LeanTween.alphaCanvas(GetComponent<CanvasGroup>(), 0f, float.Parse(currentDialogData.value0, CultureInfo.InvariantCulture)).setOnComplete(OnCompleteFadeoutDialog);
                     break;
                 }
 
@@ -876,10 +877,10 @@ public class DialogManager2 : MonoBehaviour {
     private void SetColor(string colorValue, GameObject pos) {
         if (colorValue != FIELD_NONE) {
             string[] splitColor = colorValue.Split(',');
-            float r = float.Parse(splitColor[0]);
-            float g = float.Parse(splitColor[1]);
-            float b = float.Parse(splitColor[2]);
-            float a = float.Parse(splitColor[3]);
+            float r = float.Parse(splitColor[0], CultureInfo.InvariantCulture);
+            float g = float.Parse(splitColor[1], CultureInfo.InvariantCulture);
+            float b = float.Parse(splitColor[2], CultureInfo.InvariantCulture);
+            float a = float.Parse(splitColor[3], CultureInfo.InvariantCulture);
             Color imageColor = new Color(r, g, b, a);
             SpriteRenderer[] images = pos.GetComponentsInChildren<SpriteRenderer>();
             for (int i = 0; i < images.Length; i++) {
@@ -907,8 +908,8 @@ public class DialogManager2 : MonoBehaviour {
     private void SetPos(string posValue, GameObject pos) {
         if (posValue != FIELD_NONE) {
             string[] splitPos = posValue.Split(',');
-            float x = float.Parse(splitPos[0]);
-            float y = float.Parse(splitPos[1]);
+            float x = float.Parse(splitPos[0], CultureInfo.InvariantCulture);
+            float y = float.Parse(splitPos[1], CultureInfo.InvariantCulture);
             pos.transform.localPosition = new Vector3(x, y, 0);
         }
     }
@@ -949,15 +950,15 @@ public class DialogManager2 : MonoBehaviour {
     private void MovePos(string posValue, float timeValue, GameObject pos) {
         if (posValue != FIELD_NONE) {
             string[] splitPos = posValue.Split(',');
-            float x = float.Parse(splitPos[0]);
-            float y = float.Parse(splitPos[1]);
+            float x = float.Parse(splitPos[0], CultureInfo.InvariantCulture);
+            float y = float.Parse(splitPos[1], CultureInfo.InvariantCulture);
             LeanTween.moveLocal(pos, new Vector3(x, y, 0), timeValue);
         }
     }
 
     private float FadeOut(string posValue, GameObject pos, bool fadeChildAlpha = true) {
         if (posValue != FIELD_NONE) {
-            float fadeTime = float.Parse(posValue);
+            float fadeTime = float.Parse(posValue, CultureInfo.InvariantCulture);
             if (fadeChildAlpha) {
                 Animator[] characters = pos.GetComponentsInChildren<Animator>();
                 for (int i = 0; i < characters.Length; i++) {
@@ -979,7 +980,7 @@ public class DialogManager2 : MonoBehaviour {
 
     private float FadeOutImage(string posValue, GameObject pos) {
         if (posValue != FIELD_NONE) {
-            float fadeTime = float.Parse(posValue);
+            float fadeTime = float.Parse(posValue, CultureInfo.InvariantCulture);
             RectTransform rect = pos.GetComponent<RectTransform>();
             // 先按流程關閉動畫
             LeanTween.cancel(pos, true);
@@ -998,7 +999,7 @@ public class DialogManager2 : MonoBehaviour {
             if (splitPos.Length == 3) {
                 SetAnim(splitPos[1], splitPos[2], pos);
             }
-            float fadeTime = float.Parse(splitPos[0]);
+            float fadeTime = float.Parse(splitPos[0], CultureInfo.InvariantCulture);
             if (fadeChildAlpha) {
                 Animator[] characters = pos.GetComponentsInChildren<Animator>();
                 for (int i = 0; i < characters.Length; i++) {
@@ -1020,7 +1021,7 @@ public class DialogManager2 : MonoBehaviour {
 
     private float FadeInImage(string posValue, GameObject pos) {
         if (posValue != FIELD_NONE) {
-            float fadeTime = float.Parse(posValue);
+            float fadeTime = float.Parse(posValue, CultureInfo.InvariantCulture);
             RectTransform rect = pos.GetComponent<RectTransform>();
             // 先按流程關閉動畫
             LeanTween.cancel(pos, true);
@@ -1035,7 +1036,7 @@ public class DialogManager2 : MonoBehaviour {
         if (posValue != FIELD_NONE) {
             CharacterTachieController tachie = pos.GetComponentInChildren<CharacterTachieController>();
             if (tachie != null) {
-                tachie.SetGrey(float.Parse(posValue), tweenColor);
+                tachie.SetGrey(float.Parse(posValue, CultureInfo.InvariantCulture), tweenColor);
             }
         }
     }

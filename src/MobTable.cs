@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Holds mob definitions keyed by mobid; there is no list, so lookups go by id only.
@@ -59,15 +60,14 @@ public class MobTable : TableBase
 			{
 				item.dropGroupIdFirst[i] = int.Parse(arrayDropGroupId[i]);
 			}
-			// float.Parse follows the current culture, so a locale using a comma decimal separator
-			// would misread values like "1.5".
-			item.hpMod = float.Parse(data[FIELD_HP_MOD]);
-			item.atkMod = float.Parse(data[FIELD_ATK_MOD]);
-			item.defMod = float.Parse(data[FIELD_DEF_MOD]);
-			item.sdefMod = float.Parse(data[FIELD_SDEF_MOD]);
-			item.spMod = float.Parse(data[FIELD_SP_MOD]);
+			// The table writes decimals with a point ("1.5"), read the same whatever the device locale.
+			item.hpMod = float.Parse(data[FIELD_HP_MOD], CultureInfo.InvariantCulture);
+			item.atkMod = float.Parse(data[FIELD_ATK_MOD], CultureInfo.InvariantCulture);
+			item.defMod = float.Parse(data[FIELD_DEF_MOD], CultureInfo.InvariantCulture);
+			item.sdefMod = float.Parse(data[FIELD_SDEF_MOD], CultureInfo.InvariantCulture);
+			item.spMod = float.Parse(data[FIELD_SP_MOD], CultureInfo.InvariantCulture);
 			item.spNumMod = int.Parse(data[FIELD_SPNUM_MOD]);
-			item.aspd = float.Parse(data[FIELD_ASPD]);
+			item.aspd = float.Parse(data[FIELD_ASPD], CultureInfo.InvariantCulture);
 			item.element = (ZalvanoElement)System.Enum.Parse(typeof(ZalvanoElement), data[FIELD_ELEMENT]);
 			item.hpbar = (MobHpBarType)System.Enum.Parse(typeof(MobHpBarType), data[FIELD_HPBAR]);
 			item.hpbarNum = int.Parse(data[FIELD_HPBARNUM]);

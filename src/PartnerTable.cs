@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 /// <summary>
 /// Companion cards keyed by cardid. Both skill columns are required in every row even if unused.
@@ -50,19 +51,19 @@ public class PartnerTable : TableBase
             tempData.icon = dicRow[FIELD_ICON];
             tempData.star = int.Parse(dicRow[FIELD_STAR]);
             tempData.element = (ZalvanoElement)Enum.Parse(typeof(ZalvanoElement), dicRow[FIELD_ELEMENT]);
-            tempData.atkmod = float.Parse(dicRow[FIELD_ATKMOD]);
-            tempData.atkpen = float.Parse(dicRow[FIELD_ATKPEN]);
+            tempData.atkmod = float.Parse(dicRow[FIELD_ATKMOD], CultureInfo.InvariantCulture);
+            tempData.atkpen = float.Parse(dicRow[FIELD_ATKPEN], CultureInfo.InvariantCulture);
             tempData.skill1name = dicRow[FIELD_SKILLNAME_1];
             tempData.skill1des = dicRow[FIELD_SKILLDES_1];
             tempData.skill1icon = dicRow[FIELD_SKILLICON_1];
             tempData.skill1type = (PartnerSkillType)Enum.Parse(typeof(PartnerSkillType), dicRow[FIELD_SKILLTYPE_1]);
-            tempData.skill1value = float.Parse(dicRow[FIELD_SKILLVALUE_1]);
+            tempData.skill1value = float.Parse(dicRow[FIELD_SKILLVALUE_1], CultureInfo.InvariantCulture);
             tempData.skill1getrank = int.Parse(dicRow[FIELD_SKILLGETRANK_1]);
             tempData.skill2name = dicRow[FIELD_SKILLNAME_2];
             tempData.skill2des = dicRow[FIELD_SKILLDES_2];
             tempData.skill2icon = dicRow[FIELD_SKILLICON_2];
             tempData.skill2type = (PartnerSkillType)Enum.Parse(typeof(PartnerSkillType), dicRow[FIELD_SKILLTYPE_2]);
-            tempData.skill2value = float.Parse(dicRow[FIELD_SKILLVALUE_2]);
+            tempData.skill2value = float.Parse(dicRow[FIELD_SKILLVALUE_2], CultureInfo.InvariantCulture);
             tempData.skill2getrank = int.Parse(dicRow[FIELD_SKILLGETRANK_2]);
             tempData.visible = int.Parse(dicRow[FIELD_VISABLE]);
             tempData.order = int.Parse(dicRow[FIELD_ORDER]);

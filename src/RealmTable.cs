@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 //處理領域(魔王討伐) Table: realm.tsv
 
@@ -55,8 +56,8 @@ public class RealmTable : TableBase
             item.star = int.Parse(data[FIELD_STAR]);
             item.starWeight = int.Parse(data[FIELD_STAR_WEIGHT]);
             item.level = int.Parse(data[FIELD_LEVEL]);
-            // The time column is parsed as a double using the current culture.
-            item.time = double.Parse(data[FIELD_TIME]);
+            // The time column is parsed as a double with the invariant culture (point decimals).
+            item.time = double.Parse(data[FIELD_TIME], CultureInfo.InvariantCulture);
             item.areaId = int.Parse(data[FIELD_AREA_ID]);
             item.sp = int.Parse(data[FIELD_SP]);
             item.types[0] = (DropgroupType)System.Enum.Parse(typeof(DropgroupType), data[FIELD_TYPE_1]);

@@ -54,8 +54,8 @@ public class ResourceManager : MonoBehaviour {
             Debug.Log("AssetBundleManager.BaseDownloadingURL=" + AssetBundleManager.BaseDownloadingURL);
             var request = AssetBundleManager.Initialize();
             if (request != null) yield return StartCoroutine(request);
-            // If Initialize returned null, this line throws before the flag can be set.
-            if (request.m_DownloadingError == null)
+            // Initialize returns no request when there is nothing to download (simulation mode).
+            if (request == null || request.m_DownloadingError == null)
                 IsAssetBundleManagerInitialized = true;
         } else {
             IsAssetBundleManagerInitialized = true;

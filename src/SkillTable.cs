@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 /// <summary>
 /// Holds every skill and rune row; each skill slot of a character has several rows, and the one
@@ -57,12 +58,12 @@ public class SkillTable : TableBase
 			tempData.skill_des = dicRow[FIELD_SKILL_DES];
 			tempData.skill_icon = dicRow[FIELD_SKILL_ICON];
             tempData.anim = dicRow[FIELD_ANIM];
-            tempData.power = float.Parse(dicRow[FIELD_POWER]);
+            tempData.power = float.Parse(dicRow[FIELD_POWER], CultureInfo.InvariantCulture);
             tempData.cost = int.Parse(dicRow[FIELD_COST]);
-            tempData.cd = float.Parse(dicRow[FIELD_CD]);
-            tempData.gcd = float.Parse(dicRow[FIELD_GCD]);
+            tempData.cd = float.Parse(dicRow[FIELD_CD], CultureInfo.InvariantCulture);
+            tempData.gcd = float.Parse(dicRow[FIELD_GCD], CultureInfo.InvariantCulture);
             tempData.rune_type = (RuneType)Enum.Parse(typeof(RuneType), dicRow[FIELD_RUNE_TYPE]);
-            tempData.rune_value = float.Parse(dicRow[FIELD_RUNE_VALUE]);
+            tempData.rune_value = float.Parse(dicRow[FIELD_RUNE_VALUE], CultureInfo.InvariantCulture);
             tempData.rune_name = dicRow[FIELD_RUNE_NAME];
             tempData.rune_effect_type = (RuneEffectType)Enum.Parse(typeof(RuneEffectType), dicRow[FIELD_RUNE_EFFECT_TYPE]);
             tempData.rune_des = dicRow[FIELD_RUNE_DES];

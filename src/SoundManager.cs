@@ -116,7 +116,7 @@ public class SoundManager : MonoBehaviour
 					soundAudioSourceLoop.loop = true;
 					// Only one loop source exists, so a new loop replaces the audio of the one
 					// playing, while the dictionary still holds both names.
-					loopSoundDict.Add(audioClipName, clip);
+					loopSoundDict[audioClipName] = clip;
 					soundAudioSourceLoop.clip = clip;
 					soundAudioSourceLoop.Play();
 				}
@@ -127,11 +127,15 @@ public class SoundManager : MonoBehaviour
 	{
 		if (loopSoundDict.ContainsKey(audioClipName))
 		{
-			soundAudioSourceLoop.Stop();
-			// This clears the one-shot source's clip, not the loop source's. The loop source keeps
-			// its last clip but is stopped.
-			soundAudioSource.clip = null;
-			soundAudioSourceLoop.loop = false;
+			// The loop source is stopped only while it plays this loop, not one started after it.
+			if (soundAudioSourceLoop.clip == loopSoundDict[audioClipName])
+			{
+				soundAudioSourceLoop.Stop();
+				// This clears the one-shot source's clip, not the loop source's. The loop source keeps
+				// its last clip but is stopped.
+				soundAudioSource.clip = null;
+				soundAudioSourceLoop.loop = false;
+			}
 			loopSoundDict.Remove(audioClipName);
 		}
 	}
@@ -149,8 +153,9 @@ public class SoundManager : MonoBehaviour
 			return;
 		}
 
-		// Asking for the clip that is already playing leaves playback and volume unchanged.
-		if (audioClipName == CurrentPlayingBGM)
+		// Asking for the clip that is already playing leaves playback and volume unchanged, unless
+		// it is fading out (a stop or a switch); then it is played again.
+		if (audioClipName == CurrentPlayingBGM && !isChangingVolume)
 		{
 			return;
 		}
@@ -194,10 +199,14 @@ public class SoundManager : MonoBehaviour
 	{
 		SetBgmVolume(0, fadeVolume);
 
-		// The next clip waits until the fade-out reaches 0. If a fade-in cancels the fade-out
-		// first, this keeps waiting.
+		// The next clip waits until the fade-out reaches 0. If a fade-in (another PlayBgm) cancels
+		// the fade-out first, this switch is dropped.
 		while (bgmVolumeFactor > 0)
 		{
+			if (!isChangingVolume)
+			{
+				yield break;
+			}
 			yield return Timing.WaitForOneFrame;
 		}
 		//如果傳入的bgm名稱是空的，停掉bgm

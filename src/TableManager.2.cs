@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using MovementEffects;
+using System.Globalization;
 
 // 數值表 數據
 public class WeaponTable : TableBase
@@ -70,20 +71,20 @@ public class WeaponTable : TableBase
             // skill type cells must match a member name exactly or be a valid number.
             tableData.category = (WeaponCategory)Enum.Parse(typeof(WeaponCategory), tableObj[FIELD_CATEGORY]);
             tableData.element = (ZalvanoElement)Enum.Parse(typeof(ZalvanoElement), tableObj[FIELD_ELEMENT]);
-            // float.Parse uses the current culture, so the decimal separator in the sheet must
-            // match the device culture.
-            tableData.atkMod = float.Parse(tableObj[FIELD_ATKMOD]);
-            tableData.spMod = float.Parse(tableObj[FIELD_SPMOD]);
+            // The sheet writes decimals with a point, read with the invariant culture whatever the
+            // device culture.
+            tableData.atkMod = float.Parse(tableObj[FIELD_ATKMOD], CultureInfo.InvariantCulture);
+            tableData.spMod = float.Parse(tableObj[FIELD_SPMOD], CultureInfo.InvariantCulture);
             tableData.skill1name = tableObj[FIELD_SKILL1NAME];
             tableData.skill1des = tableObj[FIELD_SKILL1DES];
             tableData.skill1icon = tableObj[FIELD_SKILL1ICON];
             tableData.skill1type = (WeaponSkillType)Enum.Parse(typeof(WeaponSkillType), tableObj[FIELD_SKILL1TYPE]);
-			tableData.skill1value = float.Parse(tableObj[FIELD_SKILL1VALUE]);
+			tableData.skill1value = float.Parse(tableObj[FIELD_SKILL1VALUE], CultureInfo.InvariantCulture);
             tableData.skill2name = tableObj[FIELD_SKILL2NAME];
             tableData.skill2des = tableObj[FIELD_SKILL2DES];
             tableData.skill2icon = tableObj[FIELD_SKILL2ICON];
             tableData.skill2type = (WeaponSkillType)Enum.Parse(typeof(WeaponSkillType), tableObj[FIELD_SKILL2TYPE]);
-            tableData.skill2value = float.Parse(tableObj[FIELD_SKILL2VALUE]);
+            tableData.skill2value = float.Parse(tableObj[FIELD_SKILL2VALUE], CultureInfo.InvariantCulture);
             tableData.icon = tableObj[FIELD_ICON];
             tableData.limitWeaponId = int.Parse(tableObj[FIELD_LIMITWEAPONID]);
             tableData.limitItemId1 = int.Parse(tableObj[FIELD_LIMITITEMID1]);

@@ -25,11 +25,11 @@ public class TextGradient : BaseMeshEffect
             var vertex = new UIVertex();
             vh.PopulateUIVertex(ref vertex, i);
 
-            if (bottomY == -1f)
+            if (i == 0)
             {
                 bottomY = vertex.position.y;
             }
-            if (topY == -1f)
+            if (i == 0)
             {
                 topY = vertex.position.y;
             }

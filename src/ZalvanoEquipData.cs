@@ -9,15 +9,18 @@ public class ZalvanoEquipData {
     public int level;
     public int exp;
 
+    // The last uid given, so items made within one clock tick still get different uids.
+    private static long lastUid;
+
     public ZalvanoEquipData()
     {
     }
     
     public ZalvanoEquipData(int id, int level)
     {
-        // The uid is taken from the current tick count. Two items created within the same tick
-        // would share a uid.
-        uid = DateTime.UtcNow.Ticks;
+        // The uid is taken from the current tick count, or one past the last uid given when the
+        // clock has not moved on since.
+        uid = lastUid = Math.Max(DateTime.UtcNow.Ticks, lastUid + 1);
         this.id = id;
         this.level = level;
     }

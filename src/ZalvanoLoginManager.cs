@@ -1,6 +1,7 @@
 using Firebase;
 using Firebase.Auth;
 using Firebase.Database;
+using Firebase.Extensions;
 using Firebase.Unity.Editor;
 using Google;
 using System;
@@ -83,7 +84,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 		currentGoogleToken = null;
 		onLoginResultCallback = result;
 		InitGoogleSignIn();
-		GoogleSignIn.DefaultInstance.SignIn().ContinueWith(OnGoogleAuthenticationFinished);
+		GoogleSignIn.DefaultInstance.SignIn().ContinueWithOnMainThread(OnGoogleAuthenticationFinished);
 	}
 
 	public void CheckGoogleIsLogin()
@@ -95,7 +96,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 			currentGoogleToken = null;
 			onLoginResultCallback = null;
 			InitGoogleSignIn();
-			GoogleSignIn.DefaultInstance.SignInSilently().ContinueWith(OnGoogleAuthenticationFinished);
+			GoogleSignIn.DefaultInstance.SignInSilently().ContinueWithOnMainThread(OnGoogleAuthenticationFinished);
 		}
 	}
 
@@ -115,7 +116,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	public void SaveData(string jsonData, Action<bool, string> result = null)
 	{
-		userDatabaseRef.SetRawJsonValueAsync(jsonData).ContinueWith(delegate(Task task)
+		userDatabaseRef.SetRawJsonValueAsync(jsonData).ContinueWithOnMainThread(delegate(Task task)
 		{
 			if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
 			{
@@ -135,7 +136,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	public void SaveLastLoadTime(long tick, Action<bool> result)
 	{
-		lastLoadTimeDatabaseRef.SetValueAsync(tick).ContinueWith(delegate(Task task)
+		lastLoadTimeDatabaseRef.SetValueAsync(tick).ContinueWithOnMainThread(delegate(Task task)
 		{
 			if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
 			{
@@ -150,7 +151,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	public void LoadData(Action<bool, string> result)
 	{
-		userDatabaseRef.GetValueAsync().ContinueWith(delegate(Task<DataSnapshot> task)
+		userDatabaseRef.GetValueAsync().ContinueWithOnMainThread(delegate(Task<DataSnapshot> task)
 		{
 			if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
 			{
@@ -251,7 +252,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 		UnityEngine.Debug.Log("InitFirebaseAndLogin: dependencyStatus=" + dependencyStatus);
 		if (dependencyStatus != 0)
 		{
-			FirebaseApp.FixDependenciesAsync().ContinueWith(delegate(Task task)
+			FirebaseApp.FixDependenciesAsync().ContinueWithOnMainThread(delegate(Task task)
 			{
 				if (task.IsCompleted)
 				{
@@ -299,15 +300,16 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	private void InitializeFirebaseDatabase()
 	{
-		UnityEngine.Debug.Log("InitializeFirebaseDatabase: user.UserId=" + user.UserId);
+		// The signed-in user is read from auth: its StateChanged may not have updated user yet.
+		UnityEngine.Debug.Log("InitializeFirebaseDatabase: user.UserId=" + auth.CurrentUser.UserId);
 		FirebaseApp defaultInstance = FirebaseApp.DefaultInstance;
 		FirebaseEditorExtensions.SetEditorDatabaseUrl(defaultInstance, "https://game-database.example/");
 		if (defaultInstance.Options.DatabaseUrl != null)
 		{
 			FirebaseEditorExtensions.SetEditorDatabaseUrl(defaultInstance, defaultInstance.Options.DatabaseUrl);
 		}
-		userDatabaseRef = FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(user.UserId);
-		lastLoadTimeDatabaseRef = FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(user.UserId).Child("LastLoadTime");
+		userDatabaseRef = FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(auth.CurrentUser.UserId);
+		lastLoadTimeDatabaseRef = FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(auth.CurrentUser.UserId).Child("LastLoadTime");
 		IsLogined = true;
 	}
 
@@ -356,7 +358,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 	private void LoginFirebaseWithGoogle_1()
 	{
 		Firebase.Auth.Credential credential = GoogleAuthProvider.GetCredential(currentGoogleToken, null);
-		auth.SignInWithCredentialAsync(credential).ContinueWith(delegate(Task<FirebaseUser> task)
+		auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(delegate(Task<FirebaseUser> task)
 		{
 			if (task.IsCanceled)
 			{

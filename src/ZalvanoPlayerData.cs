@@ -459,9 +459,9 @@ public class ZalvanoPlayerData {
 		if (m_instance.version != SAVEDATA_VERSION) {
 			Debug.LogError("m_instance.version=" + m_instance.version + "; SAVEDATA_VERSION=" + SAVEDATA_VERSION);
 			// A version mismatch discards all progress, deletes the file and creates a new
-			// instance. The prefs* restore below then runs on that new instance with default
-			// zeros.
+			// instance, which keeps its own starting values (the prefs* restore below is skipped).
 			ZalvanoPlayerData.ResetPlayerPrefs();
+			return;
 		}
 
 		// The order matters: these must be restored after deserialization, because the Obscured

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -8,12 +9,10 @@ public class SaveLoadTests : GameTest
 {
     static readonly string SaveFile = ZalvanoPlayerData.PATH_SAVEFILE;
 
-    /// <summary>AddWeapon takes its uid from the clock: wait for the next tick so uids differ.</summary>
+    /// <summary>Adds a weapon as drops and purchases do and returns its uid.</summary>
     static long AddWeapon(ZalvanoPlayerData data, int id)
     {
-        long tick = DateTime.UtcNow.Ticks;
         data.AddWeapon(id);
-        while (DateTime.UtcNow.Ticks == tick) { }
         return data.ListEquipData[data.ListEquipData.Count - 1].uid;
     }
 
@@ -148,6 +147,16 @@ public class SaveLoadTests : GameTest
         AddWeapon(data, 2002);
         data.bagSpace = ZalvanoDefineScriptableObject.instance.bagSpaceMAX;
         Assert.False(data.IsNeedAddBagSpace());
+    }
+
+    /// <summary>Weapons added in one loop, as several drops in one frame, each get their own uid.</summary>
+    [Fact]
+    public void WeaponsAddedTogetherGetDistinctUids()
+    {
+        ZalvanoPlayerData data = ZalvanoPlayerData.instance;
+        for (int i = 0; i < 100; i++)
+            data.AddWeapon(1001);
+        Assert.Equal(100, data.ListEquipData.Select(x => x.uid).Distinct().Count());
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -154,10 +155,10 @@ static class SettingsKit
 }
 
 /// <summary>
-/// The main thread for code that answers through Task.ContinueWith (sign-in, Firebase): run in
-/// here, the continuations it starts are queued to this scheduler instead of going to pool threads,
-/// and each runs after the next full frame, as a network answer comes frames later. A continuation
-/// that throws fails the test instead of being lost in its task.
+/// The main thread for code that answers through tasks (sign-in, Firebase). The login manager's
+/// answers come back on the run loop (ContinueWithOnMainThread) in the frame after their task ends;
+/// a continuation started in here without a scheduler is queued to this scheduler instead of going
+/// to pool threads, runs after the next full frame, and fails the test if it throws.
 /// </summary>
 sealed class TaskPump : TaskScheduler
 {
@@ -330,6 +331,28 @@ public class SettingsTests : GameTest
         main.Run(ZalvanoLoginManager.instance.CheckGoogleIsLogin);
         Assert.False(ZalvanoLoginManager.instance.IsLogined);
         main.Play(() => ZalvanoLoginManager.instance.IsLogined);
+    }
+
+    /// <summary>
+    /// Run as the game runs them (no pump), the login and save answers come on the thread that plays
+    /// the frames, and the sign-ins share one helper object.
+    /// </summary>
+    [Fact]
+    public void LoginAndSaveAnswerOnTheMainThreadWithOneSignInHelper()
+    {
+        Thread login = null, save = null;
+        ZalvanoLoginManager.instance.LoginFirebaseWithGoogle((ok, msg, code) => login = Thread.CurrentThread);
+        RunUntil(() => login != null);
+        Assert.Same(Thread.CurrentThread, login);
+        Assert.True(PlayerPrefs.HasKey("zalvano_enable_auto_login"));
+
+        ZalvanoLoginManager.instance.CheckGoogleIsLogin();
+        RunUntil(() => ZalvanoLoginManager.instance.IsLogined);
+        ZalvanoLoginManager.instance.SaveData(ZalvanoPlayerData.SaveToPlayerPrefs(false), (ok, time) => save = Thread.CurrentThread);
+        RunUntil(() => save != null);
+        Assert.Same(Thread.CurrentThread, save);
+        Assert.NotEqual(default(DateTime), ZalvanoLoginManager.GetLastSaveTime());
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Google.Impl.SignInHelperObject>());
     }
 
     /// <summary>Opens the cloud save window from the settings menu and logs in from its prompt.</summary>

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Linq;
 using Xunit;
 
 /// <summary>Job 2: every table the code loads comes from the shipped files through TableManager.</summary>
@@ -39,6 +41,28 @@ public class TableTests : GameTest
         AreaTable cached = null;
         TableManager.instance.LoadTable<AreaTable>("area", (n, t) => cached = t);
         Assert.Same(TableManager.instance.GetLoadedTable<AreaTable>("area"), cached);
+    }
+
+    /// <summary>On a device whose locale writes decimals with a comma, the point decimals of the tables read the same.</summary>
+    [Fact]
+    public void DecimalsReadTheSameUnderACommaDecimalLocale()
+    {
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            MobData mob = LoadTable<MobTable>("mob").dicTableData[2];
+            Assert.Equal(new[] { 1.2f, 2.5f }, new[] { mob.hpMod, mob.aspd });
+            SkillTable skills = LoadTable<SkillTable>("skill");
+            Assert.Equal(new[] { 0.3f, 1.5f }, new[] { skills.dicTableData[11].power, skills.dicTableData[5].rune_value });
+            Assert.Equal(2.5f, LoadTable<PartnerTable>("partner").dicTableData[702].atkpen);
+            Assert.Equal(1.5f, LoadTable<WeaponTable>("weapon").dicTableData[2001].atkMod);
+            Assert.Equal(60d, LoadTable<RealmTable>("realm").listTableData.Min(x => x.time));
+            Assert.Equal(1f, LoadTable<CharacterTable>("character").listTableData[0].aspd);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        }
     }
 
     [Fact]

@@ -7,7 +7,7 @@ namespace Impl
 /// A simple component to help with handling unity messages.
 public class SignInHelperObject : MonoBehaviour {
     /// <summary>
-    /// Holds the most recently created helper.
+    /// Holds the helper, made on the first read and reused while it lives.
     /// </summary>
     static SignInHelperObject instance;
 
@@ -17,6 +17,9 @@ public class SignInHelperObject : MonoBehaviour {
 
     internal static SignInHelperObject Instance {
         get {
+            if (instance != null) {
+                return instance;
+            }
             if (Application.isPlaying) {
                 // The helper object is kept across scene loads so its messages keep arriving after
                 // a scene change.

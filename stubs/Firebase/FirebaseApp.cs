@@ -1,6 +1,8 @@
-// Stand-in for the Firebase Unity SDK core (Firebase.FirebaseApp): always available, no network.
+// Stand-in for the Firebase Unity SDK core (Firebase.FirebaseApp): always available, no network; ContinueWithOnMainThread runs on the engine's run loop.
 using System;
+using System.Threading;
 using System.Threading.Tasks;
+using UnityEngine;
 
 namespace Firebase
 {
@@ -68,6 +70,38 @@ namespace Firebase.Unity.Editor
         public static void SetEditorDatabaseUrl(this FirebaseApp app, Uri databaseUrl)
         {
             app.Options.DatabaseUrl = databaseUrl;
+        }
+    }
+}
+
+namespace Firebase.Extensions
+{
+    public static class TaskExtension
+    {
+        /// <summary>Runs the continuation on the main thread in the frame after the task ends; the
+        /// returned task ends when it has run, faulted (and the exception logged) if it throws.</summary>
+        public static Task ContinueWithOnMainThread(this Task task, Action<Task> continuation)
+        {
+            TaskCompletionSource<bool> done = new TaskCompletionSource<bool>();
+            task.ContinueWith(t => Engine.RunOnMainThread(() =>
+            {
+                try
+                {
+                    continuation(t);
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    done.SetException(e);
+                }
+            }), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+            return done.Task;
+        }
+
+        public static Task ContinueWithOnMainThread<T>(this Task<T> task, Action<Task<T>> continuation)
+        {
+            return ContinueWithOnMainThread((Task)task, t => continuation((Task<T>)t));
         }
     }
 }

@@ -37,6 +37,7 @@ namespace UnityEngine
         private static readonly List<AsyncOperation> s_asyncOps = new List<AsyncOperation>();
         private static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
         private static readonly Dictionary<string, Object> s_resources = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        private static readonly List<Action> s_mainThreadActions = new List<Action>();
         private static bool s_quitSent;
 
         public static int frameCount { get; private set; }
@@ -75,6 +76,16 @@ namespace UnityEngine
             return s_resources.TryGetValue(path, out obj) ? obj : null;
         }
 
+        /// <summary>Queues an action from any thread for the next frame, where it runs after Update on
+        /// the thread that plays the frames (Unity's main thread).</summary>
+        public static void RunOnMainThread(Action action)
+        {
+            lock (s_mainThreadActions)
+            {
+                s_mainThreadActions.Add(action);
+            }
+        }
+
         public static bool Run(Func<bool> until, int maxFrames)
         {
             for (int i = 0; i < maxFrames; i++)
@@ -110,6 +121,7 @@ namespace UnityEngine
                 }
             }
             SendToStarted("Update");
+            RunMainThreadActions();
             RunInvokes();
             RunCoroutines(false);
             SendToStarted("LateUpdate");
@@ -148,6 +160,10 @@ namespace UnityEngine
             s_asyncOps.Clear();
             s_scenes.Clear();
             s_resources.Clear();
+            lock (s_mainThreadActions)
+            {
+                s_mainThreadActions.Clear();
+            }
             s_quitSent = false;
             quitRequested = false;
             frameCount = 0;
@@ -352,6 +368,20 @@ namespace UnityEngine
         internal static bool IsInvoking(MonoBehaviour owner, string method)
         {
             return s_invokes.Exists(i => i.owner == owner && (method == null || i.method == method));
+        }
+
+        private static void RunMainThreadActions()
+        {
+            Action[] actions;
+            lock (s_mainThreadActions)
+            {
+                actions = s_mainThreadActions.ToArray();
+                s_mainThreadActions.Clear();
+            }
+            foreach (Action action in actions)
+            {
+                action();
+            }
         }
 
         private static void RunInvokes()
