@@ -11,12 +11,16 @@ public class AutoDestroyGameObject : MonoBehaviour
 
 	public bool onlyDisable = true;
 
+	private CoroutineHandle coroutineDisable;
+
 	private void OnEnable()
 	{
 		if (onlyDisable)
 		{
-			// The object is only disabled, so it can be reused; each re-enable starts a new timer.
-			Timing.RunCoroutine(StartDisable());
+			// The object is only disabled, so it can be reused; each re-enable stops the last timer
+			// and starts a new one.
+			Timing.KillCoroutines(coroutineDisable);
+			coroutineDisable = Timing.RunCoroutine(StartDisable());
 		}
 		else
 		{

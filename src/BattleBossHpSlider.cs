@@ -61,11 +61,11 @@ public class BattleBossHpSlider : BattleMobHpSlider
 			num = ((num >= 0) ? num : 0);
 			textHp.text = num.ToString();
 			// Example: hp 3000 over 3 bars gives 1000 per bar. At currentHp 2500, nowBarNum is 2
-			// and the front bar shows 0.5.
+			// and the front bar shows 0.5; at 3000 or 2000 the front bar is full over 2 or 1 bars.
 			int num2 = hp / maxBarNum;
-			nowBarNum = num / num2;
+			nowBarNum = UnityEngine.Mathf.Clamp((num - 1) / num2, 0, maxBarNum - 1);
 			ConfirmFillImg();
-			float num3 = (float)(num % num2) / (float)num2;
+			float num3 = (float)(num - nowBarNum * num2) / (float)num2;
 			slider_0.value = num3;
 			// Cancelled first so an older trailing tween does not fight the new one.
 			LeanTween.cancel(slider_1.gameObject);
@@ -97,6 +97,7 @@ public class BattleBossHpSlider : BattleMobHpSlider
 		}
 		else
 		{
+			LeanTween.cancel(slider_1.gameObject);
 			slider_0.value = 1f;
 			slider_1.value = 1f;
 			fake_silderImg.gameObject.SetActive(true);

@@ -96,7 +96,8 @@ public class BattleBoss_01 : BattleMobData
     void OnBattleCharacterContinue(params object[] args)
     {
         isAttack = true;
-        // Starts a new attack loop without killing the previous handle.
+        // Kills the old loop first so only one attack loop runs.
+        Timing.KillCoroutines(coroutineStartAtk);
         coroutineStartAtk = Timing.RunCoroutine(StartAtk());
     }
 

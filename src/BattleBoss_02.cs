@@ -184,6 +184,7 @@ public class BattleBoss_02 : BattleBossBase
 
         currentState = Boss_State.DEFENSE;
         animator.SetTrigger(HASH_IS_DEFENSE);
+        isShowSkillEffect = true;
         UIManager.instance.OpenUI<BossSkillEffectUI>("UI/ui_boss_skill_effect", (comp) => {
             comp.Setup(LocalizationManager.instance.GetString(BOSS_STATE_MSG_DEFENSE), () => {
                 isShowSkillEffect = false;

@@ -14,6 +14,7 @@ public class BattleBoss_05 : BattleMobData
 	public float fleeTime = 20;
 	private float fleeCountdownTime;
 	private bool isFlee;
+	private CoroutineHandle coroutineCountdown;
 	
 	public override void Start()
 	{
@@ -23,13 +24,14 @@ public class BattleBoss_05 : BattleMobData
 		fleeCountdownTime = fleeTime;
 		EventManager.instance.SendEvent(EventManager.EventID.BattleMobFleeTime, true, fleeCountdownTime);
 		// The countdown runs every second while HP stays above zero, so killing the boss first
-		// ends it silently.
-		Timing.RunCoroutine(StartCountdownFleeTime());
+		// ends it silently; destroying it stops it.
+		coroutineCountdown = Timing.RunCoroutine(StartCountdownFleeTime());
 	}
 	
 	override public void OnDestroy()
 	{
 		base.OnDestroy();
+		Timing.KillCoroutines(coroutineCountdown);
 		
 		EventManager.instance.SendEvent(EventManager.EventID.BattleMobFleeTime, false);
 	}

@@ -205,7 +205,7 @@ public class BattleBoss_Shield01 : BattleBossBase
 
         // This restarts the spell for the recomputed band; with HP above 90% it hits the default
         // case and logs an error.
-        Timing.RunCoroutine(StartSpell(currentHpState));
+        coroutineStartSpell = Timing.RunCoroutine(StartSpell(currentHpState));
     }
 
     private IEnumerator<float> StartSpell(Boss_HP_State tmpHpState)

@@ -167,6 +167,8 @@ public class BattleMobData : MonoBehaviour
 				}
 				else if(isCheckMobDie)
 				{
+					// Until the event comes nothing is played, so the check runs again next frame.
+					isDieAnimPlayed = isShowMobDie;
 					if(isShowMobDie)
 					{
 						isShowMobDie = false;
@@ -264,7 +266,7 @@ public class BattleMobData : MonoBehaviour
 	public void OnAnimPlayParticle(string particleName)
 	{
 		if(!isCharacterDodge)
-			EventManager.instance.SendEvent(EventManager.EventID.InstantiateParticle, particleName);
+			EventManager.instance.SendEvent(EventManager.EventID.PlayParticle, particleName);
 	}
 
 	public void OnAnimStopParticle(string particleName)

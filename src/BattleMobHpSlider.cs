@@ -103,6 +103,8 @@ public class BattleMobHpSlider : MonoBehaviour
 		else
 		{
 			// Both layers are reset to full so the next enemy does not start with an old trail.
+			LeanTween.cancel(slider_0.gameObject);
+			LeanTween.cancel(slider_1.gameObject);
 			slider_0.value = 1f;
 			slider_1.value = 1f;
 			base.gameObject.SetActive(value: false);

@@ -129,6 +129,11 @@ public class BattleSkillButton : MonoBehaviour
 				imageColddownMask.gameObject.SetActive(true);
 				SetHighlight(false);
 			}
+			else
+			{
+				// Off the chain the button follows the TP count again.
+				SetTpCount(tpCount);
+			}
 		}
 	}
 

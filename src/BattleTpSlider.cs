@@ -28,7 +28,7 @@ public class BattleTpSlider : MonoBehaviour
 	void OnDisable()
 	{
 		LeanTween.cancel(currentSilder);
-		Debug.LogError(currentSilder.transform);
+		Debug.Log(currentSilder.transform);
 	}
 
 	public void SetTpCount(int count)

@@ -76,6 +76,7 @@ public class BreakShieldUI : ZalvanoUIBase
         // front bar.
         if (targetValue >= slider_shieldBg.value)
         {
+            LeanTween.cancel(slider_shieldBg.gameObject);
             slider_shieldBg.value = targetValue;
         }
         else

@@ -15,6 +15,7 @@ public class BtnPartnerSkill : MonoBehaviour {
 
 	private PartnerData m_partnerData;
 	private GameObject m_iconObj;
+	private CoroutineHandle coroutineCooldown;
 
 	/// <summary>
 	/// Registers in Awake and unregisters in OnDestroy, so the button keeps following partner
@@ -29,6 +30,7 @@ public class BtnPartnerSkill : MonoBehaviour {
 	}
 
 	void OnDestroy() {
+		Timing.KillCoroutines(coroutineCooldown);
 		EventManager.instance.UnRegisterEvent(EventManager.EventID.SetCurrentPartner, OnSetCurrentPartner);
 		EventManager.instance.UnRegisterEvent(EventManager.EventID.BattlePartnerAttackEnd, OnStartCooldown);
 	}
@@ -93,7 +95,7 @@ public class BtnPartnerSkill : MonoBehaviour {
 
 	public void OnStartCooldown(params object[] args)
 	{
-		Timing.RunCoroutine(StartCooldown());
+		coroutineCooldown = Timing.RunCoroutine(StartCooldown());
 	}
 
 	/// <summary>

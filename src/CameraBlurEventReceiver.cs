@@ -12,7 +12,7 @@ public class CameraBlurEventReceiver : MonoBehaviour
 {
 	public BlurOptimized blurOptimized;
 	
-	void Start()
+	void OnEnable()
 	{
 		EventManager.instance.RegisterEvent(EventManager.EventID.BattleCameraBlur, OnBattleCameraBlur);
 	}

@@ -13,7 +13,7 @@ public class CameraFocusEventReceiver : MonoBehaviour
 
 	public Animator animatorBattleCanvas;
 
-	void Start()
+	void OnEnable()
 	{
 		EventManager.instance.RegisterEvent(EventManager.EventID.BattleCameraFocusNone, OnBattleCameraFocusNone);
 		EventManager.instance.RegisterEvent(EventManager.EventID.BattleCameraFocusIn, OnBattleCameraFocusIn);
@@ -21,8 +21,7 @@ public class CameraFocusEventReceiver : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Listeners are added in Start but removed in OnDisable, so re-enabling the object does not
-	/// register them again.
+	/// Listeners are added in OnEnable and removed in OnDisable, so they follow the object's state.
 	/// </summary>
 	void OnDisable()
 	{

@@ -15,6 +15,9 @@ public class ChestDropout : CoinDropout
 
     protected override void DestroyGameObject() 
     {
+        if (isDestroyed)
+            return;
+
         SoundManager.instance.PlaySound(SOUNDFX_GET_SP);
         // The ads-button event is sent before the parent is hidden.
         EventManager.instance.SendEvent(EventManager.EventID.MenuUiEnableAdsBtn);

@@ -6,7 +6,7 @@ using UnityEngine;
 [RequireComponent(typeof(ParticleSystem))]
 public class DestroyParticleSystemEventReceiver : MonoBehaviour
 {
-    void Start()
+    void OnEnable()
     {
         EventManager.instance.RegisterEvent(EventManager.EventID.DestroyParticle, OnDestroyParticle);
     }

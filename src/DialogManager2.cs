@@ -119,14 +119,17 @@ public class DialogManager2 : MonoBehaviour {
     IEnumerator<float> SetBattleCamera(bool enableAllCamera) {
         if (enableAllCamera) {
             // listCamera is filled only by the delayed branch. If the dialog is disabled within
-            // the first two seconds it is still null here.
+            // the first two seconds no camera was turned off, so there is nothing to turn on.
+            if (listCamera == null) {
+                yield break;
+            }
             foreach (GameObject cameraObj in listCamera) {
                 cameraObj.SetActive(true);
             }
         } else {
             // 兩秒延遲設定相機
             yield return Timing.WaitForSeconds(2);
-            if (ZalvanoUtility.IsNullOrDestroyed(this)) {
+            if (ZalvanoUtility.IsNullOrDestroyed(this) || !isActiveAndEnabled) {
                 yield break;
             }
             listCamera = GameObject.FindGameObjectsWithTag("BattleCamera");

@@ -49,6 +49,8 @@ public class FairyAnimController : MonoBehaviour
 	{
 		if( FairyState.Show == currentFairyState )
 		{
+			// The show countdown is stopped, so it does not count down the next wait too.
+			KillAllCoroutines();
 			coroutineHandleStartHideFairy = Timing.RunCoroutine(StartHideFairy());
 		}
 	}
@@ -57,6 +59,7 @@ public class FairyAnimController : MonoBehaviour
 	{
 		if( FairyState.Show == currentFairyState )
 		{
+			KillAllCoroutines();
 			coroutineHandleStartAttack = Timing.RunCoroutine(StartAttack());
 			return true;
 		}

@@ -61,9 +61,10 @@ public class PartnerAnimController : MonoBehaviour
 		else
 		{
 			animator.Play( HASH_PARTNER_MOVEOUT );
+			// Play takes effect on the next update; updating at once makes the length read below
+			// the moveout state's.
+			animator.Update( 0.0f );
 
-			// This length can belong to the state that is still current, because Play takes effect
-			// on the next update.
 			timeLength = animator.GetCurrentAnimatorStateInfo(0).length;
 
 			Destroy( gameObject , timeLength );

@@ -248,7 +248,8 @@ public class RealmFinder : MonoBehaviour
             || ZalvanoDefineScriptableObject.instance.RealmDebugReachAmount )
 		{
 			// 存下過期時間
-			var timeRequested = ((double)realmTable.dicTableData[ZalvanoPlayerData.instance.ListRealmId[ZalvanoPlayerData.instance.ListRealmId.Count - 1]].time);
+			int realmId = ZalvanoPlayerData.instance.ListRealmId[ZalvanoPlayerData.instance.ListRealmId.Count - 1];
+			var timeRequested = ((double)realmTable.dicTableData[realmId].time);
 			long remainTime = ZalvanoPlayerData.ToUnixTime( System.DateTime.UtcNow.AddMinutes( timeRequested ) );
 			ZalvanoPlayerData.instance.ListRealmRemainTime.Add( remainTime );
 
@@ -260,7 +261,7 @@ public class RealmFinder : MonoBehaviour
             // 開放 按鈕事件
 			UIManager.instance.OpenUI<RealmTouchUI>("UI/ui_realmTouch", ( RealmTouchUI ui ) =>
 			{
-                ZalvanoAnalyticsManager.LogRealm("trigger", ZalvanoPlayerData.instance.ListRealmId[ZalvanoPlayerData.instance.ListRealmId.Count - 1].ToString());
+                ZalvanoAnalyticsManager.LogRealm("trigger", realmId.ToString());
 
                 Timing.RunCoroutine(OnOpenRealmTouchUI(ui));
 			}, UIManager.TransferEffect.FADE, false );

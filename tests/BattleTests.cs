@@ -338,6 +338,29 @@ public class BattleTests : GameTest
         Assert.Equal(40, Hero.battleHP);
     }
 
+    /// <summary>
+    /// The fairy attacked during its stay starts its hide wait after the attack; the stay's countdown
+    /// no longer counts that wait down as well.
+    /// </summary>
+    [Fact]
+    public void FairyAttackedDuringItsStayWaitsItsWholeHideTime()
+    {
+        ZalvanoPlayerData.instance.fairyHideTimeFactor = 0;   // the fairy shows without the random wait
+        StartOnArea(1);
+        FairyAnimController fairy = scene.fairyAnimController;
+        RunUntil(() => fairy.goButton.activeSelf);
+        ZalvanoPlayerData.instance.fairyHideTimeFactor = 0.05f;   // the next hide wait: 9 to 17 s
+        Mob.currentHp = 5000;
+
+        scene.OnClickFairy();
+        // No clips in the stand-in: the fairy's attack animation would call this event handler.
+        fairy.OnAnimAtk(1f);
+        Engine.Run(() => false, 4 * 30);                  // the attack's 3.866 s, then the hide wait
+        float left = (float)Get(fairy, "debugWaitTime");
+        Engine.Run(() => false, 2 * 30);
+        Assert.Equal(left - 2, (float)Get(fairy, "debugWaitTime"));
+    }
+
     /// <summary>Makes Aria (701) of this rank the current partner and registers her battle model.</summary>
     static void SetAria(int rank)
     {
@@ -452,14 +475,9 @@ public class BattleTests : GameTest
         Assert.InRange(1000 - Mob.currentHp, 68, 83);
     }
 
-    [Fact]
-    public void PartnerButtonAttacksOnceAndCoolsDown()
+    /// <summary>The battle menu's partner button with blank parts, its onClick wired as in the prefab.</summary>
+    static BtnPartnerSkill PartnerButton()
     {
-        SetAria(1);
-        Prefab("PartnerIcon/pt_icon_701", go => go.AddComponent<Image>());
-        StartOnArea(1);
-        Listen(EventManager.EventID.BattlePartnerAttackStart);
-        // The battle menu's partner button with blank parts, its onClick wired as in the prefab.
         GameObject go = new GameObject("btnPartnerSkill");
         go.SetActive(false);
         BtnPartnerSkill btn = go.AddComponent<BtnPartnerSkill>();
@@ -469,6 +487,17 @@ public class BattleTests : GameTest
         btn.runeSprites = new Sprite[5];
         btn.button.onClick.AddListener(btn.OnClickSkillBtn);
         go.SetActive(true);
+        return btn;
+    }
+
+    [Fact]
+    public void PartnerButtonAttacksOnceAndCoolsDown()
+    {
+        SetAria(1);
+        Prefab("PartnerIcon/pt_icon_701", go => go.AddComponent<Image>());
+        StartOnArea(1);
+        Listen(EventManager.EventID.BattlePartnerAttackStart);
+        BtnPartnerSkill btn = PartnerButton();
         PartnerAnimController partner = (PartnerAnimController)Get(scene, "currentPartnerAnimController");
         Mob.currentHp = 1000;
 
@@ -613,6 +642,131 @@ public class BattleTests : GameTest
         Assert.Equal(0, data.SelectRealmIdx);
         Assert.Equal(3, data.LastAreaID);                 // where clearing or retiring returns
         Assert.Equal(5, Mob.mobid);                       // area 50 -> mob group 5 -> Shadow Lord
+    }
+
+    [Fact]
+    public void PartnerButtonKillPlaysTheMobsDeathWhenTheAttackEnds()
+    {
+        SetAria(1);
+        Prefab("PartnerIcon/pt_icon_701", go => go.AddComponent<Image>());
+        StartOnArea(1);
+        BtnPartnerSkill btn = PartnerButton();
+        PartnerAnimController partner = Partner;
+        BattleMobData mob = Mob;
+        mob.currentHp = 1;
+
+        btn.button.OnPointerClick(new PointerEventData(null));
+        // No clips in the stand-in: the partner's attack animation would call these event handlers.
+        partner.OnAnimAtkMultiple(1f);
+        Engine.Step();
+        Assert.True(mob.currentHp <= 0);
+        partner.OnAnimAtkEnd();
+        RunUntil(() => mob.animator.currentState == "die", 30);
+    }
+
+    /// <summary>
+    /// A pooled effect that hides itself a second after each show (as the scene's effect prefabs
+    /// do), played by the mob's animation, stopped, and played again before its first second ends.
+    /// </summary>
+    [Fact]
+    public void PooledEffectPlayedAgainKeepsItsNewHideTime()
+    {
+        GameObject prefab = new GameObject("fx_hit");
+        prefab.SetActive(false);
+        prefab.AddComponent<ParticleSystem>();
+        prefab.AddComponent<AutoDestroyGameObject>().delayTime = 1f;
+        Engine.RegisterResource("AssetBundles/BattleEffect/fx_hit", prefab);
+        StartOnArea(1);
+        new GameObject("BattleEffect").AddComponent<BattleEffect>();
+        Engine.Step();
+
+        // No clips in the stand-in: the mob's animation would call these event handlers.
+        Mob.OnAnimPlayParticle("fx_hit");
+        RunUntil(() => UnityEngine.Object.FindObjectOfType<AutoDestroyGameObject>() != null, 5);
+        GameObject fx = UnityEngine.Object.FindObjectOfType<AutoDestroyGameObject>().gameObject;
+        Engine.Run(() => false, 9);
+        Mob.OnAnimStopParticle("fx_hit");
+        Engine.Run(() => false, 18);                      // back in the pool after 0.5 s
+        Assert.False(fx.activeSelf);
+        Mob.OnAnimPlayParticle("fx_hit");
+        RunUntil(() => fx.activeSelf, 5);
+        Engine.Run(() => false, 18);
+        Assert.True(fx.activeSelf);
+        RunUntil(() => !fx.activeSelf, 30);
+    }
+
+    /// <summary>The boss bar of the battle menu, switched on and off once by the menu's Start.</summary>
+    [Fact]
+    public void BossBarAtFullHpShowsAFullFrontBarOverTheBarsBelow()
+    {
+        MenuUIv3 menu = TouchMenu();
+        BattleBossHpSlider bar = GearKit.Screen<BattleBossHpSlider>();
+        bar.mobHpBarType = MobHpBarType.boss;
+        menu.listBattleMobHpSlider = new[] { bar.gameObject };
+        StartOnArea(4);                                   // the Forest Guardian, on 3 bars
+        Assert.True(bar.gameObject.activeSelf);
+        Assert.Equal("x2", bar.textBossHpBarNum.text);
+        Assert.Equal(1f, bar.slider_0.value);
+    }
+
+    /// <summary>Registers the boss banner prefab the boss classes open.</summary>
+    static void BossBanner()
+    {
+        Prefab("UI/ui_boss_skill_effect", go => GearKit.Fill(go.AddComponent<BossSkillEffectUI>()));
+    }
+
+    [Fact]
+    public void DefendingBossHoldsItsAttacksWhileItsBannerShows()
+    {
+        BossModel<BattleBoss_02>();
+        BossBanner();
+        StartOnArea(4);
+        BattleBossBase boss = (BattleBossBase)Mob;
+        boss.currentHp = (int)(boss.hp * 0.8f) + 1;
+        scene.OnClickTapAttack();                         // below 80%: defence and its banner
+        RunUntil(() => UnityEngine.Object.FindObjectOfType<BossSkillEffectUI>() != null);
+        Engine.Run(() => false, (int)(boss.aspd * 30) + 30);   // an attack already on its wait may land
+        boss.animator.ResetTrigger("isAtk");
+
+        Engine.Run(() => false, (int)(boss.aspd * 30) * 3);
+        Assert.DoesNotContain("isAtk", boss.animator.triggers);
+    }
+
+    [Fact]
+    public void ShieldSpellRestartedAfterItsTimeStopsWhenTheBossIsRetired()
+    {
+        BossModel<BattleBoss_Shield01>();
+        Prefab("UI/ui_breakShield", go => GearKit.Fill(go.AddComponent<BreakShieldUI>()));
+        BossBanner();
+        ZalvanoPlayerData.instance.ListReadedStoryID.Add("main_02");   // read on the way through area 3
+        StartOnArea(4);
+        BattleBoss_Shield01 boss = (BattleBoss_Shield01)Mob;
+        boss.currentHp = (int)(boss.hp * 0.9f) + 1;
+        scene.OnClickTapAttack();                         // below 90%: the shield and its spell
+        Listen(EventManager.EventID.UpdateMobHpSlider);
+        RunUntil(() => sent.Count > 0, (int)(boss.spellTime * 30) + 30);   // unbroken: healed, spell again
+
+        EventManager.instance.SendEvent(EventManager.EventID.RetireUiBossBtn);
+        RunUntil(() => boss == null);
+        sent.Clear();
+        Engine.Run(() => false, (int)(boss.spellTime * 30) + 30);
+        Assert.DoesNotContain(sent, e => e.Length > 2 && e[2] == (object)boss);
+    }
+
+    [Fact]
+    public void RetiredFleeingBossStopsItsCountdown()
+    {
+        BossModel<BattleBoss_05>();
+        ZalvanoPlayerData.instance.ListReadedStoryID.Add("main_02");
+        StartOnArea(4);
+        BattleMobData boss = Mob;
+        Listen(EventManager.EventID.BattleMobFleeTime);
+
+        EventManager.instance.SendEvent(EventManager.EventID.RetireUiBossBtn);
+        RunUntil(() => boss == null);
+        sent.Clear();
+        Engine.Run(() => false, 3 * 30);
+        Assert.DoesNotContain(sent, e => (bool)e[1]);
     }
 
     const string AdsWaitKey = "ZALVANO_ADS_WAITTIME";

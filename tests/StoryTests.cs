@@ -264,6 +264,27 @@ public class StoryTests : GameTest
         Assert.Equal(new[] { "main_01" }, ZalvanoPlayerData.instance.ListReadedStoryID);
     }
 
+    [Fact]
+    public void DialogEndedInItsFirstSecondsLeavesTheBattleCamerasOn()
+    {
+        GameObject camera = new GameObject("camera") { tag = "BattleCamera" };
+        List<string> exceptions = new List<string>();
+        Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+        Application.logMessageReceived += log;
+        try
+        {
+            StartDialog("no_such_story");
+            RunUntil(() => finished.Count > 0);
+            Engine.Run(() => false, 3 * 30);
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
+        }
+        Assert.Empty(exceptions);
+        Assert.True(camera.activeSelf);
+    }
+
     /// <summary>
     /// Portrait commands (rows added to the loaded table): LOAD_TACHIE loads "Tachie/name" into a
     /// slot, SHOW_TEXT plays the speaker's states, greys the others, and plays value4 once typed;

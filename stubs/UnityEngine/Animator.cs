@@ -121,6 +121,11 @@ namespace UnityEngine
             m_stateHash = stateNameHash;
         }
 
+        /// <summary>Evaluates the animator at once; the state last played is already current here.</summary>
+        public void Update(float deltaTime)
+        {
+        }
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return new AnimatorStateInfo { m_hash = m_stateHash, m_length = 0f, m_normalizedTime = 1f };
