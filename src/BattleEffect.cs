@@ -28,7 +28,7 @@ public class BattleEffect : MonoBehaviour
 
 	List<GameObjectPoolData> listParticleSystem = new List<GameObjectPoolData>();
 
-	void Start()
+	void OnEnable()
 	{
 		EventManager.instance.RegisterEvent(EventManager.EventID.PlayParticle, OnPlayParticle);
 		EventManager.instance.RegisterEvent(EventManager.EventID.StopParticle, OnStopParticle);
@@ -36,8 +36,8 @@ public class BattleEffect : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Handlers are registered in Start but removed in OnDisable, so re-enabling the component does
-	/// not register them again.
+	/// Handlers are registered in OnEnable and removed in OnDisable, so they follow the component's
+	/// state.
 	/// </summary>
 	void OnDisable()
 	{
