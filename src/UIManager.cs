@@ -222,8 +222,9 @@ public class UIManager : MonoBehaviour {
                 case TransferEffect.ANIMATION:
                     Animator anim = uiGameObject.GetComponent<Animator>();
                     anim.Play(HASH_UI_CLOSE);
-                    // This length is read in the same frame as Play; it may still belong to the
-                    // state that was playing before "close".
+                    // Play takes effect on the next update; updating at once makes the length read
+                    // below the close state's.
+                    anim.Update(0f);
                     GameObject.Destroy(uiGameObject, anim.GetCurrentAnimatorStateInfo(0).length);
                     break;
                 default:
