@@ -110,12 +110,7 @@ public class BattleFormulaTests : GameTest
     /// </summary>
     static List<float> BossUI()
     {
-        GameObject ui = new GameObject("UIManager");
-        ui.SetActive(false);
-        UIManager uiManager = ui.AddComponent<UIManager>();
-        uiManager.goBlocker = new GameObject("Blocker");
-        uiManager.UIParent = new GameObject("UIParent").transform;
-        ui.SetActive(true);
+        BuildUIManager();
         GameObject banner = new GameObject("ui_boss_skill_effect");
         Engine.RegisterResource("AssetBundles/UI/ui_boss_skill_effect", banner);
         banner.AddComponent<RectTransform>();

@@ -25,12 +25,7 @@ public class BattleTests : GameTest
         ZalvanoPlayerData.instance.LastAreaID = areaID;
         Startup.AddScenes();
 
-        GameObject ui = new GameObject("UIManager");
-        ui.SetActive(false);
-        UIManager uiManager = ui.AddComponent<UIManager>();
-        uiManager.goBlocker = Child<Transform>(ui, "Blocker").gameObject;
-        uiManager.UIParent = Child<RectTransform>(ui, "UIParent");
-        ui.SetActive(true);
+        BuildUIManager();
 
         foreach (string model in new[] { "mob_slime", "mob_goblin", "boss_guardian", "boss_king", "boss_realm", "mob_wolf" })
         {
@@ -92,13 +87,6 @@ public class BattleTests : GameTest
         root.SetActive(true);
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
-    }
-
     static T Dropout<T>(GameObject root, string name) where T : CoinDropout
     {
         GameObject offset = new GameObject(name);
@@ -107,11 +95,6 @@ public class BattleTests : GameTest
         drop.gameObject.AddComponent<Animator>();
         offset.SetActive(false);
         return drop;
-    }
-
-    static object Get(object target, string field)
-    {
-        return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
     }
 
     BattleMobData Mob { get { return (BattleMobData)Get(scene, "currentBattleMobData"); } }
@@ -453,7 +436,7 @@ public class BattleTests : GameTest
         ZalvanoPlayerData.instance.ListTutorialFlag.Remove((int)TutorialManager.TUTORIAL_STATE.FREE_MOON_MOON2);
 
         TutorialTests.TapThrough(TutorialManager.TUTORIAL_STATE.FREE_MOON_MOON2);
-        Assert.NotNull(SettingsKit.Top<ShopUI>());
+        Assert.NotNull(Top<ShopUI>());
         RunUntil(() => Mob != null);
     }
 

@@ -5,6 +5,7 @@ using MovementEffects;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTest;
 
 /// <summary>
 /// Parts shared by the menu-screen tests (character, weapons, partners): the UIManager as the
@@ -20,20 +21,15 @@ static class GearKit
     {
         foreach (TutorialManager.TUTORIAL_STATE t in Enum.GetValues(typeof(TutorialManager.TUTORIAL_STATE)))
             ZalvanoPlayerData.instance.ListTutorialFlag.Add((int)t);
-        GameObject ui = new GameObject("UIManager");
-        ui.SetActive(false);
-        UIManager uiManager = ui.AddComponent<UIManager>();
-        uiManager.goBlocker = Child<Transform>(ui, "Blocker").gameObject;
-        uiManager.UIParent = Child<RectTransform>(ui, "UIParent");
-        ui.SetActive(true);
+        BuildUIManager();
 
-        Load<CharacterTable>("character"); Load<SkillTable>("skill"); Load<ItemTable>("item");
-        Load<WeaponTable>("weapon"); Load<WeaponStatTable>("weapon_stat"); Load<DropgroupTable>("dropgroup");
-        Load<PartnerTable>("partner"); Load<PartnerRankupTable>("partner_rankup");
-        Load<PartnerCollectTable>("partner_collect"); Load<IndexSetTable>("indexSet");
+        LoadTable<CharacterTable>("character"); LoadTable<SkillTable>("skill"); LoadTable<ItemTable>("item");
+        LoadTable<WeaponTable>("weapon"); LoadTable<WeaponStatTable>("weapon_stat"); LoadTable<DropgroupTable>("dropgroup");
+        LoadTable<PartnerTable>("partner"); LoadTable<PartnerRankupTable>("partner_rankup");
+        LoadTable<PartnerCollectTable>("partner_collect"); LoadTable<IndexSetTable>("indexSet");
         bool done = false;
         Timing.RunCoroutine(Await(TipManager.instance.Init(), () => done = true));
-        Run(() => done);
+        RunUntil(() => done);
 
         Screen<WeaponIconUI>("WeaponIcon_S/ui_weaponicon_S2").isSmallIcon = true;
         Screen<WeaponIconUI>("WeaponIcon/ui_weaponicon");
@@ -61,25 +57,6 @@ static class GearKit
     {
         yield return Timing.WaitUntilDone(Timing.RunCoroutine(job));
         done();
-    }
-
-    static void Load<T>(string name) where T : TableBase, new()
-    {
-        bool done = false;
-        TableManager.instance.LoadTable<T>(name, (n, t) => done = true);
-        Run(() => done);
-    }
-
-    public static void Run(Func<bool> until, int maxFrames = 3000)
-    {
-        Assert.True(Engine.Run(until, maxFrames), "condition not reached in " + maxFrames + " frames");
-    }
-
-    public static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
     }
 
     /// <summary>
@@ -165,38 +142,6 @@ static class GearKit
         }
     }
 
-    public static object Get(object target, string field)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, Fields);
-            if (f != null)
-                return f.GetValue(target);
-        }
-        throw new MissingFieldException(field);
-    }
-
-    public static void Set(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, Fields);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(field);
-    }
-
-    /// <summary>The open window of this type on top of the UIManager stack, or null.</summary>
-    public static T Top<T>() where T : Component
-    {
-        List<ZalvanoUIBase> list = UIManager.instance.UiDataList;
-        return list.Count == 0 ? null : list[list.Count - 1].GetComponent<T>();
-    }
-
     /// <summary>The common dialogs (UI/ui_commonInfo, UI/ui_commonCostInfo).</summary>
     public static void Dialogs()
     {
@@ -235,15 +180,15 @@ public class CharacterTests : GameTest
         CharacterUI ui = OpenCharacter();
 
         ui.OnPressDownBtnAddExp();
-        GearKit.Run(() => Chara.Level == 2);
+        RunUntil(() => Chara.Level == 2);
         // The unlock pop-up stops the hold as a release would.
-        GearKit.Run(() => UIManager.instance.unlockUiList.Count == 2);
+        RunUntil(() => UIManager.instance.unlockUiList.Count == 2);
         ui.OnPressUpBtnAddExp();
 
         Assert.Equal(90, ZalvanoPlayerData.instance.SP + Chara.Exp);   // level 1 lvupsp is 10
         Assert.Equal("2", ui.textLevel.text);
         Assert.Equal(new[] { 1, 6, 0, 0 }, Chara.CurrentSkillRuneList);
-        Assert.Equal("Flash Slash", ((Text)GearKit.Get(UIManager.instance.unlockUiList[1], "m_name")).text);
+        Assert.Equal("Flash Slash", ((Text)Get(UIManager.instance.unlockUiList[1], "m_name")).text);
     }
 
     [Fact]
@@ -256,7 +201,7 @@ public class CharacterTests : GameTest
         CharacterUI ui = OpenCharacter();
 
         ui.OnPressDownBtnAddExp();
-        GearKit.Run(() => Chara.Level == 12);
+        RunUntil(() => Chara.Level == 12);
         Engine.Run(() => false, 120);   // still held at the top level
         ui.OnPressUpBtnAddExp();
         Engine.Run(() => false, 30);
@@ -278,7 +223,7 @@ public class CharacterTests : GameTest
         Chara.Level = 3;
 
         skills.UpdateSkillUnlock();
-        GearKit.Run(() => UIManager.instance.unlockUiList.Count == 5);
+        RunUntil(() => UIManager.instance.unlockUiList.Count == 5);
         skills.UpdateSkillUnlock();
         Engine.Run(() => false, 10);
 
@@ -299,7 +244,7 @@ public class CharacterTests : GameTest
         TableManager.instance.GetLoadedTable<SkillTable>("skill").UpdateSkillUnlock();
         for (int shown = 0; shown < 4; shown++)   // skill 1, rune 2, rune 7, skill 11
         {
-            GearKit.Run(() => UIManager.instance.unlockUiList.Count > 0 && UIManager.instance.unlockUiList[0] != null
+            RunUntil(() => UIManager.instance.unlockUiList.Count > 0 && UIManager.instance.unlockUiList[0] != null
                 && UIManager.instance.unlockUiList[0].gameObject.activeSelf);
             UIManager.instance.unlockUiList[0].OnClickConfirmBtn();
         }
@@ -315,13 +260,13 @@ public class CharacterTests : GameTest
         SkillInfoUIv2 prefab = GearKit.Screen<SkillInfoUIv2>("UI/ui_skill_info_v2");
         for (int i = 0; i < prefab.listSkillInfoItemUI.Length; i++)
         {
-            SkillInfoItemUI item = GearKit.Fill(GearKit.Child<SkillInfoItemUI>(prefab.gameObject, "skill" + i), 4);
+            SkillInfoItemUI item = GearKit.Fill(Child<SkillInfoItemUI>(prefab.gameObject, "skill" + i), 4);
             for (int j = 0; j < item.listBtnRune.Length; j++)
-                item.listBtnRune[j] = GearKit.Fill(GearKit.Child<SkillInfoUIRuneButton>(item.gameObject, "rune" + j));
+                item.listBtnRune[j] = GearKit.Fill(Child<SkillInfoUIRuneButton>(item.gameObject, "rune" + j));
             prefab.listSkillInfoItemUI[i] = item;
         }
         character.OnClickSkillBtn();
-        GearKit.Run(() => UnityEngine.Object.FindObjectOfType<SkillInfoUIv2>() != null);
+        RunUntil(() => UnityEngine.Object.FindObjectOfType<SkillInfoUIv2>() != null);
         return UnityEngine.Object.FindObjectOfType<SkillInfoUIv2>();
     }
 

@@ -6,26 +6,6 @@ using Xunit;
 /// <summary>Screens of jobs 19-22: the UIManager as the Bootup scene holds it, and blank parts.</summary>
 public abstract class RealmsScreenTest : GameTest
 {
-    protected static void BuildUIManager()
-    {
-        GameObject ui = new GameObject("UIManager");
-        ui.SetActive(false);
-        UIManager manager = ui.AddComponent<UIManager>();
-        manager.goBlocker = Part<Transform>(ui, "Blocker").gameObject;
-        manager.UIParent = Part<RectTransform>(ui, "UIParent");
-        ui.SetActive(true);
-    }
-
-    /// <summary>Registers a screen prefab at "AssetBundles/&lt;path&gt;" with the root parts OpenUI uses.</summary>
-    protected static T Prefab<T>(string path) where T : Component
-    {
-        GameObject go = new GameObject(path);
-        Engine.RegisterResource("AssetBundles/" + path, go);
-        go.AddComponent<RectTransform>();
-        go.AddComponent<CanvasGroup>();
-        return go.AddComponent<T>();
-    }
-
     protected static T Part<T>(GameObject parent, string name) where T : Component
     {
         GameObject child = new GameObject(name);

@@ -26,13 +26,6 @@ public class HomeTests : GameTest
 
     static long Now { get { return ZalvanoPlayerData.GetUnixTimeNow; } }
 
-    internal static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
-    }
-
     /// <summary>A prefab that UIManager.OpenUI loads at "AssetBundles/UI/name".</summary>
     internal static T UiPrefab<T>(string name) where T : Component
     {
@@ -47,12 +40,7 @@ public class HomeTests : GameTest
     internal static void BuildUi()
     {
         Startup.AddScenes();
-        GameObject go = new GameObject("UIManager");
-        go.SetActive(false);
-        UIManager uiManager = go.AddComponent<UIManager>();
-        uiManager.goBlocker = Child<Transform>(go, "Blocker").gameObject;
-        uiManager.UIParent = Child<RectTransform>(go, "UIParent");
-        go.SetActive(true);
+        BuildUIManager();
 
         CommonInfoUI info = UiPrefab<CommonInfoUI>("ui_commonInfo");
         info.YesBtn = Child<Button>(info.gameObject, "yes");
@@ -61,17 +49,6 @@ public class HomeTests : GameTest
         Child<Text>(info.NoBtn.gameObject, "text");
         Set(info, "textTitle", Child<Text>(info.gameObject, "title"));
         Set(info, "textDesc", Child<Text>(info.gameObject, "desc"));
-    }
-
-    internal static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    internal static T Top<T>() where T : ZalvanoUIBase
-    {
-        List<ZalvanoUIBase> list = UIManager.instance.UiDataList;
-        return list.Count > 0 ? list[list.Count - 1] as T : null;
     }
 
     static void Art(string path, bool tachie)

@@ -127,8 +127,8 @@ public class MediaTests : GameTest
     [Fact]
     public void OpeningMoviePlaysInLandscapeThenCallsBackAndCloses()
     {
-        SettingsKit.BuildUIManager();
-        MoviePlayerUI prefab = SettingsKit.Prefab<MoviePlayerUI>("UI/ui_movieplayer");
+        BuildUIManager();
+        MoviePlayerUI prefab = Prefab<MoviePlayerUI>("UI/ui_movieplayer");
         prefab.gameObject.AddComponent<MoviePlayer>();
         Screen.orientation = ScreenOrientation.Portrait;
         bool finished = false;
@@ -145,26 +145,26 @@ public class MediaTests : GameTest
     [Fact]
     public void EndingLoadingStaffRollAndEndPopupClose()
     {
-        SettingsKit.BuildUIManager();
+        BuildUIManager();
         RunUntil(() => LocalizationManager.instance.IsInitialized);
-        LoadingUI loadingPrefab = SettingsKit.Prefab<LoadingUI>("UI/ui_loading");
-        loadingPrefab.bgWhite = SettingsKit.Child<Transform>(loadingPrefab.gameObject, "white").gameObject;
-        loadingPrefab.aniZalvano = SettingsKit.Child<Transform>(loadingPrefab.gameObject, "logo").gameObject;
-        loadingPrefab.aniLoading = SettingsKit.Child<Transform>(loadingPrefab.gameObject, "spinner").gameObject;
+        LoadingUI loadingPrefab = Prefab<LoadingUI>("UI/ui_loading");
+        loadingPrefab.bgWhite = Child<Transform>(loadingPrefab.gameObject, "white").gameObject;
+        loadingPrefab.aniZalvano = Child<Transform>(loadingPrefab.gameObject, "logo").gameObject;
+        loadingPrefab.aniLoading = Child<Transform>(loadingPrefab.gameObject, "spinner").gameObject;
         loadingPrefab.bgWhite.SetActive(false);
-        EdStaffRollUI rollPrefab = SettingsKit.Prefab<EdStaffRollUI>("UI/ui_ed_staff_roll");
-        rollPrefab.rect = SettingsKit.Child<RectTransform>(rollPrefab.gameObject, "credits");
-        EndPopupUI popupPrefab = SettingsKit.Prefab<EndPopupUI>("UI/ui_EndPopup");
-        popupPrefab.imgBanner = SettingsKit.Child<Image>(popupPrefab.gameObject, "banner");
+        EdStaffRollUI rollPrefab = Prefab<EdStaffRollUI>("UI/ui_ed_staff_roll");
+        rollPrefab.rect = Child<RectTransform>(rollPrefab.gameObject, "credits");
+        EndPopupUI popupPrefab = Prefab<EndPopupUI>("UI/ui_EndPopup");
+        popupPrefab.imgBanner = Child<Image>(popupPrefab.gameObject, "banner");
         popupPrefab.spriteBanner = new[] { new Sprite(), new Sprite() };
-        popupPrefab.txtMsgUp = SettingsKit.Child<Text>(popupPrefab.gameObject, "up");
-        popupPrefab.txtMsgDown = SettingsKit.Child<Text>(popupPrefab.gameObject, "down");
-        popupPrefab.txtMsgProducer = SettingsKit.Child<Text>(popupPrefab.gameObject, "producer");
+        popupPrefab.txtMsgUp = Child<Text>(popupPrefab.gameObject, "up");
+        popupPrefab.txtMsgDown = Child<Text>(popupPrefab.gameObject, "down");
+        popupPrefab.txtMsgProducer = Child<Text>(popupPrefab.gameObject, "producer");
 
         // The ending scene's loading screen: white only, closed after its 5 s fade.
         MovementEffects.Timing.RunCoroutine(SceneManager.instance.StartOpenEdLoadingUI());
-        RunUntil(() => SettingsKit.Top<LoadingUI>() != null);
-        LoadingUI loading = SettingsKit.Top<LoadingUI>();
+        RunUntil(() => Top<LoadingUI>() != null);
+        LoadingUI loading = Top<LoadingUI>();
         Assert.True(SceneManager.instance.IsEdLoading);
         Assert.True(loading.bgWhite.activeSelf);
         Assert.False(loading.aniZalvano.activeSelf || loading.aniLoading.activeSelf);

@@ -15,7 +15,7 @@ public class PartnerTests : GameTest
         GearKit.Menu();
         PartnerUI ui = PartnerScreen();
         ui.Open();
-        GearKit.Run(() => Items(ui).Count == 3);
+        RunUntil(() => Items(ui).Count == 3);
         Engine.Run(() => false, 3);   // partner icons
         return ui;
     }
@@ -26,14 +26,14 @@ public class PartnerTests : GameTest
         GearKit.SkillUnlockPrefab();
         GearKit.Screen<PartnerInfoUI>("UI/ui_partner_info");
         PartnerUI ui = GearKit.Screen<PartnerUI>();
-        ui.partnerItemUI = GearKit.Fill(GearKit.Child<PartnerItemUI>(ui.gameObject, "partnerItemUI"));
+        ui.partnerItemUI = GearKit.Fill(Child<PartnerItemUI>(ui.gameObject, "partnerItemUI"));
         ui.partnerItemUI.gameObject.SetActive(false);
         ui.partnerItemUI.imageTip_red.SetActive(false);
         ui.partnerItemUI.imageTip_green.SetActive(false);
         ui.violetObj = new GameObject[3];
         for (int i = 0; i < ui.violetObj.Length; i++)
         {
-            VioletDropout coin = GearKit.Child<VioletDropout>(ui.gameObject, "violet" + i);
+            VioletDropout coin = Child<VioletDropout>(ui.gameObject, "violet" + i);
             coin.gameObject.AddComponent<Animator>();
             coin.coinFlyTarget = ui.transform;
             ui.violetObj[i] = coin.gameObject;
@@ -44,19 +44,19 @@ public class PartnerTests : GameTest
 
     internal static List<PartnerItemUI> Items(PartnerUI ui)
     {
-        return (List<PartnerItemUI>)GearKit.Get(ui, "listPartnerItemUI");
+        return (List<PartnerItemUI>)Get(ui, "listPartnerItemUI");
     }
 
     internal static int CardId(PartnerItemUI item)
     {
-        return ((PartnerData)GearKit.Get(item, "tmpPartnerData")).cardid;
+        return ((PartnerData)Get(item, "tmpPartnerData")).cardid;
     }
 
     internal static PartnerInfoUI OpenInfo(PartnerItemUI item)
     {
         item.OnClickIcon();
-        GearKit.Run(() => GearKit.Top<PartnerInfoUI>() != null);
-        return GearKit.Top<PartnerInfoUI>();
+        RunUntil(() => Top<PartnerInfoUI>() != null);
+        return Top<PartnerInfoUI>();
     }
 
     [Fact]
@@ -71,7 +71,7 @@ public class PartnerTests : GameTest
         PartnerInfoUI info = OpenInfo(aria);
         info.OnClickSummonBtn();
         info.OnClickRankupBtn();
-        GearKit.Run(() => UIManager.instance.unlockUiList.Count == 1);   // skill 1 comes with rank 1
+        RunUntil(() => UIManager.instance.unlockUiList.Count == 1);   // skill 1 comes with rank 1
         info.OnClickSetCurrentBtn();
 
         ZalvanoPartnerData owned = Assert.Single(Player.ListPartnerData);
@@ -80,7 +80,7 @@ public class PartnerTests : GameTest
         Assert.Equal(1, Player.GetItemCount(701));
         Assert.Equal(701, Player.CurrentPartnerID);
         Assert.Equal("20", ui.textTotalAtk.text);   // rank 2, star 1 atk 20 x atkmod 1
-        Assert.Null(GearKit.Top<PartnerInfoUI>());
+        Assert.Null(Top<PartnerInfoUI>());
     }
 
     [Fact]
@@ -128,7 +128,7 @@ public class PartnerTests : GameTest
 
         Player.UnlockPartner(701);     // gained outside the list, e.g. in battle
         ui.Open();
-        GearKit.Run(() => Items(ui).Select(CardId).SequenceEqual(new[] { 701, 702, 713 }));
+        RunUntil(() => Items(ui).Select(CardId).SequenceEqual(new[] { 701, 702, 713 }));
         Engine.Run(() => false, 3);
 
         Assert.Equal(new[] { false, true, false }, Items(ui).Select(i => i.imageTip_green.activeSelf));
@@ -161,7 +161,7 @@ public class PartnerTests : GameTest
         ui.OnClickPartnerReward();
         foreach (GameObject coin in ui.violetObj)
             coin.GetComponent<VioletDropout>().FlyToTarget();   // the coin animation's event
-        GearKit.Run(() => ui.violetObj.All(c => !c.activeSelf));
+        RunUntil(() => ui.violetObj.All(c => !c.activeSelf));
         ui.OnClickPartnerReward();
 
         Assert.Equal(50, (long)Player.Violet);

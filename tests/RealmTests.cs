@@ -31,12 +31,6 @@ public class RealmTests : RealmsScreenTest
         LoadTable<TutorialTable>("tutorial");
     }
 
-    static T Top<T>() where T : Component
-    {
-        List<ZalvanoUIBase> open = UIManager.instance.UiDataList;
-        return open.Count == 0 ? null : open[open.Count - 1].GetComponent<T>();
-    }
-
     static void ConfirmDialog()
     {
         RunUntil(() => Top<CommonInfoUI>() != null);

@@ -8,49 +8,11 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameTest;
 
 /// <summary>SettingsKit as the build holds them: the UIManager, prefabs registered at "AssetBundles/&lt;path&gt;".</summary>
 static class SettingsKit
 {
-    public static void BuildUIManager()
-    {
-        GameObject ui = new GameObject("UIManager");
-        ui.SetActive(false);
-        UIManager manager = ui.AddComponent<UIManager>();
-        manager.goBlocker = Child<Transform>(ui, "Blocker").gameObject;
-        manager.UIParent = Child<RectTransform>(ui, "UIParent");
-        ui.SetActive(true);
-    }
-
-    /// <summary>A prefab that UIManager.OpenUI loads: a RectTransform root with a CanvasGroup for the fades.</summary>
-    public static T Prefab<T>(string path) where T : Component
-    {
-        GameObject go = new GameObject(path);
-        Engine.RegisterResource("AssetBundles/" + path, go);
-        go.AddComponent<RectTransform>();
-        go.AddComponent<CanvasGroup>();
-        return go.AddComponent<T>();
-    }
-
-    public static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
-    }
-
-    public static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-    }
-
-    /// <summary>The window on top of UIManager's stack, if it is a T.</summary>
-    public static T Top<T>() where T : Component
-    {
-        List<ZalvanoUIBase> list = UIManager.instance.UiDataList;
-        return list.Count == 0 ? null : list[list.Count - 1].GetComponent<T>();
-    }
-
     public static bool IsOpen<T>() where T : Component
     {
         return UIManager.instance.UiDataList.Exists(x => x.GetComponent<T>() != null);
@@ -220,7 +182,7 @@ public class SettingsTests : GameTest
     [Fact]
     public void SettingsFromMenuWriteTogglePrefsVolumeAndLanguage()
     {
-        SettingsKit.BuildUIManager();
+        BuildUIManager();
         SettingsKit.RegisterSettingsPrefabs();
         ZalvanoPlayerData.instance.MoonMoon = true;
         MenuUIv3 menu = SettingsKit.BuildMenu();
@@ -230,9 +192,9 @@ public class SettingsTests : GameTest
         Listen(EventManager.EventID.SettingsEnableMoonMoon);
 
         menu.OnClickSettingsBtn();
-        RunUntil(() => SettingsKit.Top<SettingsUI>() != null);
+        RunUntil(() => Top<SettingsUI>() != null);
         Engine.Step();
-        SettingsUI settings = SettingsKit.Top<SettingsUI>();
+        SettingsUI settings = Top<SettingsUI>();
         Assert.Equal(1f, settings.toggleGesture.slider.value);
         Assert.True(settings.toggleMoonMoon.gameObject.activeSelf);                         // MoonMoon owned
         Assert.False(settings.GetComponentInChildren<SettingsRestoringItemUI>(true).gameObject.activeSelf);  // nothing to restore
@@ -247,9 +209,9 @@ public class SettingsTests : GameTest
         Assert.Equal(new object[] { EventManager.EventID.SettingsEnableMoonMoon, false }, sent[0]);
 
         settings.OnClickVolumeBtn();
-        RunUntil(() => SettingsKit.Top<SettingsVolumeUI>() != null);
+        RunUntil(() => Top<SettingsVolumeUI>() != null);
         Engine.Step();
-        SettingsVolumeUI volume = SettingsKit.Top<SettingsVolumeUI>();
+        SettingsVolumeUI volume = Top<SettingsVolumeUI>();
         volume.sliderBgmVolume.value = 0.3f;
         volume.OnSliderChangeBgmVolume();
         Assert.Equal(0.3f, sound.bgmAudioSource.volume);     // SettingsVolume heard by SoundManager
@@ -259,9 +221,9 @@ public class SettingsTests : GameTest
         Assert.Equal(0.5f, PlayerPrefs.GetFloat("zalvano_settings_volume_sound", 0f));
 
         settings.OnClickLanguageBtn();
-        RunUntil(() => SettingsKit.Top<LanguageUI>() != null);
+        RunUntil(() => Top<LanguageUI>() != null);
         Engine.Step();
-        LanguageUI language = SettingsKit.Top<LanguageUI>();
+        LanguageUI language = Top<LanguageUI>();
         language.OnClickLanguageBtn((int)Language.Japanese);
         Assert.Equal(Language.Japanese, LocalizationManager.instance.CurrentLanguage);
         Assert.False(language.btnList[(int)Language.Japanese].interactable);
@@ -276,7 +238,7 @@ public class SettingsTests : GameTest
     public void TogglesStartFromStoredPrefsAndTurnBackOn()
     {
         PlayerPrefs.SetInt("zalvano_settings_gesture", 0);
-        SettingsKit.BuildUIManager();
+        BuildUIManager();
         SettingsKit.RegisterSettingsPrefabs();
         GestureInput gesture = new GameObject("gesture").AddComponent<GestureInput>();
         Engine.Step();
@@ -295,14 +257,14 @@ public class SettingsTests : GameTest
     [Fact]
     public void AccountButtonLogsInThenOut()
     {
-        SettingsKit.BuildUIManager();
+        BuildUIManager();
         SettingsKit.RegisterSettingsPrefabs();
         SettingsUI settings = SettingsKit.Open<SettingsUI>("UI/ui_settings");
         Assert.Equal("Login", settings.textLogin.text);
 
         settings.OnClickLoginBtn();
-        RunUntil(() => SettingsKit.Top<SettingsLoginUI>() != null);
-        main.Run(SettingsKit.Top<SettingsLoginUI>().OnClickYes);
+        RunUntil(() => Top<SettingsLoginUI>() != null);
+        main.Run(Top<SettingsLoginUI>().OnClickYes);
         main.Play(() => PlayerPrefs.HasKey("zalvano_enable_auto_login"));
         Assert.True(ZalvanoLoginManager.instance.IsLogined);
         Assert.Equal("Logout", settings.textLogin.text);
@@ -358,14 +320,14 @@ public class SettingsTests : GameTest
     /// <summary>Opens the cloud save window from the settings menu and logs in from its prompt.</summary>
     SettingsSaveUI OpenSaveWindowAndLogin()
     {
-        SettingsKit.BuildUIManager();
+        BuildUIManager();
         SettingsKit.RegisterSettingsPrefabs();
         SettingsKit.Open<SettingsUI>("UI/ui_settings").OnClickSaveBtn();
-        RunUntil(() => SettingsKit.Top<CommonInfoUI>() != null);      // logged out: login prompt
+        RunUntil(() => Top<CommonInfoUI>() != null);      // logged out: login prompt
         SettingsSaveUI save = UnityEngine.Object.FindObjectOfType<SettingsSaveUI>();
         Assert.Equal(LocalizationManager.instance.GetString("SETTINGSUI_NO_SAVE"), save.textLastSaveTime.text);
 
-        main.Run(SettingsKit.Top<CommonInfoUI>().OnClickYesBtn);
+        main.Run(Top<CommonInfoUI>().OnClickYesBtn);
         main.Play(() => PlayerPrefs.HasKey("zalvano_enable_auto_login"));
         Assert.True(ZalvanoLoginManager.instance.IsLogined);
         Assert.False(string.IsNullOrEmpty(ZalvanoPlayerData.instance.PlayerID));
@@ -378,13 +340,13 @@ public class SettingsTests : GameTest
         int open = UIManager.instance.UiDataList.Count;
         main.Run(click);
         main.Play(() => UIManager.instance.UiDataList.Count > open);
-        main.Run(SettingsKit.Top<CommonInfoUI>().OnClickYesBtn);
+        main.Run(Top<CommonInfoUI>().OnClickYesBtn);
         main.Play(() => Engine.quitRequested || !SettingsKit.IsOpen<InterConectUI>());
     }
 
     static string Title()
     {
-        return ((Text)typeof(CommonInfoUI).GetField("textTitle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SettingsKit.Top<CommonInfoUI>())).text;
+        return ((Text)typeof(CommonInfoUI).GetField("textTitle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Top<CommonInfoUI>())).text;
     }
 
     static JToken CloudSave()
@@ -441,7 +403,7 @@ public class SettingsTests : GameTest
         int open = UIManager.instance.UiDataList.Count;
         main.Run(save.OnClickBtnLoad);
         main.Play(() => UIManager.instance.UiDataList.Count > open);
-        main.Run(SettingsKit.Top<CommonInfoUI>().OnClickYesBtn);          // the cloud save is read here
+        main.Run(Top<CommonInfoUI>().OnClickYesBtn);          // the cloud save is read here
         using (File.Open(Path.Combine(DataPath, "firebase-database", "database.json"), FileMode.Open, FileAccess.Read, FileShare.None))
             main.Play(() => !SettingsKit.IsOpen<InterConectUI>());        // the write that follows fails
         Assert.Equal(LocalizationManager.instance.GetString("SETTINGSUI_LOAD_FAILED"), Title());

@@ -15,11 +15,6 @@ public class ShopTests : GameTest
         HomeTests.Exceptions.Clear();
     }
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        return HomeTests.Child<T>(parent, name);
-    }
-
     void Listen(params EventManager.EventID[] ids)
     {
         foreach (EventManager.EventID id in ids)
@@ -51,9 +46,9 @@ public class ShopTests : GameTest
     AdsUI OpenAdsUI()
     {
         UIManager.instance.OpenUI<AdsUI>("UI/ui_ads");
-        RunUntil(() => HomeTests.Top<AdsUI>() != null);
+        RunUntil(() => Top<AdsUI>() != null);
         Engine.Step();
-        return HomeTests.Top<AdsUI>();
+        return Top<AdsUI>();
     }
 
     AdsUI WatchAd()
@@ -140,8 +135,8 @@ public class ShopTests : GameTest
         HomeTests.UiPrefab<ThankYouUI>("ui_thankyou");
         SkillUnlockUI unlock = HomeTests.UiPrefab<SkillUnlockUI>("ui_skillunlock");
         foreach (string f in new[] { "m_title", "m_name", "m_desc" })
-            HomeTests.Set(unlock, f, Child<Text>(unlock.gameObject, f));
-        HomeTests.Set(unlock, "currentIcon", Child<Image>(unlock.gameObject, "icon"));
+            Set(unlock, f, Child<Text>(unlock.gameObject, f));
+        Set(unlock, "currentIcon", Child<Image>(unlock.gameObject, "icon"));
         Listen(EventManager.EventID.ShopUiPurchasing);
 
         GameObject root = new GameObject("ui_shop");
@@ -208,7 +203,7 @@ public class ShopTests : GameTest
         }
         Assert.Equal(violet + 1200, (long)ZalvanoPlayerData.instance.Violet);
         Assert.True(ZalvanoPlayerData.instance.CanSkipAd);
-        RunUntil(() => HomeTests.Top<ThankYouUI>() != null);
+        RunUntil(() => Top<ThankYouUI>() != null);
         Assert.False(shop.imageBlocker.activeSelf);
         ZalvanoPlayerData.LoadFromPlayerPrefs();
         Assert.Equal(violet + 1200, (long)ZalvanoPlayerData.instance.Violet);
@@ -222,13 +217,13 @@ public class ShopTests : GameTest
         OpenShop();
         long violet = ZalvanoPlayerData.instance.Violet;
         VioletItem("100 Violet").OnCLickItemBtn();
-        RunUntil(() => HomeTests.Top<CommonInfoUI>() != null);
+        RunUntil(() => Top<CommonInfoUI>() != null);
         Assert.Equal(new object[] { EventManager.EventID.ShopUiPurchasing, false }, sent[sent.Count - 1]);
         Top().OnClickYesBtn();
         Engine.Run(() => false, 20);
 
         PackWindow(3).OnClickPackWindowBtnBuy();
-        RunUntil(() => HomeTests.Top<CommonInfoUI>() != null);
+        RunUntil(() => Top<CommonInfoUI>() != null);
         Assert.Equal("PaymentDeclined", ((Text)Get(Top(), "textDesc")).text);
         Assert.Equal(violet, (long)ZalvanoPlayerData.instance.Violet);
         Assert.Equal(0L, (long)ZalvanoPlayerData.instance.SP);
@@ -237,12 +232,7 @@ public class ShopTests : GameTest
         Assert.Empty(HomeTests.Exceptions);
     }
 
-    static CommonInfoUI Top() { return HomeTests.Top<CommonInfoUI>(); }
-
-    static object Get(object target, string field)
-    {
-        return target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-    }
+    static CommonInfoUI Top() { return Top<CommonInfoUI>(); }
 
     [Fact]
     public void PaidPacksGrantTheirContentsAndFlagsAndSaveThem()
@@ -254,8 +244,8 @@ public class ShopTests : GameTest
         try
         {
             PackWindow(3).OnClickPackWindowBtnBuy();
-            RunUntil(() => HomeTests.Top<ThankYouUI>() != null);
-            HomeTests.Top<ThankYouUI>().OnClickCloseBtn();
+            RunUntil(() => Top<ThankYouUI>() != null);
+            Top<ThankYouUI>().OnClickCloseBtn();
             RunUntil(() => !shop.packWindow.gameObject.activeSelf);
             PackWindow(2).OnClickPackWindowBtnBuy();
         }

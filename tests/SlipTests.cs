@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -21,39 +20,6 @@ public abstract class SlipTest : GameTest
         return image.gameObject.AddComponent<Button>();
     }
 
-    protected static void SetField(object target, string name, object value)
-    {
-        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new System.MissingFieldException(name);
-    }
-
-    /// <summary>The UIManager as the Bootup scene makes it (blocker and UI parent).</summary>
-    protected static UIManager MakeUIManager()
-    {
-        GameObject go = new GameObject("UIManager");
-        go.SetActive(false);
-        UIManager ui = go.AddComponent<UIManager>();
-        ui.goBlocker = Part<RectTransform>(go, "Blocker").gameObject;
-        ui.UIParent = Part<RectTransform>(go, "UIParent");
-        go.SetActive(true);
-        return ui;
-    }
-
-    /// <summary>Registers a screen prefab at AssetBundles/name; the caller fills its parts.</summary>
-    protected static T Prefab<T>(string name) where T : ZalvanoUIBase
-    {
-        GameObject go = new GameObject(name);
-        Engine.RegisterResource("AssetBundles/" + name, go);
-        go.AddComponent<RectTransform>();
-        go.AddComponent<CanvasGroup>();
-        go.AddComponent<Animator>();
-        return go.AddComponent<T>();
-    }
-
     /// <summary>The common dialog prefabs (UI/ui_commonInfo and UI/ui_commonCostInfo).</summary>
     protected static void CommonDialogPrefabs()
     {
@@ -63,8 +29,8 @@ public abstract class SlipTest : GameTest
             Part<Text>(ui.YesBtn.gameObject);
             ui.NoBtn = Part<Button>(ui.gameObject, "No");
             Part<Text>(ui.NoBtn.gameObject);
-            SetField(ui, "textTitle", Part<Text>(ui.gameObject, "title"));
-            SetField(ui, "textDesc", Part<Text>(ui.gameObject, "desc"));
+            Set(ui, "textTitle", Part<Text>(ui.gameObject, "title"));
+            Set(ui, "textDesc", Part<Text>(ui.gameObject, "desc"));
             if (ui is CommonCostInfoUI cost)
                 cost.imgCost = Part<Image>(ui.gameObject, "cost");
         }
@@ -138,7 +104,7 @@ public class BagSlipTests : SlipTest
         for (int i = 0; i < levels.Length; i++)
             data.ListEquipData.Add(new ZalvanoEquipData(1001, levels[i]) { uid = 9000 + i });
 
-        MakeUIManager();
+        BuildUIManager();
         GameObject go = new GameObject("BagUI");
         go.SetActive(false);
         go.AddComponent<CanvasGroup>();
@@ -228,7 +194,7 @@ public class ShopChestSlipTests : SlipTest
     [Fact]
     public void DrawWithoutEnoughVioletClosesAndTakesNothing()
     {
-        MakeUIManager();
+        BuildUIManager();
         ZalvanoPlayerData data = ZalvanoPlayerData.instance;
         int gacha = ZalvanoDefineScriptableObject.instance.gachaCost;
         int closed = 0;
@@ -262,9 +228,9 @@ public class SettingsSaveSlipTests : SlipTest
     [Fact]
     public void SuccessfulLoginKeepsTheScreenOpenWithNoFailureDialog()
     {
-        MakeUIManager();
+        BuildUIManager();
         CommonDialogPrefabs();
-        Prefab<InterConectUI>("UI/ui_inter_conect");
+        Prefab<InterConectUI>("UI/ui_inter_conect").gameObject.AddComponent<Animator>();
         GameObject go = new GameObject("SettingsSaveUI");
         go.AddComponent<CanvasGroup>();
         SettingsSaveUI save = go.AddComponent<SettingsSaveUI>();
@@ -347,7 +313,7 @@ public class VioletSlipTests : SlipTest
     [Fact]
     public void PickedUpVioletIsCreditedToThePlayer()
     {
-        MakeUIManager();
+        BuildUIManager();
         ZalvanoPlayerData.instance.Violet = 10;
         GameObject go = new GameObject("VioletDropout");
         go.AddComponent<Animator>();

@@ -9,26 +9,9 @@ public class StoryTests : GameTest
 {
     readonly List<string> finished = new List<string>();
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
-    }
-
     static GameObject Go(GameObject parent, string name)
     {
         return Child<Transform>(parent, name).gameObject;
-    }
-
-    static void AddUIManager()
-    {
-        GameObject ui = new GameObject("UIManager");
-        ui.SetActive(false);
-        UIManager uiManager = ui.AddComponent<UIManager>();
-        uiManager.goBlocker = Go(ui, "Blocker");
-        uiManager.UIParent = Child<RectTransform>(ui, "UIParent");
-        ui.SetActive(true);
     }
 
     /// <summary>The "Dialog/DialogManager2" prefab: blank parts on its fields, the text with its typewriter.</summary>
@@ -97,7 +80,7 @@ public class StoryTests : GameTest
         LoadTable<SectionTable>(SectionTable.TABLE_NAME);
         LoadTable<PartnerTable>(PartnerTable.TABLE_NAME);
         ZalvanoPlayerData.instance.UnlockPartner(701); // rank 1: "Aria 1" (rank 1) open, "Aria 2" (rank 3) locked
-        AddUIManager();
+        BuildUIManager();
         RegisterReviewPrefabs();
         RegisterDialog();
 
@@ -133,7 +116,7 @@ public class StoryTests : GameTest
         LoadTable<SectionTable>(SectionTable.TABLE_NAME);
         LoadTable<PartnerTable>(PartnerTable.TABLE_NAME);
         ZalvanoPlayerData.instance.ListReadedStoryID.Add("main_01");
-        AddUIManager();
+        BuildUIManager();
         RegisterReviewPrefabs();
 
         StoryReviewUI review = OpenReview();

@@ -11,22 +11,10 @@ public class TutorialTests : GameTest
 {
     readonly List<object[]> sent = new List<object[]>();
 
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
-    }
-
     /// <summary>The UIManager and the "UI/ui_tutorial" overlay prefab with blank parts; the tutorial table loaded.</summary>
     static void SetupTutorial()
     {
-        GameObject ui = new GameObject("UIManager");
-        ui.SetActive(false);
-        UIManager uiManager = ui.AddComponent<UIManager>();
-        uiManager.goBlocker = Child<Transform>(ui, "Blocker").gameObject;
-        uiManager.UIParent = Child<RectTransform>(ui, "UIParent");
-        ui.SetActive(true);
+        BuildUIManager();
         OverlayPrefab();
     }
 

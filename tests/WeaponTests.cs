@@ -22,12 +22,12 @@ public class WeaponTests : GameTest
     static EquipUI OpenEquip()
     {
         GearKit.Menu();
-        GearKit.Run(() => LocalizationManager.instance.IsInitialized);   // loaded at boot
+        RunUntil(() => LocalizationManager.instance.IsInitialized);   // loaded at boot
         GearKit.Dialogs();
         EquipUI equip = EquipPanel();
         equip.textTotalAtk.text = "-";
         equip.Open();
-        GearKit.Run(() => equip.textTotalAtk.text != "-");
+        RunUntil(() => equip.textTotalAtk.text != "-");
         return equip;
     }
 
@@ -36,7 +36,7 @@ public class WeaponTests : GameTest
     {
         EquipUI equip = GearKit.Screen<EquipUI>();
         for (int i = 0; i < 5; i++)
-            equip.listEquipItemUI.Add(GearKit.Fill(GearKit.Child<EquipItemUI>(equip.gameObject, "listEquipItemUI" + i)));
+            equip.listEquipItemUI.Add(GearKit.Fill(Child<EquipItemUI>(equip.gameObject, "listEquipItemUI" + i)));
         return equip;
     }
 
@@ -45,10 +45,10 @@ public class WeaponTests : GameTest
     {
         WeaponChangeUI change = GearKit.Screen<WeaponChangeUI>("UI/ui_weaponchange");
         change.weaponChangeUIItemController = change.gameObject.AddComponent<WeaponChangeUIItemController>();
-        ScrollRect scroll = GearKit.Child<ScrollRect>(change.gameObject, "scroll");
-        scroll.content = GearKit.Child<RectTransform>(scroll.gameObject, "content");
-        WeaponChangeUIScrollItem row = GearKit.Fill(GearKit.Child<WeaponChangeUIScrollItem>(change.gameObject, "itemPrototype"));
-        GearKit.Set(change, "itemPrototype", row.GetComponent<RectTransform>());
+        ScrollRect scroll = Child<ScrollRect>(change.gameObject, "scroll");
+        scroll.content = Child<RectTransform>(scroll.gameObject, "content");
+        WeaponChangeUIScrollItem row = GearKit.Fill(Child<WeaponChangeUIScrollItem>(change.gameObject, "itemPrototype"));
+        Set(change, "itemPrototype", row.GetComponent<RectTransform>());
         return row;
     }
 
@@ -68,7 +68,7 @@ public class WeaponTests : GameTest
     {
         DismantlingUI ui = GearKit.Screen<DismantlingUI>("UI/ui_dismantling");
         ui.btnConfirm.interactable = false;
-        ui.unit = GearKit.Fill(GearKit.Child<DismantlingUiUnit>(ui.gameObject, "unit"));
+        ui.unit = GearKit.Fill(Child<DismantlingUiUnit>(ui.gameObject, "unit"));
         ui.unit.gameObject.SetActive(false);
     }
 
@@ -76,8 +76,8 @@ public class WeaponTests : GameTest
     {
         WeaponPrefab();
         equip.OnClickEquipSlotBtn(slot);
-        GearKit.Run(() => GearKit.Top<WeaponUI>() != null && !string.IsNullOrEmpty(GearKit.Top<WeaponUI>().textLvCurrent.text));
-        return GearKit.Top<WeaponUI>();
+        RunUntil(() => Top<WeaponUI>() != null && !string.IsNullOrEmpty(Top<WeaponUI>().textLvCurrent.text));
+        return Top<WeaponUI>();
     }
 
     static WeaponChangeUIScrollItem Row(string name)
@@ -95,17 +95,17 @@ public class WeaponTests : GameTest
         WeaponChangePrefab();
 
         equip.OnClickEquipSlotBtn(1);
-        GearKit.Run(() => GearKit.Top<WeaponChangeUI>() != null && Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
+        RunUntil(() => Top<WeaponChangeUI>() != null && Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
         WeaponChangeUIScrollItem row = Row("Flame Blade");
         Assert.Equal("+45", row.textAtkDiff.text);   // (10 + 20) * 1.5 against an empty slot
         Assert.Equal("Equip", row.textBtnEquip.text);
         equip.textTotalAtk.text = "-";
         row.OnClickEquipBtn();
-        GearKit.Run(() => equip.textTotalAtk.text != "-");
+        RunUntil(() => equip.textTotalAtk.text != "-");
 
         Assert.Equal(new[] { bronze.uid, flame.uid, 0, 0, 0 }, Chara.CurrentEquipList);
         Assert.Equal("55", equip.textTotalAtk.text);
-        Assert.Null(GearKit.Top<WeaponChangeUI>());
+        Assert.Null(Top<WeaponChangeUI>());
     }
 
     [Fact]
@@ -118,13 +118,13 @@ public class WeaponTests : GameTest
         WeaponChangePrefab();
 
         weapon.OnClickChangeBtn();
-        GearKit.Run(() => Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
+        RunUntil(() => Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
         Assert.False(Row("Bronze Sword").btnEquip.interactable);
         Assert.Equal("Equipped", Row("Bronze Sword").textBtnEquip.text);
         Assert.Equal("2", Row("Frost Edge").textSlot.text);
         Assert.Equal("Swap", Row("Frost Edge").textBtnEquip.text);
         Row("Frost Edge").OnClickEquipBtn();
-        GearKit.Run(() => weapon.textWeaponName.text == "Frost Edge");
+        RunUntil(() => weapon.textWeaponName.text == "Frost Edge");
 
         Assert.Equal(new[] { frost.uid, bronze.uid, 0, 0, 0 }, Chara.CurrentEquipList);
     }
@@ -138,9 +138,9 @@ public class WeaponTests : GameTest
         EquipUI equip = OpenEquip();
         WeaponChangePrefab();
         equip.OnClickEquipSlotBtn(1);
-        GearKit.Run(() => GearKit.Top<WeaponChangeUI>() != null && Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
+        RunUntil(() => Top<WeaponChangeUI>() != null && Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Length > 1);
 
-        GearKit.Top<WeaponChangeUI>().Setup(1);
+        Top<WeaponChangeUI>().Setup(1);
         Engine.Run(() => false, 3);
 
         Assert.Equal(3, Object.FindObjectsOfType<WeaponChangeUIScrollItem>().Count(r => r.gameObject.activeInHierarchy));
@@ -156,7 +156,7 @@ public class WeaponTests : GameTest
         UIManager.instance.OpenUI<WeaponUI>("UI/ui_weapon", ui => ui.Setup(bronze.uid + 1));   // as a bag cell opens it
         Engine.Run(() => false, 5);
 
-        Assert.Null(GearKit.Top<WeaponUI>());
+        Assert.Null(Top<WeaponUI>());
         Assert.Equal(bronze.uid, Chara.CurrentEquipList[0]);
     }
 
@@ -168,7 +168,7 @@ public class WeaponTests : GameTest
 
         equip.textTotalAtk.text = "-";
         equip.OnClickArrowBtn(-1);
-        GearKit.Run(() => equip.textTotalAtk.text != "-");
+        RunUntil(() => equip.textTotalAtk.text != "-");
 
         Assert.Equal(4, Chara.CurrentEquipListIndex);
         Assert.Equal("0", equip.textTotalAtk.text);
@@ -186,13 +186,13 @@ public class WeaponTests : GameTest
 
         equip.textTotalAtk.text = "-";
         ui.OnPressDownEnhanceBtn();
-        GearKit.Run(() => bronze.level == 2);
+        RunUntil(() => bronze.level == 2);
         ui.OnPressUpEnhanceBtn();
 
         Assert.Equal(800, Player.SP + bronze.exp);   // weapon_stat level 1 sp is 200
         Assert.Equal("2", ui.textLvCurrent.text);
         Assert.False(ui.imageSkillIcon_1.GetComponent<WeaponSkillDesc>().img_bg.enabled);   // no second skill
-        GearKit.Run(() => equip.textTotalAtk.text != "-");
+        RunUntil(() => equip.textTotalAtk.text != "-");
         Assert.Equal("20", equip.textTotalAtk.text);
     }
 
@@ -219,7 +219,7 @@ public class WeaponTests : GameTest
         Assert.Equal(1002, bronze.id);
         Assert.Empty(Player.DicItemData);
         Assert.Equal("Silver Sword", ui.textWeaponName.text);
-        GearKit.Run(() => equip.textTotalAtk.text != "-");
+        RunUntil(() => equip.textTotalAtk.text != "-");
         Assert.Equal("72", equip.textTotalAtk.text);   // (50 + 10) * 1.2
     }
 
@@ -238,7 +238,7 @@ public class WeaponTests : GameTest
         prefab.bagUIItem = GearKit.Fill(cell.AddComponent<BagUIItem>());
         BagUI bag = null;
         UIManager.instance.OpenUI<BagUI>("UI/ui_bag", ui => bag = ui);
-        GearKit.Run(() => bag != null && Ready(bag));
+        RunUntil(() => bag != null && Ready(bag));
         return bag;
     }
 
@@ -250,7 +250,7 @@ public class WeaponTests : GameTest
     static void WeaponTab(BagUI bag)
     {
         bag.OnClickWeaponBtn();
-        GearKit.Run(() => Ready(bag));
+        RunUntil(() => Ready(bag));
     }
 
     [Fact]
@@ -264,8 +264,8 @@ public class WeaponTests : GameTest
 
         Assert.Equal(6, bag.listBagUIItem.Count);   // one cell per item row
         bag.listBagUIItem[0].OnItemClick();
-        GearKit.Run(() => GearKit.Top<WeaponItemInfoUI>() != null);
-        WeaponItemInfoUI info = GearKit.Top<WeaponItemInfoUI>();
+        RunUntil(() => Top<WeaponItemInfoUI>() != null);
+        WeaponItemInfoUI info = Top<WeaponItemInfoUI>();
         Assert.Equal("Iron Ore", info.textName.text);
         Assert.Equal("4", info.textCount.text);
         info.OnClickCloseBtn();
@@ -285,8 +285,8 @@ public class WeaponTests : GameTest
         WeaponData silver = TableManager.instance.GetLoadedTable<WeaponTable>("weapon").dicTableData[1002];
 
         UIManager.instance.OpenUI<DismantlingUI>("UI/ui_dismantling", ui => ui.Setup(silver, new ZalvanoEquipData(1002, 2)));
-        GearKit.Run(() => Object.FindObjectOfType<DismantlingUI>() != null && Object.FindObjectOfType<DismantlingUI>().btnConfirm.interactable);
-        GearKit.Run(() => Ready(bag));
+        RunUntil(() => Object.FindObjectOfType<DismantlingUI>() != null && Object.FindObjectOfType<DismantlingUI>().btnConfirm.interactable);
+        RunUntil(() => Ready(bag));
 
         Assert.Equal(6, bag.listBagUIItem.Count);   // one cell per item row, not the weapon cells
         Assert.Equal(new Vector2(110, 110), bag.gridLayoutGroup.cellSize);
@@ -302,7 +302,7 @@ public class WeaponTests : GameTest
         WeaponTab(bag);
 
         bag.DropDownIndexChange(7);   // RARE_LOW: rarest last
-        GearKit.Run(() => Ready(bag));
+        RunUntil(() => Ready(bag));
         bag.OnClickUpdateWeaponInfoBtn();
 
         Assert.Equal(new[] { "ATK 30", "ATK 32", "ATK 45" }, bag.listBagUIItem.Take(3).Select(c => c.textWeaponInfo.text));
@@ -323,7 +323,7 @@ public class WeaponTests : GameTest
         Assert.Equal(new[] { "LV 1", "LV 2", "LV 3" }, bag.listBagUIItem.Take(3).Select(c => c.textWeaponInfo.text));
 
         bag.dropdown.value = 0;   // "Level High"
-        GearKit.Run(() => Ready(bag));
+        RunUntil(() => Ready(bag));
         Assert.Equal(new[] { "LV 3", "LV 2", "LV 1" }, bag.listBagUIItem.Take(3).Select(c => c.textWeaponInfo.text));
         Assert.Equal(0, PlayerPrefs.GetInt("zalvano_bag_ui_sort_type"));
     }
@@ -337,17 +337,17 @@ public class WeaponTests : GameTest
 
         bag.listBagUIItem[Player.bagSpace - 1].OnItemClick();   // a free cell: nothing
         Engine.Run(() => false, 5);
-        Assert.Null(GearKit.Top<CommonCostInfoUI>());
+        Assert.Null(Top<CommonCostInfoUI>());
         bag.listBagUIItem[Player.bagSpace].OnItemClick();       // the first locked cell
-        GearKit.Run(() => GearKit.Top<CommonCostInfoUI>() != null);
-        Assert.False(GearKit.Top<CommonCostInfoUI>().YesBtn.interactable);
-        GearKit.Top<CommonCostInfoUI>().OnClickNoBtn();
+        RunUntil(() => Top<CommonCostInfoUI>() != null);
+        Assert.False(Top<CommonCostInfoUI>().YesBtn.interactable);
+        Top<CommonCostInfoUI>().OnClickNoBtn();
 
         Player.bagSpace = ZalvanoDefineScriptableObject.instance.bagSpaceMAX;
         bag.OnClickAddSpaceBtn();
-        GearKit.Run(() => GearKit.Top<CommonCostInfoUI>() != null);
-        Assert.False(GearKit.Top<CommonCostInfoUI>().NoBtn.gameObject.activeSelf);
-        GearKit.Top<CommonCostInfoUI>().OnClickYesBtn();
+        RunUntil(() => Top<CommonCostInfoUI>() != null);
+        Assert.False(Top<CommonCostInfoUI>().NoBtn.gameObject.activeSelf);
+        Top<CommonCostInfoUI>().OnClickYesBtn();
         Engine.Run(() => false, 5);
         Assert.Equal(ZalvanoDefineScriptableObject.instance.bagSpaceMAX, Player.bagSpace);
     }
@@ -360,14 +360,14 @@ public class WeaponTests : GameTest
         WeaponPrefab();
         DismantlingPrefab();
         bag.OnClickWeaponDestroyBtn();
-        GearKit.Run(() => Ready(bag));
+        RunUntil(() => Ready(bag));
 
         bag.listBagUIItem[0].OnItemClick();
-        GearKit.Run(() => GearKit.Top<WeaponUI>() != null && GearKit.Top<WeaponUI>().btnDismantling.activeSelf);
-        GearKit.Top<WeaponUI>().OnClickDismantlingBtn();
-        GearKit.Run(() => GearKit.Top<CommonInfoUI>() != null);
-        GearKit.Top<CommonInfoUI>().OnClickYesBtn();
-        GearKit.Run(() => Object.FindObjectOfType<DismantlingUI>() != null && Object.FindObjectOfType<DismantlingUI>().btnConfirm.interactable);
+        RunUntil(() => Top<WeaponUI>() != null && Top<WeaponUI>().btnDismantling.activeSelf);
+        Top<WeaponUI>().OnClickDismantlingBtn();
+        RunUntil(() => Top<CommonInfoUI>() != null);
+        Top<CommonInfoUI>().OnClickYesBtn();
+        RunUntil(() => Object.FindObjectOfType<DismantlingUI>() != null && Object.FindObjectOfType<DismantlingUI>().btnConfirm.interactable);
 
         Assert.DoesNotContain(bronze, Player.ListEquipData);
         Assert.Equal(1800, Player.SP);                 // 60% of 200+400+600+800+1000
@@ -384,7 +384,7 @@ public class WeaponTests : GameTest
         WeaponData data = TableManager.instance.GetLoadedTable<WeaponTable>("weapon").dicTableData[1002];
 
         UIManager.instance.OpenUI<DismantlingUI>("UI/ui_dismantling", ui => ui.Setup(data, silver));
-        GearKit.Run(() => Object.FindObjectOfType<DismantlingUI>() != null && Object.FindObjectOfType<DismantlingUI>().btnConfirm.interactable);
+        RunUntil(() => Object.FindObjectOfType<DismantlingUI>() != null && Object.FindObjectOfType<DismantlingUI>().btnConfirm.interactable);
 
         Assert.Equal(0, Player.SP);
         Assert.Equal(2, Player.GetItemCount(1));
