@@ -35,9 +35,9 @@ public class SkillInfoItemUI : MonoBehaviour
     this.zalvanoCharacterData = ZalvanoPlayerData.instance.GetCurrentCharacterData();
     this.skillTable = TableManager.instance.GetLoadedTable<SkillTable>("skill");
     // 0 means no skill has been chosen for this slot yet, which shows the locked layout.
-    int num = this.zalvanoCharacterData.CurrentSkillRuneList[skillIndex];
+    int selectedId = this.zalvanoCharacterData.CurrentSkillRuneList[skillIndex];
     List<SkillData> skillDataList = this.skillTable.GetSkillDataList(ZalvanoPlayerData.instance.CurrentCharacterID, skillIndex);
-    if (num == 0)
+    if (selectedId == 0)
     {
       SkillData unlockSkillData = this.skillTable.GetUnlockSkillData(ZalvanoPlayerData.instance.CurrentCharacterID, skillIndex);
       if (this.zalvanoCharacterData.Level < unlockSkillData.unlocklv)
@@ -53,8 +53,8 @@ public class SkillInfoItemUI : MonoBehaviour
         SkillData skillData = skillDataList[index];
         if (skillData.rune_type != RuneType.none)
         {
-          int rune_type = (int) skillData.rune_type;
-          this.listBtnRune[index - 1].Setup(this.spriteRuneImageNormal[rune_type], this.spriteRuneImageSelected[rune_type]);
+          int runeType = (int) skillData.rune_type;
+          this.listBtnRune[index - 1].Setup(this.spriteRuneImageNormal[runeType], this.spriteRuneImageSelected[runeType]);
           // In the locked layout every rune button is locked and shows its unlock level.
           this.listBtnRune[index - 1].SetLock(true);
           this.listTextRuneName[index - 1].text = string.Format("{0}級解鎖", (object) skillData.unlocklv);
@@ -63,42 +63,42 @@ public class SkillInfoItemUI : MonoBehaviour
     }
     else
     {
-      SkillData skillData1 = this.skillTable.GetSkillData(num);
-      this.currentSkillID = skillData1.skillid;
+      SkillData selectedSkillData = this.skillTable.GetSkillData(selectedId);
+      this.currentSkillID = selectedSkillData.skillid;
       // slot is used directly as the index of the selected rune button.
-      this.currentBtnIndex = skillData1.slot;
+      this.currentBtnIndex = selectedSkillData.slot;
       this.itemDesGroup.SetActive(true);
       ((Component) this.textLocked).gameObject.SetActive(false);
       for (int index = 0; index < 5; ++index)
       {
-        SkillData skillData2 = skillDataList[index];
-        if (skillData2.rune_type == RuneType.none)
+        SkillData skillData = skillDataList[index];
+        if (skillData.rune_type == RuneType.none)
         {
           // Remembered so that deselecting a rune falls back to the plain skill.
-          this.currentNoRuneID = skillData2.id;
+          this.currentNoRuneID = skillData.id;
         }
         else
         {
           SkillInfoUIRuneButton listBtnRune = this.listBtnRune[index - 1];
-          int rune_type = (int) skillData2.rune_type;
-          listBtnRune.Setup(index - 1, skillData2.id, new SkillInfoUIRuneButton.Callback(this.OnClickRuneBtn), this.spriteRuneImageNormal[rune_type], this.spriteRuneImageSelected[rune_type]);
-          if (this.zalvanoCharacterData.Level < skillData2.unlocklv)
+          int runeType = (int) skillData.rune_type;
+          listBtnRune.Setup(index - 1, skillData.id, new SkillInfoUIRuneButton.Callback(this.OnClickRuneBtn), this.spriteRuneImageNormal[runeType], this.spriteRuneImageSelected[runeType]);
+          if (this.zalvanoCharacterData.Level < skillData.unlocklv)
           {
             listBtnRune.SetLock(true);
-            this.listTextRuneName[index - 1].text = string.Format("{0}級解鎖", (object) skillData2.unlocklv);
+            this.listTextRuneName[index - 1].text = string.Format("{0}級解鎖", (object) skillData.unlocklv);
           }
           else
           {
             listBtnRune.SetLock(false);
-            this.listTextRuneName[index - 1].text = skillData2.rune_name;
+            this.listTextRuneName[index - 1].text = skillData.rune_name;
           }
         }
       }
-      this.textSkillName.text = skillData1.skillname;
-      this.textSkillDes.text = skillData1.skill_des;
-      this.SetupSkillInfo(num);
+      this.textSkillName.text = selectedSkillData.skillname;
+      this.textSkillDes.text = selectedSkillData.skill_des;
+      this.SetupSkillInfo(selectedId);
       // A plain skill with no rune leaves every button unselected.
-      if (skillData1.rune_type != RuneType.none)
+      if (selectedSkillData.rune_type != RuneType.none)
         this.listBtnRune[this.currentBtnIndex].SetSelect(true);
     }
   }
