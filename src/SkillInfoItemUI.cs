@@ -43,8 +43,8 @@ public class SkillInfoItemUI : MonoBehaviour
       if (this.zalvanoCharacterData.Level < unlockSkillData.unlocklv)
       {
         this.itemDesGroup.SetActive(false);
-        ((Component) this.textLocked).gameObject.SetActive(true);
-        this.textLocked.text = string.Format("{0}級解鎖", (object) unlockSkillData.unlocklv);
+        this.textLocked.gameObject.SetActive(true);
+        this.textLocked.text = string.Format("{0}級解鎖", unlockSkillData.unlocklv);
       }
       // Expects at least five skill entries per slot. Rune buttons sit one below their list
       // position, so entry 0 must be the entry without a rune.
@@ -57,7 +57,7 @@ public class SkillInfoItemUI : MonoBehaviour
           this.listBtnRune[index - 1].Setup(this.spriteRuneImageNormal[runeType], this.spriteRuneImageSelected[runeType]);
           // In the locked layout every rune button is locked and shows its unlock level.
           this.listBtnRune[index - 1].SetLock(true);
-          this.listTextRuneName[index - 1].text = string.Format("{0}級解鎖", (object) skillData.unlocklv);
+          this.listTextRuneName[index - 1].text = string.Format("{0}級解鎖", skillData.unlocklv);
         }
       }
     }
@@ -68,7 +68,7 @@ public class SkillInfoItemUI : MonoBehaviour
       // slot is used directly as the index of the selected rune button.
       this.currentBtnIndex = selectedSkillData.slot;
       this.itemDesGroup.SetActive(true);
-      ((Component) this.textLocked).gameObject.SetActive(false);
+      this.textLocked.gameObject.SetActive(false);
       for (int index = 0; index < 5; ++index)
       {
         SkillData skillData = skillDataList[index];
@@ -85,7 +85,7 @@ public class SkillInfoItemUI : MonoBehaviour
           if (this.zalvanoCharacterData.Level < skillData.unlocklv)
           {
             listBtnRune.SetLock(true);
-            this.listTextRuneName[index - 1].text = string.Format("{0}級解鎖", (object) skillData.unlocklv);
+            this.listTextRuneName[index - 1].text = string.Format("{0}級解鎖", skillData.unlocklv);
           }
           else
           {
@@ -110,7 +110,7 @@ public class SkillInfoItemUI : MonoBehaviour
     {
       this.imageRuneGroup.color = UnityEngine.Color.clear;
       this.imageRune.color = UnityEngine.Color.clear;
-      this.textRuneDes.text = (string) null;
+      this.textRuneDes.text = null;
     }
     else
     {
@@ -166,17 +166,17 @@ public class SkillInfoItemUI : MonoBehaviour
         // becomes the automatic TP recovery; otherwise recovery is set to 0.
         if (skillData.rune_effect_type == RuneEffectType.sustain_add_tp)
         {
-          Debug.LogWarning((object) ("每秒恢復1點TP(被動效果): rune_value=" + (object) skillData.rune_value));
+          Debug.LogWarning("每秒恢復1點TP(被動效果): rune_value=" + skillData.rune_value);
           ZalvanoPlayerData.instance.characterAutoRevertTp = (int) skillData.rune_value;
           break;
         }
-        Debug.LogWarning((object) "每秒恢復1點TP(被動效果): rune_value=0");
+        Debug.LogWarning("每秒恢復1點TP(被動效果): rune_value=0");
         ZalvanoPlayerData.instance.characterAutoRevertTp = 0;
         break;
       case 3:
         break;
     }
-    EventManager.instance.SendEvent(EventManager.EventID.UpdateSkillRune, (object) skillData);
+    EventManager.instance.SendEvent(EventManager.EventID.UpdateSkillRune, skillData);
     // This runs on every rune click.
     TutorialManager.instance.SaveTutorial(TutorialManager.TUTORIAL_STATE.SKILL_RUNE);
   }
