@@ -167,7 +167,7 @@ public class CharacterUI : MonoBehaviour
         int totalAtk = 0;
         var listEquipData = zalvanoCharacterData.GetEquipDataList();
         // Assumes the equip list has at least 5 entries; an id of 0 is an empty slot.
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < ZalvanoCharacterData.MAX_EQUIP_SOLT; i++)
         {
             if (!gameObject.activeSelf)
                 yield break;
@@ -450,7 +450,7 @@ public class CharacterUI : MonoBehaviour
             skillTable.UpdateSkillUnlock();
 
             //角色升級時，背包 技能石 數量
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < ZalvanoCharacterData.MAX_SKILL_SOLT; i++)
             {
                 int skillRuneID = zalvanoCharacterData.CurrentSkillRuneList[i];
                 if (skillRuneID == 0)

@@ -142,7 +142,7 @@ public class EquipUI : MonoBehaviour
         // Fills one slot per frame, and the fixed count of 5 assumes both the equip list and
         // listEquipItemUI have at least five entries. If the object is disabled midway, the
         // refresh stops, leaving the total and the tutorial flag unset.
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < ZalvanoCharacterData.MAX_EQUIP_SOLT; i++)
         {
             if (gameObject.activeSelf == false)
             {
