@@ -410,7 +410,7 @@ public class CharacterUI : MonoBehaviour
             textNextExp.text = nextExp.ToString();
         }
 
-        float value = (float)zalvanoCharacterData.Exp / (float)currentChracterData.lvupsp;
+        float value = (float)zalvanoCharacterData.Exp / currentChracterData.lvupsp;
 
         // Jumps down first so the tween never animates downward from a full bar after a level-up.
         if (sliderExp.value > value)

@@ -87,7 +87,7 @@ public class PartnerInfoUI : ZalvanoUIBase
         else
         {
             textCardCount.text = $"{itemCount}/{rankupCardCount}";
-            sliderCard.value = (float)itemCount / (float)rankupCardCount;
+            sliderCard.value = (float)itemCount / rankupCardCount;
         }
 
         btnSummon.gameObject.SetActive(unlockPartnerData == null);

@@ -80,7 +80,7 @@ public class PartnerItemUI : MonoBehaviour
 			int rankupCardCount = partnerRankupTable.GetRankupCardCount(0, partnerData.star);
 			int itemCount = ZalvanoPlayerData.instance.GetItemCount(data.cardid);
 			textCardCount.text = $"{itemCount}/{rankupCardCount}";
-			slider.value = (float)itemCount / (float)rankupCardCount;
+			slider.value = (float)itemCount / rankupCardCount;
 			// Red shows at exactly the cost or above. The green tip for unlocked partners needs
 			// strictly more than the cost.
 			imageTip_red.SetActive(itemCount >= rankupCardCount);
@@ -139,7 +139,7 @@ public class PartnerItemUI : MonoBehaviour
 		}
 		int itemCount = ZalvanoPlayerData.instance.GetItemCount(id);
 		textCardCount.text = $"{itemCount}/{rankupCardCount}";
-		slider.value = (float)itemCount / (float)rankupCardCount;
+		slider.value = (float)itemCount / rankupCardCount;
 		imageTip_green.SetActive(itemCount > rankupCardCount);
 	}
 

@@ -112,7 +112,7 @@ public class PartnerUI : MonoBehaviour
             // A goal counts owned partners at or above its rank; value is the number needed.
             int currentPartnerCollectCount = ZalvanoPlayerData.instance.ListPartnerData.FindAll(x=> x.rank >= currentCollectData.rank).Count;
             textReward.text = currentCollectData.rewardViolet.ToString();
-            sliderPartnerProgress.value = (float)currentPartnerCollectCount / (float)currentCollectData.value;
+            sliderPartnerProgress.value = (float)currentPartnerCollectCount / currentCollectData.value;
             switch (currentCollectData.rank)
             {
                 case 1:

@@ -752,7 +752,7 @@ public class WeaponUI : ZalvanoUIBase
         }
 
         // tick 값 계산
-        int spValue = (int)((float)currentStatData.sp/endTime * 0.1f + 0.5f); // 4941/3 초라 치면-> 1647이 나옴, 내림이라서 1밖에 안나와서 0.5f 더해줌 그리고 0.1f하는 이유는 1 tick울 0.1f로 나눌 것이니까.
+        int spValue = (int)(currentStatData.sp/endTime * 0.1f + 0.5f); // 4941/3 초라 치면-> 1647이 나옴, 내림이라서 1밖에 안나와서 0.5f 더해줌 그리고 0.1f하는 이유는 1 tick울 0.1f로 나눌 것이니까.
         // Every tick spends at least 1, so a small sp cost still makes progress.
         if(spValue <= 1)
             spValue = 1;
@@ -770,7 +770,7 @@ public class WeaponUI : ZalvanoUIBase
         textExpNextValue.text = nextExp.ToString();
 
         // currentStatData.sp must be non-zero, or this division yields infinity or NaN.
-        float newValue = (float)currentEquipData.exp / (float)currentStatData.sp;
+        float newValue = (float)currentEquipData.exp / currentStatData.sp;
 
         // 최초값이 현재 fillAmount보다 작은 경우에 value가 보이지 않는 문제 해결
         if(expSlider.fillAmount > newValue)
