@@ -218,8 +218,8 @@ public class PartnerUI : MonoBehaviour
 
             //是否有這隻Partner
             ZalvanoPartnerData zalvanoPartnerData = ZalvanoPlayerData.instance.ListPartnerData.Find(x => x.id == list[i].cardid);
-            var isOwnerUpperLevel = zalvanoPartnerData != null ? true : false;
-            if (isOwnerUpperLevel)
+            var isOwned = zalvanoPartnerData != null ? true : false;
+            if (isOwned)
             {
                 list[i].sortOrder = 2; //已經擁有Partner, sortOrder第2大
                 continue;
@@ -230,8 +230,7 @@ public class PartnerUI : MonoBehaviour
 
         // Owned partners first (2), then those with a card (1), then the rest (0); ties go by
         // order, then star.
-        var result = list.OrderByDescending(x => x.sortOrder).ThenBy(x => x.order).ThenBy(x => x.star).ToList();
-        return result;
+        return list.OrderByDescending(x => x.sortOrder).ThenBy(x => x.order).ThenBy(x => x.star).ToList();
     }
 
     private void OnSetCurrentPartner(params object[] args)
@@ -295,12 +294,12 @@ public class PartnerUI : MonoBehaviour
         var remainder = violetNum;
         for (int i = 0; i < max; i++)
         {
-            var obj = violetObj[i];
-            obj.SetActive(true);
+            var violet = violetObj[i];
+            violet.SetActive(true);
             // Range(0, 3) returns 0 to 2 for ints, so one of the three coin animations is always
             // chosen.
             var randomNum = Random.Range(0, 3);
-            var anim = obj.GetComponentInChildren<Animator> ();
+            var anim = violet.GetComponentInChildren<Animator> ();
             anim.enabled = true;
 
             switch (randomNum)
@@ -319,15 +318,15 @@ public class PartnerUI : MonoBehaviour
                     Debug.LogError("error randomNum=" + randomNum);
                     break;
             }
-            var num = 0L;
+            var amount = 0L;
             if (i==(max-1))
             {
-                num = ((remainder / max) + (remainder % max));
+                amount = ((remainder / max) + (remainder % max));
             }else
             {
-                num = (remainder / max);
+                amount = (remainder / max);
             }
-            obj.GetComponentInChildren<VioletDropout> ().Setup (num, null);
+            violet.GetComponentInChildren<VioletDropout> ().Setup (amount, null);
         }
     }
 
