@@ -247,15 +247,15 @@ public class EquipUI : MonoBehaviour
 
     }
 
-    void TweenScrollLoop(int time, int value, int nextIdx)
+    void TweenScrollLoop(int distance, int direction, int offset)
     {
         // Slides the background one page (740 units) toward the new set, then applies the set
         // change when the tween ends.
-        LeanTween.moveX(scrollBg, value * 740, .3f).setOnComplete(() =>
+        LeanTween.moveX(scrollBg, direction * 740, .3f).setOnComplete(() =>
         {
 
             scrollItemInfo.SetActive(true);
-            Timing.RunCoroutine(OnStartSetEquip(nextIdx));
+            Timing.RunCoroutine(OnStartSetEquip(offset));
         });
     }
 
@@ -451,12 +451,12 @@ public class EquipUI : MonoBehaviour
     }
 
 
-    IEnumerator<float> OnStartRevertBgPos(int time, int value, int nextIdx)
+    IEnumerator<float> OnStartRevertBgPos(int distance, int direction, int offset)
     {
         yield return Timing.WaitForSeconds(.05f);
         scrollBg.localPosition = new Vector3(0, 0, 0);
 
-        TweenScrollLoop(time, value, nextIdx);
+        TweenScrollLoop(distance, direction, offset);
     }
 
     public void OnDragingStop(params object[] args)
