@@ -74,27 +74,27 @@ public class WeaponChangeUI : ZalvanoInfiniteScroll
 
         for (int i = 0; i < listEquipData.Count; i++)
         {
-            ZalvanoEquipData e = listEquipData[i];
+            ZalvanoEquipData equipData = listEquipData[i];
             // 다른 슬롯에 장착된 장비라면 장착된 슬롯임을 표시한다
-            if (currentEquipList.Contains(e.uid))
+            if (currentEquipList.Contains(equipData.uid))
             {
                 // Finds the slot that already holds this weapon; type 2 marks it as equipped
                 // elsewhere and type 1 as free.
-                int tempIdx = 0;
+                int equippedSlotIndex = 0;
                 for (int j = 0; j < currentEquipList.Length; j++)
                 {
                     long uid = currentEquipList[j];
-                    if (uid == e.uid)
+                    if (uid == equipData.uid)
                     {
                         break;
                     }
-                    tempIdx++;
+                    equippedSlotIndex++;
                 }
-                SetItemObj(e, tempIdx, currentWeaponAtk, 2);
+                SetItemObj(equipData, equippedSlotIndex, currentWeaponAtk, 2);
             }
             else
             {
-                SetItemObj(e, currentSlotIndex, currentWeaponAtk, 1);
+                SetItemObj(equipData, currentSlotIndex, currentWeaponAtk, 1);
             }
         }
 
