@@ -42,15 +42,15 @@ public class WeaponChangeUIItemController : UIBehaviour, IInfiniteScrollSetup
 	/// Recycled rows outside 0.._max-1 are hidden rather than filled, so scrolling past either end
 	/// never asks for data that does not exist.
 	/// </summary>
-	public void OnUpdateItem(int itemCount, GameObject obj)
+	public void OnUpdateItem(int rowIndex, GameObject row)
 	{
-		if(itemCount < 0 || itemCount >= _max){
-			obj.SetActive(false);
+		if(rowIndex < 0 || rowIndex >= _max){
+			row.SetActive(false);
 			return;
 		}
-		obj.SetActive(true);
-		WeaponChangeUIScrollItem weaponChangeUIScrollItem = obj.GetComponent<WeaponChangeUIScrollItem>();
-		WeaponChangeUnitData data = _weaponChangeUI.GetWeaponChangeUnitData (itemCount);
+		row.SetActive(true);
+		WeaponChangeUIScrollItem weaponChangeUIScrollItem = row.GetComponent<WeaponChangeUIScrollItem>();
+		WeaponChangeUnitData data = _weaponChangeUI.GetWeaponChangeUnitData (rowIndex);
 		// type is cast straight to EquipBtnType, so its integer must match one of that enum's
 		// values.
 		weaponChangeUIScrollItem.Setup(data.zalvanoEquipData, data.slotIIndex, data.currentSlotIndex, data.currentWeaponAtk, (WeaponChangeUIScrollItem.EquipBtnType)data.type);
