@@ -106,7 +106,7 @@ public class SkillUnlockUI : ZalvanoUIBase
 
     public void Setup(PartnerData p_partnerData, bool isFirstSumon = true)
     {
-        string p_skillIcon = string.Empty;
+        string skillIcon = string.Empty;
 
         // Partner skill names are set to 42 points here, and nothing in this class resets the size
         // afterwards.
@@ -120,17 +120,17 @@ public class SkillUnlockUI : ZalvanoUIBase
         {
             m_name.text = p_partnerData.skill1name;
             m_desc.text = p_partnerData.skill1des;
-            p_skillIcon = p_partnerData.skill1icon;
+            skillIcon = p_partnerData.skill1icon;
         }
         else {
             m_name.text = p_partnerData.skill2name;
             m_desc.text = p_partnerData.skill2des;
-            p_skillIcon = p_partnerData.skill2icon;
+            skillIcon = p_partnerData.skill2icon;
         }
 
         playSoundName = SOUNDFX_PARTNER_SKILL_UNLOCK;
 
-        SetInfoData(UnlockKey.UNLOCK_PARTNER_SKILL, p_skillIcon);
+        SetInfoData(UnlockKey.UNLOCK_PARTNER_SKILL, skillIcon);
     }
 
     private void SetInfoData(UnlockKey p_type, string p_iconName)
