@@ -220,25 +220,25 @@ public class BagUI : ZalvanoUIBase
         int maxEquipCount = listBagEquipData.Count;
         bool isDismantling = bagMode == BagMode.dismantling ? true : false;
 
-        int i1 = 0;
+        int cellIndex = 0;
         // The row index starts at zero, so a frame is yielded after rows 0, 5, 10 and so on: 0 % 5
         // == 0 pauses right after the very first row, unlike the item loop, which counts before
         // yielding.
-        for (i1=0; i1 < listBagEquipData.Count; i1++) {
+        for (cellIndex=0; cellIndex < listBagEquipData.Count; cellIndex++) {
             BagUIItem _bagUIItem = Instantiate(bagUIItem);
             _bagUIItem.transform.SetParent(content, false);
-            _bagUIItem.name = "item_" + i1;
+            _bagUIItem.name = "item_" + cellIndex;
             _bagUIItem.gameObject.SetActive(true);
 
             listBagUIItem.Add(_bagUIItem);
-            _bagUIItem.Setup(listBagEquipData [i1], isDismantling, weaponInfoType);
+            _bagUIItem.Setup(listBagEquipData [cellIndex], isDismantling, weaponInfoType);
 
-            if (i1 % COUNT_FOR_YIELD == 0) yield return Timing.WaitForOneFrame;
+            if (cellIndex % COUNT_FOR_YIELD == 0) yield return Timing.WaitForOneFrame;
         }
         // Filler cells run up to the defined maximum, not the current space. Cells at or past
         // nowBagSpace get true, marking slots the player has not bought yet. If the weapon count
         // already exceeds the maximum, no filler is added.
-        for (int i=i1; i < maxBagUIItemSlot; i++) {
+        for (int i=cellIndex; i < maxBagUIItemSlot; i++) {
             BagUIItem _bagUIItem = Instantiate(bagUIItem);
             _bagUIItem.transform.SetParent(content, false);
             _bagUIItem.name = "item_" + i;
@@ -294,24 +294,24 @@ public class BagUI : ZalvanoUIBase
         // has a cell whether owned or not.
         maxBagUIItemSlot = itemTable.Count;
 
-        int i1 = 0;
+        int cellIndex = 0;
         foreach (KeyValuePair<int, int> kvp in dicItemData)
         {
             BagUIItem _bagUIItem = Instantiate(bagUIItem);
             _bagUIItem.transform.SetParent(content, false);
-            _bagUIItem.name = "item_" + i1;
+            _bagUIItem.name = "item_" + cellIndex;
             _bagUIItem.gameObject.SetActive(true);
 
             listBagUIItem.Add(_bagUIItem);
             _bagUIItem.Setup(kvp.Key, kvp.Value);
 
-            i1++;
+            cellIndex++;
             // Counting before the check yields after every fifth item, so the first frame builds
             // five cells.
-            if (i1 % COUNT_FOR_YIELD == 0) yield return Timing.WaitForOneFrame;
+            if (cellIndex % COUNT_FOR_YIELD == 0) yield return Timing.WaitForOneFrame;
         }
 
-        for (int i=i1; i < maxBagUIItemSlot; i++) {
+        for (int i=cellIndex; i < maxBagUIItemSlot; i++) {
             BagUIItem _bagUIItem = Instantiate(bagUIItem);
             _bagUIItem.transform.SetParent(content, false);
             _bagUIItem.name = "item_" + i;
