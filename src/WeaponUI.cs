@@ -166,8 +166,7 @@ public class WeaponUI : ZalvanoUIBase
 
             // Table text stores line breaks as the literal two characters \n, which are turned
             // into real newlines here.
-            string replaceStr = ((string)args[2]).Replace(@"\n", "\n");
-            fullInfoDesc.text = replaceStr;
+            fullInfoDesc.text = ((string)args[2]).Replace(@"\n", "\n");
 
             // desc의 길이에 따라 컨텐츠 창의 크기 변경
             int lineNum = fullInfoDesc.text.Length / 18;
