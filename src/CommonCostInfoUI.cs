@@ -49,8 +49,8 @@ public class CommonCostInfoUI : CommonInfoUI {
             foreach (Match match in regex.Matches(text)) {
                 // The name must be a member of cost, otherwise Enum.Parse throws; its value
                 // indexes sprites, so sprites needs an entry for each member.
-                cost c = (cost)System.Enum.Parse(typeof(cost), match.Groups[1].Value);
-                imgCost.sprite = sprites[(int)c];
+                cost costType = (cost)System.Enum.Parse(typeof(cost), match.Groups[1].Value);
+                imgCost.sprite = sprites[(int)costType];
                 // Both numbers are optional in the pattern; an empty one makes int.Parse throw.
                 imgCost.transform.localPosition = new Vector3(int.Parse(match.Groups[2].Value), int.Parse(match.Groups[3].Value), 0f);
                 sb.Append(text.Substring(prevMatchEndIndex, (match.Index - prevMatchEndIndex)));
