@@ -291,7 +291,7 @@ public class PartnerUI : MonoBehaviour
     private void DropOutViolet(int violetNum)
     {
         var max = violetObj.Length;
-        var remainder = violetNum;
+        var total = violetNum;
         for (int i = 0; i < max; i++)
         {
             var violet = violetObj[i];
@@ -321,10 +321,10 @@ public class PartnerUI : MonoBehaviour
             var amount = 0L;
             if (i==(max-1))
             {
-                amount = ((remainder / max) + (remainder % max));
+                amount = ((total / max) + (total % max));
             }else
             {
-                amount = (remainder / max);
+                amount = (total / max);
             }
             violet.GetComponentInChildren<VioletDropout> ().Setup (amount, null);
         }
