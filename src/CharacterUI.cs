@@ -121,9 +121,9 @@ public class CharacterUI : MonoBehaviour
         skeletonGraphic.AnimationState.SetAnimation(0, ANIM_SPINE_ZALVANO_IDLE, true);
 
         // Looks up the next level's row only to decide whether levelling is still possible.
-        CharacterData data = characterTable.listTableData.Find(x => x.characterID == ZalvanoPlayerData.instance.CurrentCharacterID && x.level == zalvanoCharacterData.Level + 1);
+        CharacterData nextLevelData = characterTable.listTableData.Find(x => x.characterID == ZalvanoPlayerData.instance.CurrentCharacterID && x.level == zalvanoCharacterData.Level + 1);
 
-        hasNextLevel = (data == null) ? false : true;
+        hasNextLevel = (nextLevelData == null) ? false : true;
     }
 
     private void OnDisable()
@@ -468,9 +468,9 @@ public class CharacterUI : MonoBehaviour
             EventManager.instance.SendEvent(EventManager.EventID.CharacterLevelup);
 
             // The previous level's row gives the HP/ATK gains shown in the level-up banner.
-            CharacterData lvData = characterTable.GetCharacterData(ZalvanoPlayerData.instance.CurrentCharacterID, zalvanoCharacterData.Level -1);
-            textLvupHp.text = LocalizationManager.instance.GetString(MENUUI_LVUP_HP, false) + (currentChracterData.hp - lvData.hp);
-            textLvupAtk.text = LocalizationManager.instance.GetString(MENUUI_LVUP_ATK, false) + (currentChracterData.atk - lvData.atk);
+            CharacterData prevLevelData = characterTable.GetCharacterData(ZalvanoPlayerData.instance.CurrentCharacterID, zalvanoCharacterData.Level -1);
+            textLvupHp.text = LocalizationManager.instance.GetString(MENUUI_LVUP_HP, false) + (currentChracterData.hp - prevLevelData.hp);
+            textLvupAtk.text = LocalizationManager.instance.GetString(MENUUI_LVUP_ATK, false) + (currentChracterData.atk - prevLevelData.atk);
             animatorImageLvup.gameObject.SetActive(true);
             animatorImageLvup.SetTrigger(HASH_TRIGGER_IMAGE_LVUP);
             EventManager.instance.SendEvent(EventManager.EventID.PlayParticle, CHARACTER_LEVEL_UP_EFFECT);
