@@ -29,21 +29,21 @@ public class StoryReviewSubUI : ZalvanoUIBase
     for (int i = 0; i < this.listSectionData.Count; ++i)
     {
       SectionData sectionData = this.listSectionData[i];
-      StoryReviewSubUiUnit storyReviewSubUiUnit = Object.Instantiate<StoryReviewSubUiUnit>(this.unit);
-      ((Component) storyReviewSubUiUnit).gameObject.SetActive(true);
-      ((Component) storyReviewSubUiUnit).transform.SetParent(this.content, false);
-      this.units.Add(storyReviewSubUiUnit);
-      string p_textTitle = string.Empty;
+      StoryReviewSubUiUnit newUnit = Object.Instantiate<StoryReviewSubUiUnit>(this.unit);
+      newUnit.gameObject.SetActive(true);
+      newUnit.transform.SetParent(this.content, false);
+      this.units.Add(newUnit);
+      string title = string.Empty;
       if (this.IsLock(i))
       {
         // Locked sections show their unlock hint in place of the title.
-        p_textTitle = sectionData.unlockText;
-        storyReviewSubUiUnit.Setup(i, p_textTitle, true, new StoryReviewSubUiUnit.OnClickUnitCallback(this.OnClickSubCb));
+        title = sectionData.unlockText;
+        newUnit.Setup(i, title, true, new StoryReviewSubUiUnit.OnClickUnitCallback(this.OnClickSubCb));
       }
       else
       {
-        p_textTitle = string.Format("{0} {1}", (object) sectionData.title, (object) sectionData.name);
-        storyReviewSubUiUnit.Setup(i, p_textTitle, false, new StoryReviewSubUiUnit.OnClickUnitCallback(this.OnClickSubCb));
+        title = string.Format("{0} {1}", sectionData.title, sectionData.name);
+        newUnit.Setup(i, title, false, new StoryReviewSubUiUnit.OnClickUnitCallback(this.OnClickSubCb));
       }
     }
     yield return Timing.WaitForOneFrame;
@@ -52,8 +52,8 @@ public class StoryReviewSubUI : ZalvanoUIBase
   private bool IsLock(int idx)
   {
     // Reads the bit that SaveLockState set in StoryReviewUiUnit; a set bit means locked.
-    long num = 1 << idx;
-    return ((long) this.lockState & num) == num;
+    long mask = 1 << idx;
+    return (this.lockState & mask) == mask;
   }
 
   private void OnClickSubCb(int idx)
@@ -68,18 +68,18 @@ public class StoryReviewSubUI : ZalvanoUIBase
     {
       // Collected before loading, so the same windows hidden here are shown again when the dialog
       // ends.
-      ZalvanoUIBase[] UIs = ((Component) UIManager.instance.UIParent).GetComponentsInChildren<ZalvanoUIBase>();
-      ResourceManager.instance.LoadGameObject<DialogManager2>("Dialog/DialogManager2", (ResourceManager.LoadComplete<DialogManager2>) (comp =>
+      ZalvanoUIBase[] UIs = UIManager.instance.UIParent.GetComponentsInChildren<ZalvanoUIBase>();
+      ResourceManager.instance.LoadGameObject<DialogManager2>("Dialog/DialogManager2", comp =>
       {
-        foreach (ZalvanoUIBase zalvanoUiBase in UIs)
-          ((Component) zalvanoUiBase).gameObject.SetActive(false);
-        comp.StartDialog(tempData.dialog, (DialogManager2.DialogFinish) (dialogID =>
+        foreach (ZalvanoUIBase ui in UIs)
+          ui.gameObject.SetActive(false);
+        comp.StartDialog(tempData.dialog, dialogID =>
         {
           this.isClick = false;
-          foreach (ZalvanoUIBase zalvanoUiBase in UIs)
-            ((Component) zalvanoUiBase).gameObject.SetActive(true);
-        }), false);
-      }));
+          foreach (ZalvanoUIBase ui in UIs)
+            ui.gameObject.SetActive(true);
+        }, false);
+      });
     }
     else
       this.isClick = false;
