@@ -64,9 +64,9 @@ public class StoryReviewUiUnit : MonoBehaviour
       case ChapterTable.Tab.main:
         for (int i = 0; i < this.listSectionData.Count; ++i)
         {
-          SectionData listSectionDatum = this.listSectionData[i];
+          SectionData sectionData = this.listSectionData[i];
           // A main-story section counts as unlocked once its dialog has been read.
-          if (ZalvanoPlayerData.instance.ListReadedStoryID.Contains(listSectionDatum.dialog))
+          if (ZalvanoPlayerData.instance.ListReadedStoryID.Contains(sectionData.dialog))
           {
             isLock = false;
           }
@@ -79,7 +79,7 @@ public class StoryReviewUiUnit : MonoBehaviour
         {
           this.textLocker.text = this.chapterData.unlockText;
           this.imgStoryTop.material = this.greyMaterial;
-          ((Component) this.bannerGrey).gameObject.SetActive(value: true);
+          this.bannerGrey.gameObject.SetActive(value: true);
         }
         else
         {
@@ -104,9 +104,9 @@ public class StoryReviewUiUnit : MonoBehaviour
               this.SaveLockState(i);
               continue;
             }
-            SectionData listSectionDatum = this.listSectionData[i];
+            SectionData sectionData = this.listSectionData[i];
             // A section unlocks when the partner's rank reaches its reqValue.
-            if (unlockPartnerData.rank >= listSectionDatum.reqValue)
+            if (unlockPartnerData.rank >= sectionData.reqValue)
             {
               isLock = false;
               ++unlockAmount;
@@ -123,33 +123,33 @@ public class StoryReviewUiUnit : MonoBehaviour
           }
           else
           {
-            this.textUnlockAmount.text = string.Format(LocalizationManager.instance.GetString(L10N_UI_STORY_REVIEW_UNLOCK_AMOUNT, true), (object) unlockAmount, (object) this.listSectionData.Count);
+            this.textUnlockAmount.text = string.Format(LocalizationManager.instance.GetString(L10N_UI_STORY_REVIEW_UNLOCK_AMOUNT, true), unlockAmount, this.listSectionData.Count);
             this.textName.text = this.partnerData.name;
             this.textNickname.text = this.partnerData.skill1name;
           }
         }
-        ResourceManager.instance.LoadGameObject<Transform>("CharaCut/" + this.chapterData.chara, (ResourceManager.LoadComplete<Transform>) (chara =>
+        ResourceManager.instance.LoadGameObject<Transform>(CHARA_PATH + this.chapterData.chara, chara =>
         {
-          if ((Object) null == (Object) chara)
+          if (null == chara)
             return;
           chara.SetParent(this.CharaPos, false);
           if (!isLock)
             return;
           chara.GetComponent<Image>().material = this.greyMaterial;
           chara.GetComponent<Image>().color = this.CharaCutLockColor;
-        }));
+        });
         break;
     }
-    ResourceManager.instance.LoadGameObject<Transform>("MainStoryBanner/" + this.chapterData.banner, (ResourceManager.LoadComplete<Transform>) (banner =>
+    ResourceManager.instance.LoadGameObject<Transform>(BANNER_PATH + this.chapterData.banner, banner =>
     {
-      if ((Object) null == (Object) banner)
+      if (null == banner)
         return;
       banner.SetParent(this.bannerPos, false);
       if (!isLock)
         return;
       banner.GetComponent<Image>().material = this.greyMaterial;
-      ((Component) this.textName).GetComponent<Outline>().effectColor = this.fontColor_grey;
-    }));
+      this.textName.GetComponent<Outline>().effectColor = this.fontColor_grey;
+    });
     if (isLock)
     {
       // Setting isClick here keeps OnClickBanner from ever opening a locked chapter.
@@ -167,9 +167,8 @@ public class StoryReviewUiUnit : MonoBehaviour
   private void SaveLockState(int p_lockIdx)
   {
     // Bit i of lockState set means section i is locked. A long holds up to 64 sections.
-    long num = 1;
-    long p_value = num << p_lockIdx;
-    this.lockState = this.lockState | p_value;
+    long bit = 1L << p_lockIdx;
+    this.lockState = this.lockState | bit;
   }
 
   public void OnClickBanner()
@@ -178,11 +177,11 @@ public class StoryReviewUiUnit : MonoBehaviour
       return;
     // Blocks repeat clicks until the sub-screen has opened and reset the flag.
     this.isClick = true;
-    SoundManager.instance.PlaySound("btn_click");
-    UIManager.instance.OpenUI<StoryReviewSubUI>("UI/ui_story_review_sub", (UIManager.OpenComplete<StoryReviewSubUI>) (ui =>
+    SoundManager.instance.PlaySound(SOUNDFX_BTN_SOUND_CLICK);
+    UIManager.instance.OpenUI<StoryReviewSubUI>("UI/ui_story_review_sub", ui =>
     {
       this.isClick = false;
       ui.Setup(this.chapterData.title, this.listSectionData, this.lockState);
-    }), UIManager.TransferEffect.FADE);
+    }, UIManager.TransferEffect.FADE);
   }
 }
