@@ -75,7 +75,7 @@ public class ShopPackWindowUI : MonoBehaviour
 
 	private void SetupVioletPackLayout()
 	{
-		ResourceManager.instance.LoadGameObject<Transform>("Banner/" + tmpShopData.banner, delegate(Transform banner)
+		ResourceManager.instance.LoadGameObject<Transform>(BANNER_PATH + tmpShopData.banner, delegate(Transform banner)
 		{
 			if (null != banner)
 			{
@@ -86,9 +86,9 @@ public class ShopPackWindowUI : MonoBehaviour
 		layouts[0].SetActive(false);
 		layouts[1].SetActive(true);
 		ImgViolet.gameObject.SetActive(true);
-		textName.text = LocalizationManager.instance.GetString("SHOP_CHEST_MESSAGE_LINE0");
-		textLine1.text = LocalizationManager.instance.GetString("SHOP_CHEST_MESSAGE_LINE1");
-		textLine2.text = LocalizationManager.instance.GetString("SHOP_CHEST_MESSAGE_LINE2");
+		textName.text = LocalizationManager.instance.GetString(SHOP_CHEST_MESSAGE_LINE0);
+		textLine1.text = LocalizationManager.instance.GetString(SHOP_CHEST_MESSAGE_LINE1);
+		textLine2.text = LocalizationManager.instance.GetString(SHOP_CHEST_MESSAGE_LINE2);
 		textPrice.text = string.Empty;
 		base.gameObject.SetActive(true);
 		ImgViolet.GetComponentInChildren<Text>().text = ZalvanoDefineScriptableObject.instance.gachaCost.ToString();
@@ -102,7 +102,7 @@ public class ShopPackWindowUI : MonoBehaviour
 		{
 			yield return Timing.WaitForOneFrame;
 		}
-		ResourceManager.instance.LoadGameObject<Transform>("Banner/" + tmpShopData.banner, delegate(Transform banner)
+		ResourceManager.instance.LoadGameObject<Transform>(BANNER_PATH + tmpShopData.banner, delegate(Transform banner)
 		{
 			if (null != banner)
 			{
@@ -127,10 +127,10 @@ public class ShopPackWindowUI : MonoBehaviour
 		string strPartner_0 = (string)tmpShopData.partner_0;
 		if (strPartner_0 != "0")
 		{
-			int result = 0;
-			if (int.TryParse(strPartner_0, out result))
+			int partnerId = 0;
+			if (int.TryParse(strPartner_0, out partnerId))
 			{
-				PartnerData partnerData = TableManager.instance.GetLoadedTable<PartnerTable>("partner").dicTableData[result];
+				PartnerData partnerData = TableManager.instance.GetLoadedTable<PartnerTable>("partner").dicTableData[partnerId];
 				textName.text = partnerData.name;
 				ResourceManager.instance.LoadGameObject<Transform>("PartnerIcon/" + partnerData.icon, delegate(Transform icon)
 				{
@@ -173,7 +173,7 @@ public class ShopPackWindowUI : MonoBehaviour
 				{
 					UIManager.instance.OpenUI<CommonInfoUI>("UI/ui_commonInfo", delegate(CommonInfoUI ui)
 					{
-						ui.Setup(string.Empty, LocalizationManager.instance.GetString("SHOP_CHEST_IS_BATTLE_BOSS"));
+						ui.Setup(string.Empty, LocalizationManager.instance.GetString(SHOP_CHEST_IS_BATTLE_BOSS));
 						isClick = false;
 					});
 				}
@@ -181,7 +181,7 @@ public class ShopPackWindowUI : MonoBehaviour
 				{
 					UIManager.instance.OpenUI<CommonInfoUI>("UI/ui_commonInfo", delegate(CommonInfoUI ui)
 					{
-						ui.Setup(string.Empty, LocalizationManager.instance.GetString("SHOP_CHEST_VIOLET_NOT_ENOUGH", true), delegate
+						ui.Setup(string.Empty, LocalizationManager.instance.GetString(SHOP_CHEST_VIOLET_NOT_ENOUGH, true), delegate
 						{
 							shopUI.SetupVioletLayout();
 							tmpShopData = null;
@@ -220,7 +220,7 @@ public class ShopPackWindowUI : MonoBehaviour
 
 	public void OnClickPackWindowBtnClose()
 	{
-		SoundManager.instance.PlaySound("btn_click");
+		SoundManager.instance.PlaySound(SOUNDFX_BTN_SOUND_CLICK);
 		layouts[0].SetActive(false);
 		layouts[1].SetActive(false);
 		CloseWindow();
@@ -238,17 +238,17 @@ public class ShopPackWindowUI : MonoBehaviour
 			IAPManager.instance.AddItem(tmpShopData.item_0);
 			IAPManager.instance.AddPartner(tmpShopData.partner_0);
 			IAPManager.instance.AddWeapon(tmpShopData.weapon_0);
-			int result = 0;
-			if (int.TryParse(tmpShopData.partner_0, out result))
+			int partnerId = 0;
+			if (int.TryParse(tmpShopData.partner_0, out partnerId))
 			{
-				PartnerData value = null;
-				if (TableManager.instance.GetLoadedTable<PartnerTable>("partner").dicTableData.TryGetValue(result, out value))
+				PartnerData partnerData = null;
+				if (TableManager.instance.GetLoadedTable<PartnerTable>("partner").dicTableData.TryGetValue(partnerId, out partnerData))
 				{
 					switch (tmpShopData.id)
 					{
 					case "com.pridefen.eternalsenia2.moonmoonbundle_2":
 						ZalvanoPlayerData.instance.MoonMoon = true;
-						ZalvanoPlayerData.instance.CurrentPartnerID = result;
+						ZalvanoPlayerData.instance.CurrentPartnerID = partnerId;
 						PlayerPrefs.SetInt("zalvano_settings_moonmoon", 1);
 						EventManager.instance.SendEvent(EventManager.EventID.SetCurrentPartner);
 						EventManager.instance.SendEvent(EventManager.EventID.UpdatePartnerSkillBuff);
@@ -259,7 +259,7 @@ public class ShopPackWindowUI : MonoBehaviour
 						break;
 					case "com.pridefen.eternalsenia2.fairymajicatbundle":
 						ZalvanoPlayerData.instance.FairyMajicat = true;
-						ZalvanoPlayerData.instance.CurrentPartnerID = result;
+						ZalvanoPlayerData.instance.CurrentPartnerID = partnerId;
 						EventManager.instance.SendEvent(EventManager.EventID.SetCurrentPartner);
 						EventManager.instance.SendEvent(EventManager.EventID.UpdatePartnerSkillBuff);
 						if (SceneManager.instance.CurrentSceneName == "HomeTop")
@@ -269,7 +269,7 @@ public class ShopPackWindowUI : MonoBehaviour
 						break;
 					case "com.pridefen.eternalsenia2.modeabundle":
 						ZalvanoPlayerData.instance.Modea = true;
-						ZalvanoPlayerData.instance.CurrentPartnerID = result;
+						ZalvanoPlayerData.instance.CurrentPartnerID = partnerId;
 						EventManager.instance.SendEvent(EventManager.EventID.SetCurrentPartner);
 						EventManager.instance.SendEvent(EventManager.EventID.UpdatePartnerSkillBuff);
 						break;
@@ -279,7 +279,7 @@ public class ShopPackWindowUI : MonoBehaviour
 					}
 					UIManager.instance.OpenUI<SkillUnlockUI>("UI/ui_skillunlock", delegate(SkillUnlockUI ui)
 					{
-						ui.Setup(value, true);
+						ui.Setup(partnerData, true);
 					}, UIManager.TransferEffect.NONE);
 				}
 				else
