@@ -38,11 +38,11 @@ public class SettingsToggleSlider : MonoBehaviour
 		toggleEnable = enable;
 		if (toggleEnable)
 		{
-			slider.value = 1f;
+			slider.value = MAX_VALUE;
 		}
 		else
 		{
-			slider.value = 0f;
+			slider.value = MIN_VALUE;
 		}
 	}
 
@@ -56,11 +56,11 @@ public class SettingsToggleSlider : MonoBehaviour
 		LeanTween.cancel(slider.gameObject);
 		if (toggleEnable)
 		{
-			LeanTween.value(slider.gameObject, OnTweenSlider, slider.value, 1f, 0.1f);
+			LeanTween.value(slider.gameObject, OnTweenSlider, slider.value, MAX_VALUE, TWEEN_TIME);
 		}
 		else
 		{
-			LeanTween.value(slider.gameObject, OnTweenSlider, slider.value, 0f, 0.1f);
+			LeanTween.value(slider.gameObject, OnTweenSlider, slider.value, MIN_VALUE, TWEEN_TIME);
 		}
 	}
 

@@ -25,7 +25,7 @@ public class ShopItemUIBase : MonoBehaviour
 
 	public virtual void OnClickBanner()
 	{
-		SoundManager.instance.PlaySound("btn_click");
+		SoundManager.instance.PlaySound(SOUNDFX_BTN_SOUND_CLICK);
 		// The "violet" id opens the currency layout. Every other id opens the pack window for this
 		// row.
 		if (tmpData.id == "violet")

@@ -43,7 +43,7 @@ public class ShopVioletItemUI : MonoBehaviour
 
 	public void OnCLickItemBtn()
 	{
-		SoundManager.instance.PlaySound("btn_click");
+		SoundManager.instance.PlaySound(SOUNDFX_BTN_SOUND_CLICK);
 		// Every purchase result sends false for this event, so the shop leaves its purchasing
 		// state on both success and failure.
 		EventManager.instance.SendEvent(EventManager.EventID.ShopUiPurchasing, true);
@@ -55,7 +55,7 @@ public class ShopVioletItemUI : MonoBehaviour
 		EventManager.instance.SendEvent(EventManager.EventID.ShopUiPurchasing, false);
 		if (resultCode == ResultCode.Success)
 		{
-			SoundManager.instance.PlaySound("lvup_general");
+			SoundManager.instance.PlaySound(SOUNDFX_BTN_SOUND_BUY_OK);
 			// The amount is sent as a long, the same type VioletDropout sends for this event.
 			EventManager.instance.SendEvent(EventManager.EventID.UpdateVioletAmount, (long)(int)_ShopVioletData.violet);
 			if (_ShopVioletData.skipAds)
