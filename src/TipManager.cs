@@ -148,7 +148,7 @@ public class TipManager : MonoBehaviour
 	{
 		string key = string.Format(KEY_TIP_RUNE_NEW, p_id);
 		// A stored 0 marks a rune as new. A missing key, or any other value, means no badge.
-		if (PlayerPrefs.HasKey(key) && PlayerPrefs.GetInt(key) == 0)
+		if (PlayerPrefs.HasKey(key) && PlayerPrefs.GetInt(key) == (int)TipStatus.New)
 		{
 			return true;
 		}
@@ -213,8 +213,8 @@ public class TipManager : MonoBehaviour
 			{
 				// Rank 0 is used as the unlock cost. A return of -1 means no entry, and that
 				// partner is skipped.
-				int count = partnerRankupTable.GetRankupCardCount(0, ptData.star);
-				if (count != -1 && cardCount >= count)
+				int needCardCount = partnerRankupTable.GetRankupCardCount(0, ptData.star);
+				if (needCardCount != -1 && cardCount >= needCardCount)
 				{
 					EventManager.instance.SendEvent(EventManager.EventID.TipPartner, TipManager.TipLocation.BTN_PARTNER, TipManager.TipType.red, true);
 					yield break;	
@@ -227,8 +227,8 @@ public class TipManager : MonoBehaviour
 					continue;
 				}
 
-				int count = partnerRankupTable.GetRankupCardCount(ptZalvanoData.rank, ptData.star);
-				if (count != -1 && cardCount >= count)
+				int needCardCount = partnerRankupTable.GetRankupCardCount(ptZalvanoData.rank, ptData.star);
+				if (needCardCount != -1 && cardCount >= needCardCount)
 				{
 					canRankup = true;
 				}
@@ -260,20 +260,20 @@ public class TipManager : MonoBehaviour
 
 	void CheckPartnerReward()
 	{
-		PartnerCollectTable pct = TableManager.instance.GetLoadedTable<PartnerCollectTable>("partner_collect");
-		PartnerCollectData currnetPartnerData = pct.GetPartnerCollectData(ZalvanoPlayerData.instance.CurrentPartnerCollectID);
-		if (currnetPartnerData != null)
+		PartnerCollectTable partnerCollectTable = TableManager.instance.GetLoadedTable<PartnerCollectTable>("partner_collect");
+		PartnerCollectData currentCollectData = partnerCollectTable.GetPartnerCollectData(ZalvanoPlayerData.instance.CurrentPartnerCollectID);
+		if (currentCollectData != null)
 		{
 			List<ZalvanoPartnerData> dataList = ZalvanoPlayerData.instance.ListPartnerData.FindAll((ZalvanoPartnerData x) =>
 				{
-					return x.rank >= currnetPartnerData.rank;
+					return x.rank >= currentCollectData.rank;
 				});
 
 			int count = dataList.Count;
 
 			// The reward is ready once enough owned partners reach the required rank. This method
 			// only sets red and never clears it.
-			if (count >= currnetPartnerData.value)
+			if (count >= currentCollectData.value)
 			{
 				EventManager.instance.SendEvent(EventManager.EventID.TipPartner, TipManager.TipLocation.BTN_PARTNER, TipManager.TipType.red, true);
 			}
@@ -338,9 +338,9 @@ public class TipManager : MonoBehaviour
 		{
 			System.TimeSpan resetTime = new System.TimeSpan(6, 0, 0);
 			//當下utc時間扣除最後上次廣告的時間
-			System.TimeSpan ts = resetTime - new System.TimeSpan((System.DateTime.UtcNow.Ticks - (long)ZalvanoPlayerData.instance.LastAdsRewardTime));
+			System.TimeSpan timeLeft = resetTime - new System.TimeSpan((System.DateTime.UtcNow.Ticks - (long)ZalvanoPlayerData.instance.LastAdsRewardTime));
 
-			if (ts.Ticks <= 0)
+			if (timeLeft.Ticks <= 0)
 			{
 				isReady = true;
 				EventManager.instance.SendEvent(EventManager.EventID.TipAds, TipManager.TipLocation.BTN_SETTING, TipManager.TipType.red, true);
@@ -388,7 +388,7 @@ public class TipManager : MonoBehaviour
 	{
 		string key = string.Format(KEY_TIP_HOME_TOP_SETTTING, p_id);
 		// Same rule as runes: only a stored 0 counts as unseen.
-		if (PlayerPrefs.HasKey(key) && PlayerPrefs.GetInt(key) == 0)
+		if (PlayerPrefs.HasKey(key) && PlayerPrefs.GetInt(key) == (int)TipStatus.New)
 		{
 			return true;
 		}
@@ -405,7 +405,7 @@ public class TipManager : MonoBehaviour
 			string key = string.Format(KEY_TIP_HOME_TOP_SETTTING, p_id);
 			// Writing 0 marks this entry as new, which is the state CheckSingleHomeTopSettingTip
 			// looks for. Ids not in the chara list are ignored.
-			PlayerPrefs.SetInt(key, 0);
+			PlayerPrefs.SetInt(key, (int)TipStatus.New);
 			EventManager.instance.SendEvent(EventManager.EventID.TipHomeSetting, TipManager.TipLocation.BTN_INDEX, TipManager.TipType.red, true);
 		}
 	}
