@@ -58,25 +58,25 @@ public class GodRealmUI : ZalvanoUIBase
             stars[i].SetActive(true);
         }
 
-        ResourceManager.instance.Load(UI_BATTLE + godRealmData.bossPrefab, delegate (Object obj)
+        ResourceManager.instance.Load(UI_BATTLE + godRealmData.bossPrefab, delegate (Object prefab)
         {
-            Vector3 voidoffset = new Vector3(0,0,0);
-            GameObject boss = Instantiate(obj) as GameObject;
+            Vector3 uiOffset = new Vector3(0,0,0);
+            GameObject boss = Instantiate(prefab) as GameObject;
             boss.transform.SetParent(bossPos, false);
             ZalvanoUtility.SetAllGameObjectLayer(boss, bossPos.gameObject.layer);
             // BattleBossBase is read only for its preview offset and then removed, so the preview
             // boss runs no battle logic.
-            var ui = boss.GetComponent<BattleBossBase>();
-            if (null != ui)
+            var bossBase = boss.GetComponent<BattleBossBase>();
+            if (null != bossBase)
             {
-                voidoffset = ui.realmUiOffset;
-                Destroy(ui);
+                uiOffset = bossBase.realmUiOffset;
+                Destroy(bossBase);
             }
             var sRenderer = boss.GetComponent<SpriteRenderer>();
             sRenderer.sortingOrder = 2;
             // Moves the anchor by the negative of the sprite's local position plus the offset,
             // which centers the sprite on bossPos.
-            bossPos.transform.localPosition = new Vector3(-sRenderer.transform.localPosition.x, -sRenderer.transform.localPosition.y, 0) + voidoffset;
+            bossPos.transform.localPosition = new Vector3(-sRenderer.transform.localPosition.x, -sRenderer.transform.localPosition.y, 0) + uiOffset;
             boss.SetActive(true);
 
             Animator anim = boss.GetComponent<Animator>();

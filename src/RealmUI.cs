@@ -126,15 +126,15 @@ public class RealmUI : ZalvanoUIBase
         for (int i = 0; i < realmItemIcons.Length; i++)
             realmItemIcons[i].ClearImageObj();
 
-        ResourceManager.instance.Load(UI_BATTLE + currentRealmData.bossPrefab, (Object obj) =>
+        ResourceManager.instance.Load(UI_BATTLE + currentRealmData.bossPrefab, (Object prefab) =>
         {
             Vector3 uiOffset = new Vector3(0, 0, 0);
 
-            GameObject newTarget = Instantiate(obj) as GameObject;
-            newTarget.transform.SetParent(bossPos, false);
+            GameObject boss = Instantiate(prefab) as GameObject;
+            boss.transform.SetParent(bossPos, false);
             // The instance is put on the panel's layer so the UI camera renders it.
-            newTarget.SetAllGameObjectLayer(bossPos.gameObject.layer);
-            BattleBossBase bossBase = newTarget.GetComponent<BattleBossBase>();
+            boss.SetAllGameObjectLayer(bossPos.gameObject.layer);
+            BattleBossBase bossBase = boss.GetComponent<BattleBossBase>();
             if(null != bossBase)
             {
                 uiOffset = bossBase.realmUiOffset;
@@ -143,7 +143,7 @@ public class RealmUI : ZalvanoUIBase
                 Destroy(bossBase);
             }
 
-            SpriteRenderer sprtRndr = newTarget.GetComponent<SpriteRenderer>();
+            SpriteRenderer sprtRndr = boss.GetComponent<SpriteRenderer>();
             sprtRndr.sortingOrder = 2;
             // Shifts the anchor opposite to the sprite's own offset so the sprite sits at bossPos,
             // then adds the per-boss offset.
@@ -153,13 +153,13 @@ public class RealmUI : ZalvanoUIBase
             bossCopyBg.flipX = sprtRndr.flipX;
             bossCopyBg.transform.localScale = sprtRndr.transform.localScale;
 
-            bossPrefab = newTarget;
+            bossPrefab = boss;
 
             // In FIND mode the boss stays hidden until the find animation's events show it;
             // otherwise it appears at once.
             if (m_state == AnimatorState.FIND)
             {
-                newTarget.SetActive(false);
+                boss.SetActive(false);
                 animator.Play(HASH_FIND);
             }
             else
