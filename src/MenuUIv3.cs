@@ -66,11 +66,11 @@ public class MenuUIv3 : MonoBehaviour
         // Each slider is switched on and then off once, so Unity runs its Awake and OnEnable here.
         // The slider is already set up when battle code shows it later, and every slider ends
         // hidden.
-        foreach( var o in listBattleMobHpSlider )
+        foreach( var slider in listBattleMobHpSlider )
         {
             // Do this no joke
-            o.SetActive(true);
-            o.SetActive(false);
+            slider.SetActive(true);
+            slider.SetActive(false);
         }
         currentPlayerSp = ZalvanoPlayerData.instance.SP;
         textCrystal.text = currentPlayerSp.ToString();
@@ -199,11 +199,11 @@ public class MenuUIv3 : MonoBehaviour
 
     void OnEnableGroupSkillButton(params object[] args)
     {
-        var b = (bool)args[0];
-        battleSkillButton_0.SetInteractable(b);
-        battleSkillButton_1.SetInteractable(b);
-        battleSkillButton_2.SetInteractable(b);
-        battleSkillButton_3.SetInteractable(b);
+        var interactable = (bool)args[0];
+        battleSkillButton_0.SetInteractable(interactable);
+        battleSkillButton_1.SetInteractable(interactable);
+        battleSkillButton_2.SetInteractable(interactable);
+        battleSkillButton_3.SetInteractable(interactable);
     }
 
     /// <summary>
@@ -396,7 +396,7 @@ public class MenuUIv3 : MonoBehaviour
         // Any earlier count-up on the crystal group is cancelled first, so two tweens never write
         // the text at once.
         LeanTween.cancel (groupCrystal.gameObject);
-        LeanTween.value (groupCrystal.gameObject, OnTweenSp, (float)startValue, (float)endValue, 0.5f).setOnComplete(() =>
+        LeanTween.value (groupCrystal.gameObject, OnTweenSp, startValue, endValue, 0.5f).setOnComplete(() =>
             {
                 // Invoke finds the method by its string name, so renaming OnTweenSpComplete breaks
                 // this call without a compile error.
@@ -598,15 +598,15 @@ public class MenuUIv3 : MonoBehaviour
 
     void OnRealmBtnEnable(params object[] args)
     {
-        bool b = (bool)args[0];
+        bool enable = (bool)args[0];
         // A request to enable is overridden to false when there are no realm remaining-time
         // entries. The tip icon follows the button.
-        if (b && ZalvanoPlayerData.instance.ListRealmRemainTime.Count == 0)
+        if (enable && ZalvanoPlayerData.instance.ListRealmRemainTime.Count == 0)
         {
-            b = false;
+            enable = false;
         }
-        realmbBtn.interactable = b;
-        objRealmTip.SetActive(b);
+        realmbBtn.interactable = enable;
+        objRealmTip.SetActive(enable);
     }
 
     void OnBattleTapAttack(params object[] args)
@@ -730,8 +730,8 @@ public class MenuUIv3 : MonoBehaviour
 
     void OnSetGroupCrystalUIManager(params object[] args)
     {
-        bool b = (bool)args[0];
-        if (b)
+        bool toUIManager = (bool)args[0];
+        if (toUIManager)
         {
             // worldPositionStays is false, so the local position set next applies relative to the
             // new parent. The layer is copied before UpdateCrystalPos runs because that method
@@ -820,17 +820,17 @@ public class MenuUIv3 : MonoBehaviour
     void UpdateCrystalPos()
     {
         // The group shifts left by 17.5 for each digit after the first, which keeps the number
-        // lined up. For example, "12345" gives s = 70, so at the menu x = -70.
-        float s = (textCrystal.text.Length - 1) * TEXTURE_SPACE;
+        // lined up. For example, "12345" gives offsetX = 70, so at the menu x = -70.
+        float offsetX = (textCrystal.text.Length - 1) * TEXTURE_SPACE;
         // A matching layer means the group is parented to this menu. Any other layer uses the
         // position under UIManager.
         if (groupCrystal.gameObject.layer == gameObject.layer)
         {
-            groupCrystal.transform.localPosition = new Vector3 (crystalPosAtMenu.x - s, crystalPosAtMenu.y, crystalPosAtMenu.z);
+            groupCrystal.transform.localPosition = new Vector3 (crystalPosAtMenu.x - offsetX, crystalPosAtMenu.y, crystalPosAtMenu.z);
         }
         else
         {
-            groupCrystal.transform.localPosition = new Vector3 (crystalPosAtManager.x - s, crystalPosAtManager.y, crystalPosAtManager.z);
+            groupCrystal.transform.localPosition = new Vector3 (crystalPosAtManager.x - offsetX, crystalPosAtManager.y, crystalPosAtManager.z);
         }
     }
 
