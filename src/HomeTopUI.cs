@@ -201,13 +201,13 @@ public class HomeTopUI : MonoBehaviour
         {
             MapData tempData = tempMapTable.GetLastMapDataByDifficulty((GameDifficulty)i);
 
-            int tempAreaId = tempData.mapid;
+            int tempMapId = tempData.mapid;
             // ClearMap is a bit mask indexed by map id. For example, map id 5 tests bit 1<<5 = 32.
             // Ids of 64 or more wrap under C# shift rules.
-            Int64 cmpData = 1;
-            cmpData <<= tempAreaId;
+            Int64 mapBit = 1;
+            mapBit <<= tempMapId;
 
-            if ((tempClearMap & cmpData) == cmpData)
+            if ((tempClearMap & mapBit) == mapBit)
             {
                 textQuestProgress.text = MainQuestState[i];
                 break;

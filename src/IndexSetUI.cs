@@ -90,12 +90,12 @@ public class IndexSetUI : ZalvanoUIBase
 				// For map requirements, -1 means always unlocked. Otherwise the map's bit in
 				// ClearMap must be set, e.g. reqId 3 needs bit 8.
 				if (data.reqType == IndexSetTable.ReqType.mapId) {
-					long mapTmp = 1;	
-					mapTmp <<= data.reqId;		
+					long mapBit = 1;	
+					mapBit <<= data.reqId;		
 				
 					if (data.reqId == -1) {
 						tLock = false;
-					} else if ((clearMap & mapTmp) == mapTmp) {
+					} else if ((clearMap & mapBit) == mapBit) {
 						tLock = false;
 					}
 				} else {
@@ -133,12 +133,12 @@ public class IndexSetUI : ZalvanoUIBase
 				IndexSetData data = tempIndexSetTableDataList [i];
 				bool tLock = true;
 				if (data.reqType == IndexSetTable.ReqType.mapId) {
-					long mapTmp = 1;	
-					mapTmp <<= data.reqId;		
+					long mapBit = 1;	
+					mapBit <<= data.reqId;		
 
 					if (data.reqId == -1) {
 						tLock = false;
-					} else if ((clearMap & mapTmp) == mapTmp) {
+					} else if ((clearMap & mapBit) == mapBit) {
 						tLock = false;
 					}
 				} else {					

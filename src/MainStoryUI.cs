@@ -109,12 +109,12 @@ public class MainStoryUI : ZalvanoUIBase
 				MapData tMapData = mapTable.GetLastMapDataByDifficulty ((GameDifficulty)(i - 1));
 				int tMapId = tMapData.mapid;
 
-				long mapTmp = 1;	
+				long mapBit = 1;	
 				// Shifting a long only uses the low 6 bits of the count, so map ids of 64 or more
 				// wrap around onto lower bits.
-				mapTmp <<= tMapId;	
+				mapBit <<= tMapId;	
 
-				if ((tClearMap & mapTmp) == mapTmp) {
+				if ((tClearMap & mapBit) == mapBit) {
 					isUnLock [i] = true;
 				}
 			}

@@ -74,10 +74,10 @@ public class MainStoryUiUnit : MonoBehaviour
 		int i = 0;
 		long clearMap = ZalvanoPlayerData.instance.ClearMap;
 		if (mapData.reqMapId != -1) {
-			long tMapTmp = 1;	
-			tMapTmp <<= mapData.reqMapId;		
+			long mapBit = 1;	
+			mapBit <<= mapData.reqMapId;		
 
-			if ((clearMap & tMapTmp) == tMapTmp) {
+			if ((clearMap & mapBit) == mapBit) {
 				isLock = false;
 			}
 		} else {
@@ -89,10 +89,10 @@ public class MainStoryUiUnit : MonoBehaviour
 		if (currentMap == mapData.mapid) {
 			progress = ClearProgress.ING;
 		} else {
-			long tMapTmp = 1;	
-			tMapTmp <<= mapData.mapid;			
+			long mapBit = 1;	
+			mapBit <<= mapData.mapid;			
 
-			if ((clearMap & tMapTmp) == tMapTmp) {
+			if ((clearMap & mapBit) == mapBit) {
 				progress = ClearProgress.CLEAR;
 			}
 		}
