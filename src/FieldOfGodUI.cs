@@ -67,13 +67,13 @@ public class FieldOfGodUI : ZalvanoUIBase
         // empty, but the tutorial flag is still set.
         for (idx = 0; idx < tempGodRealmDataList.Count; ++idx)
         {
-            FieldOfGodUiUnit copyObj = Instantiate(unit);
-            copyObj.gameObject.SetActive(true);
-            copyObj.transform.SetParent(content, false);
+            FieldOfGodUiUnit newUnit = Instantiate(unit);
+            newUnit.gameObject.SetActive(true);
+            newUnit.transform.SetParent(content, false);
             // Adds a two-digit index to each clone's name, e.g. unit "Banner" and idx 3 gives
             // "Banner03".
-            copyObj.name = unit.name + idx.ToString("00");
-            units.Add(copyObj);
+            newUnit.name = unit.name + idx.ToString("00");
+            units.Add(newUnit);
 
             GodRealmData data = tempGodRealmDataList[idx];
 
@@ -128,29 +128,29 @@ public class FieldOfGodUI : ZalvanoUIBase
 
             if (isLock)
             {
-                copyObj.Setup(true, img_bannerOutlineLock, img_tagOutlineLock, data, reqGodRealmBossName, new OnClickBannerCallback(OnClickBannerCb));
+                newUnit.Setup(true, img_bannerOutlineLock, img_tagOutlineLock, data, reqGodRealmBossName, new OnClickBannerCallback(OnClickBannerCb));
             }
             else
             {
                 // Outline sprite index by difficulty: easy and normal use 0, hard uses 1, and
                 // nightmare and fairyqueen use 2. This index must stay below the 3-element sprite
                 // arrays.
-                int idxTemp = 0;
+                int outlineIdx = 0;
                 switch (data.difficulty)
                 {
                     case GodRealmTable.Difficulty.easy:
                     case GodRealmTable.Difficulty.normal:
-                        idxTemp = 0;
+                        outlineIdx = 0;
                         break;
                     case GodRealmTable.Difficulty.hard:
-                        idxTemp = 1;
+                        outlineIdx = 1;
                         break;
                     case GodRealmTable.Difficulty.nightmare:
                     case GodRealmTable.Difficulty.fairyqueen:
-                        idxTemp = 2;
+                        outlineIdx = 2;
                         break;
                 }
-                copyObj.Setup(isLock, img_bannerOutline[idxTemp], img_tagOutline[idxTemp], data, reqGodRealmBossName, new OnClickBannerCallback(OnClickBannerCb));
+                newUnit.Setup(isLock, img_bannerOutline[outlineIdx], img_tagOutline[outlineIdx], data, reqGodRealmBossName, new OnClickBannerCallback(OnClickBannerCb));
             }
         }
         // Waits one frame so the spawned banners exist before the tutorial is told the screen has
@@ -196,14 +196,14 @@ public class FieldOfGodUI : ZalvanoUIBase
         }
         else
         {
-            // If recovery is in progress, temp keeps the time left on the point that is currently
+            // If recovery is in progress, refillLeft keeps the time left on the point that is currently
             // refilling. That partial point replaces one full interval, e.g. (3-1)*300 + 120 = 720
             // s.
-            long temp = ZalvanoPlayerData.instance.BpRecoverTime - ZalvanoPlayerData.GetUnixTimeNow;
-            temp %= ZalvanoDefineScriptableObject.instance.bpRecoverTime;
+            long refillLeft = ZalvanoPlayerData.instance.BpRecoverTime - ZalvanoPlayerData.GetUnixTimeNow;
+            refillLeft %= ZalvanoDefineScriptableObject.instance.bpRecoverTime;
 
             ZalvanoPlayerData.instance.BpRecoverTime =
-                ZalvanoPlayerData.ToUnixTime(System.DateTime.UtcNow.AddSeconds((subBP - 1) * ZalvanoDefineScriptableObject.instance.bpRecoverTime + temp));
+                ZalvanoPlayerData.ToUnixTime(System.DateTime.UtcNow.AddSeconds((subBP - 1) * ZalvanoDefineScriptableObject.instance.bpRecoverTime + refillLeft));
         }
 
         // A negative balance is reset to BP_MAX instead of being kept below zero.
