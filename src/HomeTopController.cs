@@ -158,7 +158,7 @@ public class HomeTopController : MonoBehaviour
 		// Reset before summing, so a list with no partners gives zero rather than the previous
 		// total.
 		currentParnerTotalAtk = 0;
-		var tmpTotalAtk = (float)0;
+		var tmpTotalAtk = 0f;
 		for (int i = 0; i < ZalvanoPlayerData.instance.ListPartnerData.Count; i++)
 		{
 			ZalvanoPartnerData zalvanoPartnerData = ZalvanoPlayerData.instance.ListPartnerData[i];
@@ -202,11 +202,11 @@ public class HomeTopController : MonoBehaviour
 	void OnBattleDropOutAdsSp(params object[] args)
 	{
 		// args[0] must be a boxed int. Any other type makes this cast throw.
-		var resultfreespvaule = (int)args[0];
-		ZalvanoPlayerData.instance.SP += resultfreespvaule;
+		var rewardSp = (int)args[0];
+		ZalvanoPlayerData.instance.SP += rewardSp;
 		TipManager.instance.CheckCharacterLvTip();
 		// The same amount is forwarded so the UI can show the SP just added.
-		EventManager.instance.SendEvent(EventManager.EventID.MenuUiHomeTopOfflineRewardUpdateSp, resultfreespvaule);
+		EventManager.instance.SendEvent(EventManager.EventID.MenuUiHomeTopOfflineRewardUpdateSp, rewardSp);
 	}
 
 	void OnApplicationQuit()
