@@ -755,10 +755,10 @@ public class DialogManager2 : MonoBehaviour {
     private void LoadImage(string spriteName, GameObject pos) {
         if (spriteName != FIELD_NONE) {
             string imageBundlePrefabName = "Tachie/" + spriteName;
-            ResourceManager.instance.Load(imageBundlePrefabName, (objBG) => {
+            ResourceManager.instance.Load(imageBundlePrefabName, (prefab) => {
                 listLoadedBundlePrefabName.Add(imageBundlePrefabName);
 
-                GameObject objTachie = Instantiate(objBG) as GameObject;
+                GameObject objTachie = Instantiate(prefab) as GameObject;
                 objTachie.name = spriteName;
                 objTachie.transform.SetParent(pos.transform, false);
                 objTachie.layer = pos.layer;

@@ -23,8 +23,8 @@ public class OfflineRewardUI : ZalvanoUIBase {
             offlineSpLv = data.offlineSpLv;
         }
 
-        string key = LocalizationManager.instance.GetString("OFFLINEREWARDUI_PARTNER_TOTAL_ATK", true);
-        textPartnerTotalAtk.text = string.Format(key, offlineSpLv, partnerTotalAtk);
+        string format = LocalizationManager.instance.GetString("OFFLINEREWARDUI_PARTNER_TOTAL_ATK", true);
+        textPartnerTotalAtk.text = string.Format(format, offlineSpLv, partnerTotalAtk);
     }
 
     /// <summary>

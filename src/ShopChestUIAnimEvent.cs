@@ -26,7 +26,7 @@ public class ShopChestUIAnimEvent : MonoBehaviour {
 		SoundManager.instance.PlaySound(soundName);
 	}
 
-	private const string SOUND_START = "Chest_star";
+	private const string SOUND_STAR = "Chest_star";
 
 	/// <summary>
 	/// idx is the star number passed by the animation event.
@@ -35,7 +35,7 @@ public class ShopChestUIAnimEvent : MonoBehaviour {
 	{
 		if(shopChestUI.CanPlayStarSound(idx))
 		{
-			SoundManager.instance.PlaySound(SOUND_START);
+			SoundManager.instance.PlaySound(SOUND_STAR);
 		}
 	}
 
