@@ -310,7 +310,7 @@ public class ShopChestUI : ZalvanoUIBase
 					icon.SetParent(rewardPos, false);
 					ZalvanoUtility.SetAllGameObjectLayer(icon.gameObject, rewardPos.gameObject.layer);
 
-					var characterAnimController = icon.GetComponent<PartnerAnimController>();
+					var partnerAnimController = icon.GetComponent<PartnerAnimController>();
 					// rewardPos gets the inverse of the icon's scale so the net scale is 1. An
 					// icon at scale 2 puts rewardPos at 0.5. The position offset is scaled the
 					// same way.
@@ -321,7 +321,7 @@ public class ShopChestUI : ZalvanoUIBase
 					};
 
 					rewardPos.localScale = new Vector3(rewardPosScale[0], rewardPosScale[1], 1);
-					rewardPos.localPosition = new Vector3(characterAnimController.transform.localPosition.x * -rewardPosScale[0], characterAnimController.transform.localPosition.y * -rewardPosScale[1], 1) + characterAnimController.shopChestUiOffset;
+					rewardPos.localPosition = new Vector3(partnerAnimController.transform.localPosition.x * -rewardPosScale[0], partnerAnimController.transform.localPosition.y * -rewardPosScale[1], 1) + partnerAnimController.shopChestUiOffset;
 
 					this.RewardCopyBg_weapon.enabled = false;
 					this.RewardCopyBg_partner.enabled = true;

@@ -50,9 +50,9 @@ public class StoryReviewUI : ZalvanoUIBase
 		SectionTable sectionTable = TableManager.instance.GetLoadedTable<SectionTable>(SectionTable.TABLE_NAME);
 		PartnerTable partnerTable = TableManager.instance.GetLoadedTable<PartnerTable>(PartnerTable.TABLE_NAME);
 
-		List<ChapterData> tempChapterTable 	= chapterTable.GetChapterDataList (tab);
+		List<ChapterData> chapterDataList 	= chapterTable.GetChapterDataList (tab);
 
-		for (i = 0; i < tempChapterTable.Count; i++) {
+		for (i = 0; i < chapterDataList.Count; i++) {
 
 
 			StoryReviewUiUnit tempInstance = Instantiate (unit);
@@ -60,17 +60,17 @@ public class StoryReviewUI : ZalvanoUIBase
 			tempInstance.transform.SetParent (content, false);
 			units.Add (tempInstance);
 
-			ChapterData tData = tempChapterTable [i];
-			List<SectionData> tSectionData = new List<SectionData>();
-			tSectionData = sectionTable.GetSectionDataList (tData.id);
+			ChapterData chapterData = chapterDataList [i];
+			List<SectionData> sectionDataList = new List<SectionData>();
+			sectionDataList = sectionTable.GetSectionDataList (chapterData.id);
 			PartnerData partnerData = null;
 			// A chapter's partner is taken from the reqId of its first section. If there are no
 			// sections or the id is unknown, partnerData stays null.
-			if (tSectionData.Count > 0 && partnerTable.dicTableData.ContainsKey (tSectionData [0].reqId)) {
-				partnerData = partnerTable.dicTableData [tSectionData [0].reqId];
+			if (sectionDataList.Count > 0 && partnerTable.dicTableData.ContainsKey (sectionDataList [0].reqId)) {
+				partnerData = partnerTable.dicTableData [sectionDataList [0].reqId];
 			} 
 
-			tempInstance.setup (tData, partnerData, tSectionData);
+			tempInstance.setup (chapterData, partnerData, sectionDataList);
 		}
 
 		yield return Timing.WaitForOneFrame;
