@@ -288,20 +288,20 @@ public class DialogManager2 : MonoBehaviour {
                         Destroy(pos_sprite.transform.GetChild(0).gameObject);
                     }
                     string spriteBundlePrefabName = "Dialog/" + currentDialogData.value0;
-                    ResourceManager.instance.LoadGameObject<Image>(spriteBundlePrefabName, (comp) => {
+                    ResourceManager.instance.LoadGameObject<Image>(spriteBundlePrefabName, (sprite) => {
                         listLoadedBundlePrefabName.Add(spriteBundlePrefabName);
 
-                        comp.name = currentDialogData.value0;
-                        comp.transform.SetParent(pos_sprite.transform, false);
+                        sprite.name = currentDialogData.value0;
+                        sprite.transform.SetParent(pos_sprite.transform, false);
                         SetPos(currentDialogData.value1, pos_sprite);
                         float spriteFadeTime = 0f;
                         // The alpha is set to 0 before the fade so the tween starts from
                         // invisible. When value2 is "0" the sprite appears at once and the next
                         // step starts after 0 seconds.
                         if (currentDialogData.value2 != FIELD_NONE) {
-                            Color fadeImage = comp.GetComponent<Image>().color;
-                            comp.GetComponent<Image>().color = new Color(fadeImage.r, fadeImage.g, fadeImage.b, 0f);
-                            spriteFadeTime = FadeInImage(currentDialogData.value2, comp.gameObject);
+                            Color fadeImage = sprite.GetComponent<Image>().color;
+                            sprite.GetComponent<Image>().color = new Color(fadeImage.r, fadeImage.g, fadeImage.b, 0f);
+                            spriteFadeTime = FadeInImage(currentDialogData.value2, sprite.gameObject);
                         }
 
                         Timing.RunCoroutine(WaitSecAndGotoNextState(spriteFadeTime));
@@ -450,18 +450,18 @@ public class DialogManager2 : MonoBehaviour {
                         Timing.RunCoroutine(WaitSecAndGotoNextState(fadeTime));
                     } else { // 初始底圖/使用特效表演切回初始底圖
                         string bgBundlePrefabName = "BattleBG/" + currentDialogData.value0;
-                        ResourceManager.instance.LoadGameObject<Transform>(bgBundlePrefabName, (comp) => {
+                        ResourceManager.instance.LoadGameObject<Transform>(bgBundlePrefabName, (bg) => {
                             listLoadedBundlePrefabName.Add(bgBundlePrefabName);
 
-                            comp.transform.SetParent(sprite_bg.transform, false);
-                            comp.name = currentDialogData.value0;
-                            ZalvanoUtility.SetAllGameObjectLayer(comp.gameObject, sprite_bg.layer);
+                            bg.transform.SetParent(sprite_bg.transform, false);
+                            bg.name = currentDialogData.value0;
+                            ZalvanoUtility.SetAllGameObjectLayer(bg.gameObject, sprite_bg.layer);
                             // SetBackgroundZAxis is run after every new background is added, so
                             // the z order covers all images under sprite_bg.
                             SetBackgroundZAxis(sprite_bg);
                             fadeTime = float.Parse(currentDialogData.value1, CultureInfo.InvariantCulture);
                             if (fadeTime > 0) { // 底圖淡入
-                                RectTransform[] rects = comp.GetComponentsInChildren<RectTransform>();
+                                RectTransform[] rects = bg.GetComponentsInChildren<RectTransform>();
                                 for (int i = 0; i < rects.Length; i++) {
                                     Image image = rects[i].GetComponent<Image>();
                                     if (image != null) {

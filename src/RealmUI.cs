@@ -57,7 +57,7 @@ public class RealmUI : ZalvanoUIBase
     /// <summary>
     /// Dots are laid out on a circle of radius 250, 36 units apart.
     /// </summary>
-    private const float r = 250f;
+    private const float radius = 250f;
     private const float angle = 36f;
 
     public Sprite[]   auras = new Sprite[5];
@@ -290,7 +290,7 @@ public class RealmUI : ZalvanoUIBase
         for (int i = 0; i < dots.Length; i++)
         {
             // angle is in degrees (ten dots 36 degrees apart); Mathf.Cos and Mathf.Sin take radians.
-            dots[i].OnMove(r * Mathf.Cos(i * angle * Mathf.Deg2Rad), r * Mathf.Sin(i * angle * Mathf.Deg2Rad));
+            dots[i].OnMove(radius * Mathf.Cos(i * angle * Mathf.Deg2Rad), radius * Mathf.Sin(i * angle * Mathf.Deg2Rad));
         }       
     }
 
