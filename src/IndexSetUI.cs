@@ -78,15 +78,15 @@ public class IndexSetUI : ZalvanoUIBase
 			for (i = 0; i < tempIndexSetTableDataList.Count; i++) {
 
 
-				IndexSetUiUnit tempInstance = Instantiate (unitChara);
-				tempInstance.gameObject.SetActive (true);
-				tempInstance.transform.SetParent (contentChara, false);
-				units.Add (tempInstance);
+				IndexSetUiUnit newUnit = Instantiate (unitChara);
+				newUnit.gameObject.SetActive (true);
+				newUnit.transform.SetParent (contentChara, false);
+				units.Add (newUnit);
 
 				IndexSetData data = tempIndexSetTableDataList [i];
 
 
-				bool tLock = true;
+				bool isLock = true;
 				// For map requirements, -1 means always unlocked. Otherwise the map's bit in
 				// ClearMap must be set, e.g. reqId 3 needs bit 8.
 				if (data.reqType == IndexSetTable.ReqType.mapId) {
@@ -94,23 +94,23 @@ public class IndexSetUI : ZalvanoUIBase
 					mapBit <<= data.reqId;		
 				
 					if (data.reqId == -1) {
-						tLock = false;
+						isLock = false;
 					} else if ((clearMap & mapBit) == mapBit) {
-						tLock = false;
+						isLock = false;
 					}
 				} else {
 					// For other requirement types, reqId must be the id of an owned partner,
 					// unless it is -1.
 					if (data.reqId == -1) {
-						tLock = false;
+						isLock = false;
 					} else if (listPartnerID.Contains (data.reqId)) {
-						tLock = false;
+						isLock = false;
 					}
 				}
 
 				// i is passed as the unit's index, and OnClickUnitCB uses it to look up
 				// units[idx].
-				tempInstance.setup (data, tLock, i, (nowCharaId == data.id)? true : false, OnClickUnitCB);
+				newUnit.setup (data, isLock, i, (nowCharaId == data.id)? true : false, OnClickUnitCB);
 			}
 
 			break; 
@@ -125,28 +125,28 @@ public class IndexSetUI : ZalvanoUIBase
 			for (i = 0; i < tempIndexSetTableDataList.Count; i++) {
 
 
-				IndexSetUiUnit tempInstance = Instantiate (unitBg);
-				tempInstance.gameObject.SetActive (true);
-				tempInstance.transform.SetParent (contentBg, false);
-				units.Add (tempInstance);
+				IndexSetUiUnit newUnit = Instantiate (unitBg);
+				newUnit.gameObject.SetActive (true);
+				newUnit.transform.SetParent (contentBg, false);
+				units.Add (newUnit);
 
 				IndexSetData data = tempIndexSetTableDataList [i];
-				bool tLock = true;
+				bool isLock = true;
 				if (data.reqType == IndexSetTable.ReqType.mapId) {
 					long mapBit = 1;	
 					mapBit <<= data.reqId;		
 
 					if (data.reqId == -1) {
-						tLock = false;
+						isLock = false;
 					} else if ((clearMap & mapBit) == mapBit) {
-						tLock = false;
+						isLock = false;
 					}
 				} else {					
 					// Backgrounds with a non-map requirement are never locked.
-					tLock = false;
+					isLock = false;
 				}
 
-				tempInstance.setup (data, tLock, i, (nowBgId == data.id)? true : false, OnClickUnitCB);
+				newUnit.setup (data, isLock, i, (nowBgId == data.id)? true : false, OnClickUnitCB);
 			}
 
 			break;

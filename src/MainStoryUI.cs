@@ -63,11 +63,11 @@ public class MainStoryUI : ZalvanoUIBase
 		for (i = 0; i < tempMapDataList.Count; i++) {
 
 
-			MainStoryUiUnit tempInstance = Instantiate (unit);
-			tempInstance.gameObject.name = unit.name + i.ToString("00");
-			tempInstance.gameObject.SetActive (true);
-			tempInstance.transform.SetParent (content, false);
-			units.Add (tempInstance);
+			MainStoryUiUnit newUnit = Instantiate (unit);
+			newUnit.gameObject.name = unit.name + i.ToString("00");
+			newUnit.gameObject.SetActive (true);
+			newUnit.transform.SetParent (content, false);
+			units.Add (newUnit);
 
 			MapData tMapData = tempMapDataList [i];
 			MapData tReqMapData = null;
@@ -96,7 +96,7 @@ public class MainStoryUI : ZalvanoUIBase
 				progressMapId = areaDicTable [mapId].mapid;
 			}
 				
-			tempInstance.setup (tMapData, tReqMapData, progressMapId, OnClickBannerCb, inRealm);
+			newUnit.setup (tMapData, tReqMapData, progressMapId, OnClickBannerCb, inRealm);
 		}
 
 		// Tab 0 is always open. Tab i opens only when the last map of difficulty i-1 is set in the

@@ -55,10 +55,10 @@ public class StoryReviewUI : ZalvanoUIBase
 		for (i = 0; i < chapterDataList.Count; i++) {
 
 
-			StoryReviewUiUnit tempInstance = Instantiate (unit);
-			tempInstance.gameObject.SetActive (true);
-			tempInstance.transform.SetParent (content, false);
-			units.Add (tempInstance);
+			StoryReviewUiUnit newUnit = Instantiate (unit);
+			newUnit.gameObject.SetActive (true);
+			newUnit.transform.SetParent (content, false);
+			units.Add (newUnit);
 
 			ChapterData chapterData = chapterDataList [i];
 			List<SectionData> sectionDataList = new List<SectionData>();
@@ -70,7 +70,7 @@ public class StoryReviewUI : ZalvanoUIBase
 				partnerData = partnerTable.dicTableData [sectionDataList [0].reqId];
 			} 
 
-			tempInstance.setup (chapterData, partnerData, sectionDataList);
+			newUnit.setup (chapterData, partnerData, sectionDataList);
 		}
 
 		yield return Timing.WaitForOneFrame;
