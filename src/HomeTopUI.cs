@@ -81,7 +81,7 @@ public class HomeTopUI : MonoBehaviour
     /// Index of the last line spoken. The picker skips it so the same line is not played twice in a
     /// row; -1 means nothing has been spoken yet.
     /// </summary>
-    private int idx = -1;
+    private int lastDialogIdx = -1;
 
     private string anim_mouthState = string.Empty;
 
@@ -506,13 +506,13 @@ public class HomeTopUI : MonoBehaviour
             {
                 // If the rolled line was the one just spoken, later lines are tried. If none
                 // remains, the first line is used.
-                if (idx == i) { continue; }
-                idx = i;
+                if (lastDialogIdx == i) { continue; }
+                lastDialogIdx = i;
                 tempTargetValue = ListIndexDialogData[i];
                 break;
             }
         }
-        if (tempTargetValue == ListIndexDialogData[0]) { idx = 0; }
+        if (tempTargetValue == ListIndexDialogData[0]) { lastDialogIdx = 0; }
 
         MovementEffects.Timing.RunCoroutine(StartPlayDialog(tempTargetValue));
     }

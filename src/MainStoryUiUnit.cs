@@ -124,12 +124,12 @@ public class MainStoryUiUnit : MonoBehaviour
 			for (i = 0; i < mapData.itemids.Length; ++i) {
 				// The id is copied into a local inside the loop, so each icon callback looks up
 				// its own item rather than the last one.
-				int itemIdx = mapData.itemids [i];
-				if (itemIdx != -1) {
+				int itemId = mapData.itemids [i];
+				if (itemId != -1) {
 					ResourceManager.instance.LoadGameObject<ItemIconUI> (UI_ITEMICON, (icon) => {
 						icon.transform.SetParent (itemCardPos, false);
 
-						ItemData tItemData = itemTable [itemIdx];
+						ItemData tItemData = itemTable [itemId];
 						icon.Setup (tItemData, -1, false, true);
 					});	
 				}
