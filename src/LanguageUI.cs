@@ -17,12 +17,12 @@ public class LanguageUI : ZalvanoUIBase {
             b.interactable = true;
         }
 
-        Language l = LocalizationManager.instance.CurrentLanguage;
+        Language currentLanguage = LocalizationManager.instance.CurrentLanguage;
         // Default has no button of its own and marks English's button as current.
-        if (l == Language.Default) {
+        if (currentLanguage == Language.Default) {
             btnList[(int)Language.English].interactable = false;
         } else {
-            btnList[(int)l].interactable = false;
+            btnList[(int)currentLanguage].interactable = false;
         }
     }
 
