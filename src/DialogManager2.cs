@@ -833,43 +833,43 @@ public class DialogManager2 : MonoBehaviour {
     /// holds it, not only to that sprite.
     /// </summary>
     private void SetSprite(string spriteName, string posValue, string colorValue, string orderValue) {
-        GameObject spriteTrans = pos_sprite.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        GameObject spriteObj = pos_sprite.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             SetPos(posValue, pos_sprite);
             SetSpriteOrder(orderValue, pos_sprite);
             SetColor(colorValue, pos_sprite);
             return;
         }
-        spriteTrans = pos_0.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_0.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             SetPos(posValue, pos_0);
             SetSpriteOrder(orderValue, pos_0);
             SetColor(colorValue, pos_0);
             return;
         }
-        spriteTrans = pos_1.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_1.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             SetPos(posValue, pos_1);
             SetSpriteOrder(orderValue, pos_1);
             SetColor(colorValue, pos_1);
             return;
         }
-        spriteTrans = pos_2.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_2.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             SetPos(posValue, pos_2);
             SetSpriteOrder(orderValue, pos_2);
             SetColor(colorValue, pos_2);
             return;
         }
-        spriteTrans = pos_3.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_3.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             SetPos(posValue, pos_3);
             SetSpriteOrder(orderValue, pos_3);
             SetColor(colorValue, pos_3);
             return;
         }
-        spriteTrans = pos_4.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_4.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             SetPos(posValue, pos_4);
             SetSpriteOrder(orderValue, pos_4);
             SetColor(colorValue, pos_4);
@@ -918,33 +918,33 @@ public class DialogManager2 : MonoBehaviour {
     }
 
     private void MoveSpritePos(string spriteName, string posValue, float timeValue) {
-        GameObject spriteTrans = pos_sprite.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        GameObject spriteObj = pos_sprite.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             MovePos(posValue, timeValue, pos_sprite);
             return;
         }
-        spriteTrans = pos_0.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_0.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             MovePos(posValue, timeValue, pos_0);
             return;
         }
-        spriteTrans = pos_1.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_1.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             MovePos(posValue, timeValue, pos_1);
             return;
         }
-        spriteTrans = pos_2.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_2.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             MovePos(posValue, timeValue, pos_2);
             return;
         }
-        spriteTrans = pos_3.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_3.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             MovePos(posValue, timeValue, pos_3);
             return;
         }
-        spriteTrans = pos_4.transform.Find(spriteName)?.gameObject;
-        if (spriteTrans != null) {
+        spriteObj = pos_4.transform.Find(spriteName)?.gameObject;
+        if (spriteObj != null) {
             MovePos(posValue, timeValue, pos_4);
             return;
         }
