@@ -81,7 +81,7 @@ public class HomeTopUI : MonoBehaviour
     /// Index of the last line spoken. The picker skips it so the same line is not played twice in a
     /// row; -1 means nothing has been spoken yet.
     /// </summary>
-    private int idx = -1;
+    private int lastDialogIdx = -1;
 
     private string anim_mouthState = string.Empty;
 
@@ -201,13 +201,13 @@ public class HomeTopUI : MonoBehaviour
         {
             MapData tempData = tempMapTable.GetLastMapDataByDifficulty((GameDifficulty)i);
 
-            int tempAreaId = tempData.mapid;
+            int tempMapId = tempData.mapid;
             // ClearMap is a bit mask indexed by map id. For example, map id 5 tests bit 1<<5 = 32.
             // Ids of 64 or more wrap under C# shift rules.
-            Int64 cmpData = 1;
-            cmpData <<= tempAreaId;
+            Int64 mapBit = 1;
+            mapBit <<= tempMapId;
 
-            if ((tempClearMap & cmpData) == cmpData)
+            if ((tempClearMap & mapBit) == mapBit)
             {
                 textQuestProgress.text = MainQuestState[i];
                 break;
@@ -506,13 +506,13 @@ public class HomeTopUI : MonoBehaviour
             {
                 // If the rolled line was the one just spoken, later lines are tried. If none
                 // remains, the first line is used.
-                if (idx == i) { continue; }
-                idx = i;
+                if (lastDialogIdx == i) { continue; }
+                lastDialogIdx = i;
                 tempTargetValue = ListIndexDialogData[i];
                 break;
             }
         }
-        if (tempTargetValue == ListIndexDialogData[0]) { idx = 0; }
+        if (tempTargetValue == ListIndexDialogData[0]) { lastDialogIdx = 0; }
 
         MovementEffects.Timing.RunCoroutine(StartPlayDialog(tempTargetValue));
     }

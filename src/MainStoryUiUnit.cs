@@ -74,10 +74,10 @@ public class MainStoryUiUnit : MonoBehaviour
 		int i = 0;
 		long clearMap = ZalvanoPlayerData.instance.ClearMap;
 		if (mapData.reqMapId != -1) {
-			long tMapTmp = 1;	
-			tMapTmp <<= mapData.reqMapId;		
+			long mapBit = 1;	
+			mapBit <<= mapData.reqMapId;		
 
-			if ((clearMap & tMapTmp) == tMapTmp) {
+			if ((clearMap & mapBit) == mapBit) {
 				isLock = false;
 			}
 		} else {
@@ -89,10 +89,10 @@ public class MainStoryUiUnit : MonoBehaviour
 		if (currentMap == mapData.mapid) {
 			progress = ClearProgress.ING;
 		} else {
-			long tMapTmp = 1;	
-			tMapTmp <<= mapData.mapid;			
+			long mapBit = 1;	
+			mapBit <<= mapData.mapid;			
 
-			if ((clearMap & tMapTmp) == tMapTmp) {
+			if ((clearMap & mapBit) == mapBit) {
 				progress = ClearProgress.CLEAR;
 			}
 		}
@@ -124,12 +124,12 @@ public class MainStoryUiUnit : MonoBehaviour
 			for (i = 0; i < mapData.itemids.Length; ++i) {
 				// The id is copied into a local inside the loop, so each icon callback looks up
 				// its own item rather than the last one.
-				int itemIdx = mapData.itemids [i];
-				if (itemIdx != -1) {
+				int itemId = mapData.itemids [i];
+				if (itemId != -1) {
 					ResourceManager.instance.LoadGameObject<ItemIconUI> (UI_ITEMICON, (icon) => {
 						icon.transform.SetParent (itemCardPos, false);
 
-						ItemData tItemData = itemTable [itemIdx];
+						ItemData tItemData = itemTable [itemId];
 						icon.Setup (tItemData, -1, false, true);
 					});	
 				}
