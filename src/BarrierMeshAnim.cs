@@ -42,15 +42,14 @@ public class BarrierMeshAnim : MonoBehaviour
 		{
 			delay -= Time.deltaTime;
 		}
-		int num = (int)(timer * (float)animSpeed);
-		num %= uvX * uvY;
-		Vector2 vector = new Vector2(1f / (float)uvX, 1f / (float)uvY);
-		int num2 = num % uvX;
-		int num3 = num / uvX;
+		int frame = (int)(timer * animSpeed);
+		frame %= uvX * uvY;
+		Vector2 frameSize = new Vector2(1f / uvX, 1f / uvY);
+		int column = frame % uvX;
+		int row = frame / uvX;
 		// Rows are counted from the top because UV v starts at the bottom. Example: timer 0.3
 		// gives frame 4, column 0, row 1, offset (0, 0.5).
-		Vector2 mainTextureOffset = new Vector2((float)num2 * vector.x, 1f - vector.y - (float)num3 * vector.y);
-		thisMaterial.mainTextureOffset = mainTextureOffset;
-		thisMaterial.mainTextureScale = vector;
+		thisMaterial.mainTextureOffset = new Vector2(column * frameSize.x, 1f - frameSize.y - row * frameSize.y);
+		thisMaterial.mainTextureScale = frameSize;
 	}
 }
