@@ -56,37 +56,37 @@ public class BattleBossHpSlider : BattleMobHpSlider
 		base.gameObject.SetActive(isActive);
 		if (isActive)
 		{
-			int num = battleMobData.currentHp;
+			int currentHp = battleMobData.currentHp;
 			int hp = battleMobData.hp;
-			num = ((num >= 0) ? num : 0);
-			textHp.text = num.ToString();
+			currentHp = ((currentHp >= 0) ? currentHp : 0);
+			textHp.text = currentHp.ToString();
 			// Example: hp 3000 over 3 bars gives 1000 per bar. At currentHp 2500, nowBarNum is 2
 			// and the front bar shows 0.5; at 3000 or 2000 the front bar is full over 2 or 1 bars.
-			int num2 = hp / maxBarNum;
-			nowBarNum = UnityEngine.Mathf.Clamp((num - 1) / num2, 0, maxBarNum - 1);
+			int hpPerBar = hp / maxBarNum;
+			nowBarNum = UnityEngine.Mathf.Clamp((currentHp - 1) / hpPerBar, 0, maxBarNum - 1);
 			ConfirmFillImg();
-			float num3 = (float)(num - nowBarNum * num2) / (float)num2;
-			slider_0.value = num3;
+			float barFill = (float)(currentHp - nowBarNum * hpPerBar) / hpPerBar;
+			slider_0.value = barFill;
 			// Cancelled first so an older trailing tween does not fight the new one.
 			LeanTween.cancel(slider_1.gameObject);
 			// A fill at or above the trail means the hit moved onto a new bar, so the trail
 			// restarts from full.
-			if (num3 >= slider_1.value)
+			if (barFill >= slider_1.value)
 			{
 				slider_1.value = 1f;
 			}
-			LeanTween.value(slider_1.gameObject, OnTweenSlider, slider_1.value, num3, fillSpeed);
+			LeanTween.value(slider_1.gameObject, OnTweenSlider, slider_1.value, barFill, fillSpeed);
 			// Element sprites are shifted by one: element value n uses entry n + 1.
 			imageElement.sprite = spriteElement[(int)(battleMobData.element + 1)];
 			textEnemyName.text = "Lv." + battleMobData.level + "  " + battleMobData.mobname;
-			int num4 = battleMobData.level - ZalvanoPlayerData.instance.GetCurrentCharacterData().Level;
+			int levelGap = battleMobData.level - ZalvanoPlayerData.instance.GetCurrentCharacterData().Level;
 			// Names are tinted when the enemy is 8 or more levels above the player, and lighter
 			// from 4 to 7 levels.
-			if (num4 >= 8)
+			if (levelGap >= 8)
 			{
 				textEnemyName.color = COLOR_LEVELGAP_8;
 			}
-			else if (num4 >= 4)
+			else if (levelGap >= 4)
 			{
 				textEnemyName.color = COLOR_LEVELGAP_4;
 			}

@@ -65,32 +65,32 @@ public class BattleMobHpSlider : MonoBehaviour
 			// Both tweens are stopped so a new update starts from the values now shown.
 			LeanTween.cancel(slider_0.gameObject);
 			LeanTween.cancel(slider_1.gameObject);
-			int num = battleMobData.currentHp;
+			int currentHp = battleMobData.currentHp;
 			int hp = battleMobData.hp;
-			num = ((num >= 0) ? num : 0);
-			textHp.text = num.ToString();
+			currentHp = ((currentHp >= 0) ? currentHp : 0);
+			textHp.text = currentHp.ToString();
 			// Example: 250 of 1000 HP gives 0.25; negative currentHp is clamped to 0 first.
-			float num2 = (float)num / (float)hp;
+			float hpFill = (float)currentHp / hp;
 			// On damage the front bar drops at once while the trail eases down over fillSpeed
 			// seconds.
-			if (num2 < slider_0.value)
+			if (hpFill < slider_0.value)
 			{
-				slider_0.value = num2;
-				LeanTween.value(slider_1.gameObject, OnTweenSlider_1, slider_1.value, num2, fillSpeed);
+				slider_0.value = hpFill;
+				LeanTween.value(slider_1.gameObject, OnTweenSlider_1, slider_1.value, hpFill, fillSpeed);
 			}
 			else
 			{
 				// On healing, both layers rise together through OnTweenSlider.
-				LeanTween.value(slider_0.gameObject, OnTweenSlider, slider_0.value, num2, fillSpeed);
+				LeanTween.value(slider_0.gameObject, OnTweenSlider, slider_0.value, hpFill, fillSpeed);
 			}
 			imageElement.sprite = spriteElement[(int)(battleMobData.element + 1)];
 			textEnemyName.text = "Lv." + battleMobData.level + "  " + battleMobData.mobname;
-			int num3 = battleMobData.level - ZalvanoPlayerData.instance.GetCurrentCharacterData().Level;
-			if (num3 >= 8)
+			int levelGap = battleMobData.level - ZalvanoPlayerData.instance.GetCurrentCharacterData().Level;
+			if (levelGap >= 8)
 			{
 				textEnemyName.color = COLOR_LEVELGAP_8;
 			}
-			else if (num3 >= 4)
+			else if (levelGap >= 4)
 			{
 				textEnemyName.color = COLOR_LEVELGAP_4;
 			}
