@@ -134,9 +134,7 @@ public class BattleBoss_02 : BattleBossBase
 
     void UpdateBossState()
     {
-        // This local variable holds an HP band and hides the state field; the code below reaches
-        // the field through this.
-        Boss_HP_State currentState = Boss_HP_State.HP_100;
+        Boss_HP_State nextHpState = Boss_HP_State.HP_100;
         if (currentHp <= 0)
         {
             // At zero hp the band is recorded and nothing else happens.
@@ -145,17 +143,17 @@ public class BattleBoss_02 : BattleBossBase
         }
         else if (currentHp <= hpPercent30)
         {
-            currentState = Boss_HP_State.HP_30;
+            nextHpState = Boss_HP_State.HP_30;
         }
         else if (currentHp <= hpPercent80)
         {
-            currentState = Boss_HP_State.HP_80;
+            nextHpState = Boss_HP_State.HP_80;
         }
 
         // 狀態有改變
-        if (currentHpState != currentState)
+        if (currentHpState != nextHpState)
         {
-            currentHpState = currentState;
+            currentHpState = nextHpState;
 
             // 破防狀態中不會進入防禦狀態
             if (this.currentState != Boss_State.BREAK)
