@@ -18,13 +18,10 @@ public class BattleBoss_Smash01 : BattleBossBase
     public float ChargeTime = 5;
     public float MagnifyingPower = 3;
 
-    /// <summary>
-    /// Unused here; the threshold of 3 is written directly in StartCharge.
-    /// </summary>
-    const int useSkillFlag = 3;
+    const int attacksBeforeCharge = 3;
     private int attackCount;
-    private bool isCharing = false;
-    private int skillflag = -1;
+    private bool isCharging = false;
+    private int skillIndex = -1;
 
     protected override IEnumerator<float> StartAtk()
     {
@@ -53,7 +50,7 @@ public class BattleBoss_Smash01 : BattleBossBase
                 if (IsStopAttack()) yield break;
 
                 //show smash anim
-                if (isCharing)
+                if (isCharging)
                 {
                     animator.SetTrigger(HASH_IS_SMASH);
                     yield return Timing.WaitForSeconds(0.6f);
@@ -88,7 +85,7 @@ public class BattleBoss_Smash01 : BattleBossBase
 
     private bool StartCharge()
     {
-        if (attackCount >= 3)
+        if (attackCount >= attacksBeforeCharge)
         {
             attackCount = 0;
             return true;
@@ -97,12 +94,12 @@ public class BattleBoss_Smash01 : BattleBossBase
         return false;
     }
 
-    private void SetChargeState(bool p_isCharing)
+    private void SetChargeState(bool p_isCharging)
     {
-        if (isCharing == p_isCharing) return;
+        if (isCharging == p_isCharging) return;
 
-        isCharing = p_isCharing;
-        if (!isCharing)
+        isCharging = p_isCharging;
+        if (!isCharging)
         {
             EventManager.instance.SendEvent(EventManager.EventID.CloseBossSkillEffectUI);
         }
@@ -111,15 +108,15 @@ public class BattleBoss_Smash01 : BattleBossBase
     protected override void OnBattleSkillStart(params object[] args)
     {
         // Cleared first so handlers run by base code don't see the previous skill's value.
-        skillflag = -1;
+        skillIndex = -1;
         base.OnBattleSkillStart(args);
-        skillflag = (int)args[0];
+        skillIndex = (int)args[0];
     }
 
     protected override void OnBattleSkillEnd(params object[] args)
     {
         base.OnBattleSkillEnd();
-        if (skillflag == 0 && isCharing)
+        if (skillIndex == 0 && isCharging)
         {
             animator.SetBool(HASH_IS_SKILL, false);
             animator.SetTrigger(HASH_IS_INTERRUPT);
@@ -127,7 +124,7 @@ public class BattleBoss_Smash01 : BattleBossBase
 
             EventManager.instance.SendEvent(EventManager.EventID.CloseBossSkillEffectUI);
         }
-        else if (skillflag != 0 && isCharing && currentHp <= 0)
+        else if (skillIndex != 0 && isCharging && currentHp <= 0)
         {
             animator.SetBool(HASH_IS_SKILL, false);
             animator.SetTrigger(HASH_IS_INTERRUPT);
