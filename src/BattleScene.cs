@@ -1744,19 +1744,19 @@ public class BattleScene : MonoBehaviour
                     break;
             }
 
-            long mod = 0;
+            long coinSp = 0;
             if (i == batchNum - 1)
             {
                 // The last coin carries the remainder so the batches add up to sp exactly; e.g.
                 // sp=1234 with 50 batches gives 49 coins of 24 and a last coin of 24+34=58.
-                mod = sp / batchNum + (sp % batchNum);
+                coinSp = sp / batchNum + (sp % batchNum);
             }
             else
             {
-                mod = sp / batchNum;
+                coinSp = sp / batchNum;
             }
 
-            poolData.go.GetComponentInChildren<CoinDropout>().Setup(mod, poolData);
+            poolData.go.GetComponentInChildren<CoinDropout>().Setup(coinSp, poolData);
         }
         TipManager.instance.CheckCharacterLvTip();
     }
@@ -1809,21 +1809,21 @@ public class BattleScene : MonoBehaviour
                     break;
             }
 
-            long mod = 0;
+            long coinSp = 0;
             if (i == batchNum - 1)
             {
                 // Same remainder rule as the ads drop: totalSp=107 over batchNum=5 gives four
                 // coins of 21 and a last coin of 21+2=23. A batchNum of 0 from mob data throws a
                 // divide-by-zero here only if the loop is entered, so zero batches simply drop no
                 // coins while SP is still added.
-                mod = totalSp / batchNum + (totalSp % batchNum);
+                coinSp = totalSp / batchNum + (totalSp % batchNum);
             }
             else
             {
-                mod = totalSp / batchNum;
+                coinSp = totalSp / batchNum;
             }
 
-            poolData.go.GetComponentInChildren<CoinDropout>().Setup(mod, poolData);
+            poolData.go.GetComponentInChildren<CoinDropout>().Setup(coinSp, poolData);
         }
         TipManager.instance.CheckCharacterLvTip();
         TipManager.instance.CheckWeaponTipState();
@@ -2397,8 +2397,8 @@ public class BattleScene : MonoBehaviour
             // The second damage application happens only when the random roll is at or below
             // battleWeaponElementDoubleAtkBuff; a buff of 0 almost never triggers it and 1 always
             // does.
-            bool checkElemnt = UnityEngine.Random.Range(0f, 1f) > characterControllerBase.battleWeaponElementDoubleAtkBuff ? false : true;
-            if (checkElemnt)
+            bool isDoubleAtk = UnityEngine.Random.Range(0f, 1f) > characterControllerBase.battleWeaponElementDoubleAtkBuff ? false : true;
+            if (isDoubleAtk)
             {
                 currentBattleMobData.CalculateDamage(atkDamage);
                 ShowBattleDamageEffect(atkDamage);
@@ -2837,12 +2837,12 @@ public class BattleScene : MonoBehaviour
         return characterControllerBase.battleCri > UnityEngine.Random.Range(0, 100);
     }
 
-    int GetAreaPosIndex(int currentAreaID)
+    int GetAreaPosIndex(int areaID)
     {
-        int firstAreaGroupID = areaTable.GetFirstAreaGroupAreaID(areaDicTable[currentAreaID].mapid);
+        int firstAreaGroupID = areaTable.GetFirstAreaGroupAreaID(areaDicTable[areaID].mapid);
         // Position of the area within its map, counted from 1; e.g. first area id 40 and current
         // id 42 gives index 3, which places the camera at 1440*3.
-        return (currentAreaID - firstAreaGroupID + 1);
+        return (areaID - firstAreaGroupID + 1);
     }
 
     /// <summary>
@@ -3306,10 +3306,10 @@ public class BattleScene : MonoBehaviour
                 currentPartnerData = partnerTable[partnerId];
                 currentPartnerData.battleRank = data.rank;
 
-                ResourceManager.instance.LoadGameObject<PartnerAnimController>("BattlePartner/" + currentPartnerData.model, (obj) =>
+                ResourceManager.instance.LoadGameObject<PartnerAnimController>("BattlePartner/" + currentPartnerData.model, (partnerAnimController) =>
                 {
                     partnerOffset.localPosition = tmpPartnerOffsetPos;
-                    currentPartnerAnimController = obj;
+                    currentPartnerAnimController = partnerAnimController;
                     currentPartnerAnimController.transform.SetParent(partnerOffset, false);
                     if (!coroutineStatePartnerAttackMob.IsValid)
                     {
