@@ -128,8 +128,8 @@ public class BattleScene : MonoBehaviour
     float currentPartnerComboSkillFactor = 1f;  //partner技能的倍率計算
     float currentAdsWaitTime;  //計時器解鎖廣告寶箱時間
     DynamicBackground currentBG;
-    Vector3 tmpZalvanoOffsetPos;
-    Vector3 tmpPartnerOffsetPos;
+    Vector3 zalvanoOffsetStartPos;
+    Vector3 partnerOffsetStartPos;
 
     bool isMoveBattleBgLocalX;
 
@@ -207,8 +207,8 @@ public class BattleScene : MonoBehaviour
         EventManager.instance.RegisterEvent(EventManager.EventID.TutorialEvent, OnStartCheckTutorialEvent);
         EventManager.instance.RegisterEvent(EventManager.EventID.BattleShowQuestClearComplete, OnShowQuestClearComplete);
 
-        tmpZalvanoOffsetPos = offsetZalvano.transform.localPosition;
-        tmpPartnerOffsetPos = partnerOffset.localPosition;
+        zalvanoOffsetStartPos = offsetZalvano.transform.localPosition;
+        partnerOffsetStartPos = partnerOffset.localPosition;
 
         // Most tables load only once per session; interval and realm tables are loaded every time.
         if (!ZalvanoPlayerData.IsloadTableComplete)
@@ -590,8 +590,8 @@ public class BattleScene : MonoBehaviour
         characterControllerBase.PlayRun();
         // The hero starts one screen to the left and runs back to the saved position over 2
         // seconds.
-        offsetZalvano.transform.localPosition = tmpZalvanoOffsetPos - new Vector3(1440, 0, 0);
-        LeanTween.moveLocalX(offsetZalvano, tmpZalvanoOffsetPos.x, 2f);
+        offsetZalvano.transform.localPosition = zalvanoOffsetStartPos - new Vector3(1440, 0, 0);
+        LeanTween.moveLocalX(offsetZalvano, zalvanoOffsetStartPos.x, 2f);
         yield return Timing.WaitForSeconds(2);
         characterControllerBase.PlayIdle();
         yield return Timing.WaitForSeconds(1);
@@ -3308,7 +3308,7 @@ public class BattleScene : MonoBehaviour
 
                 ResourceManager.instance.LoadGameObject<PartnerAnimController>("BattlePartner/" + currentPartnerData.model, (partnerAnimController) =>
                 {
-                    partnerOffset.localPosition = tmpPartnerOffsetPos;
+                    partnerOffset.localPosition = partnerOffsetStartPos;
                     currentPartnerAnimController = partnerAnimController;
                     currentPartnerAnimController.transform.SetParent(partnerOffset, false);
                     if (!coroutineStatePartnerAttackMob.IsValid)
