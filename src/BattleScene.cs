@@ -2799,7 +2799,7 @@ public class BattleScene : MonoBehaviour
         AreaData areaData = areaDicTable[currentAreaID];
         // Fraction of waves cleared; e.g. 3 of 10 gives 0.3. A wave of 0 in the table yields
         // infinity or NaN here.
-        return (float)areaData.currentWaveCount / (float)areaData.wave;
+        return (float)areaData.currentWaveCount / areaData.wave;
     }
 
     /// <summary>
