@@ -529,19 +529,19 @@ public class CharacterControllerBase : MonoBehaviour
 		// throws.
 		for (int i = 0; i < ZalvanoPlayerData.instance.ListPartnerData.Count; i++)
 		{
-			ZalvanoPartnerData sData = ZalvanoPlayerData.instance.ListPartnerData[i];
-			PartnerData pData = partnerTable[sData.id];
+			ZalvanoPartnerData ownedPartner = ZalvanoPlayerData.instance.ListPartnerData[i];
+			PartnerData partnerData = partnerTable[ownedPartner.id];
 
 			// Each skill unlocks on its own once the partner's rank reaches its unlock rank, so a
 			// partner can add both of its skills.
-			if (sData.rank >= pData.skill1getrank)
+			if (ownedPartner.rank >= partnerData.skill1getrank)
 			{
-				UpdateSkillValue(pData.skill1type, pData.skill1value);
+				UpdateSkillValue(partnerData.skill1type, partnerData.skill1value);
 			}
 
-			if (sData.rank >= pData.skill2getrank)
+			if (ownedPartner.rank >= partnerData.skill2getrank)
 			{
-				UpdateSkillValue(pData.skill2type, pData.skill2value);
+				UpdateSkillValue(partnerData.skill2type, partnerData.skill2value);
 			}
 		}
 
