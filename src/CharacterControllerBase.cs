@@ -572,7 +572,7 @@ public class CharacterControllerBase : MonoBehaviour
 			case PartnerSkillType.PartnerFireAtk:		// 火攻擊+7%
 				// 此技能為攻擊力倍率，與武器攻擊有關
 				// 主角武器屬性為火，則將值累積
-				if (element == 0)
+				if (element == ZalvanoElement.fire)
 				{
 					battlePartnerElementBuff += skillValue;
 				}
