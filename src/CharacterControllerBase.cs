@@ -158,8 +158,8 @@ public class CharacterControllerBase : MonoBehaviour
 		EventManager.instance.RegisterEvent(EventManager.EventID.UpdatePartnerSkillBuff, OnUpdatePartnerSkillBuff);
 
 		// Event Coruntine
-		coroutineStartAutoRevertHp = Timing.RunCoroutine(StartAutoRevrtHp());
-		coroutineStartAutoRevertTp = Timing.RunCoroutine(StartAutoRevrtTp());
+		coroutineStartAutoRevertHp = Timing.RunCoroutine(StartAutoRevertHp());
+		coroutineStartAutoRevertTp = Timing.RunCoroutine(StartAutoRevertTp());
 	}
 
 	void OnDisable()
@@ -828,14 +828,14 @@ public class CharacterControllerBase : MonoBehaviour
 
 	public void FairyRevertTp(int tpCount)
 	{
-		coroutineStartAutoRevertTpFairy = Timing.RunCoroutine(StartAutoRevrtTp(tpCount));
+		coroutineStartAutoRevertTpFairy = Timing.RunCoroutine(StartAutoRevertTp(tpCount));
 	}
 
 	/// <summary>
 	/// Grants TP once per second for 10 seconds, for a total of 10 * tpCount. The battleTP setter
 	/// caps it at MaxTp.
 	/// </summary>
-	IEnumerator<float> StartAutoRevrtTp(int tpCount)
+	IEnumerator<float> StartAutoRevertTp(int tpCount)
 	{
 		int revertSec = 10;
 
@@ -914,7 +914,7 @@ public class CharacterControllerBase : MonoBehaviour
 		UpdateCharacterData();
 	}
 
-	IEnumerator<float> StartAutoRevrtHp()
+	IEnumerator<float> StartAutoRevertHp()
 	{
 		while (true)
 		{
@@ -931,7 +931,7 @@ public class CharacterControllerBase : MonoBehaviour
 		}
 	}
 
-	IEnumerator<float> StartAutoRevrtTp()
+	IEnumerator<float> StartAutoRevertTp()
 	{
 		while (true)
 		{
