@@ -84,17 +84,17 @@ public class BattleEffect : MonoBehaviour
 	{
 		// Matches on prefabName, which is the loaded object's name, and stops only the first
 		// match.
-		GameObjectPoolData tmpData = listParticleSystem.Find(goData => goData.prefabName == particleName);
-		if(tmpData != null)
+		GameObjectPoolData playingParticle = listParticleSystem.Find(goData => goData.prefabName == particleName);
+		if(playingParticle != null)
 		{
-			var ps = tmpData.go.GetComponent<ParticleSystem>();
+			var ps = playingParticle.go.GetComponent<ParticleSystem>();
 			ps.Stop(true);
-			listParticleSystem.Remove(tmpData);
+			listParticleSystem.Remove(playingParticle);
 
 			// The 0.5 second wait lets the stopped particles fade before the object is deactivated
 			// and returned to the pool.
 			yield return MovementEffects.Timing.WaitForSeconds(0.5f);
-			GameObjectPoolManager.instance.DisableGameObject(tmpData);
+			GameObjectPoolManager.instance.DisableGameObject(playingParticle);
 		}
 		else
 		{
@@ -110,7 +110,7 @@ public class BattleEffect : MonoBehaviour
 			GameObject go = obj as GameObject;
 			if(go != null)
 			{
-				StartInstantiateParticle_2(go);
+				InstantiatePooledParticle(go);
 			}
 			else
 			{
@@ -123,7 +123,7 @@ public class BattleEffect : MonoBehaviour
 	/// Spawned effects stop and return to the pool on their own through BattleEffectData. A missing
 	/// component is added after the error is logged.
 	/// </summary>
-	void StartInstantiateParticle_2(GameObject go)
+	void InstantiatePooledParticle(GameObject go)
 	{
 		GameObjectPoolData data = GameObjectPoolManager.instance.EnableGameObject(go.name, go);
 		var battleEffectData = data.go.GetComponent<BattleEffectData>();
