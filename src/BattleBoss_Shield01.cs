@@ -208,9 +208,9 @@ public class BattleBoss_Shield01 : BattleBossBase
         coroutineStartSpell = Timing.RunCoroutine(StartSpell(currentHpState));
     }
 
-    private IEnumerator<float> StartSpell(Boss_HP_State tmpHpState)
+    private IEnumerator<float> StartSpell(Boss_HP_State hpState)
     {
-        switch (tmpHpState)
+        switch (hpState)
         {
             case Boss_HP_State.HP_90:
                 currentShieldCount = shieldCount_0;
@@ -222,7 +222,7 @@ public class BattleBoss_Shield01 : BattleBossBase
                 currentShieldCount = shieldCount_2;
                 break;
             default:
-                Debug.LogError("StartSpell: tmpHpState=" + tmpHpState);
+                Debug.LogError("StartSpell: hpState=" + hpState);
                 break;
         }
 
