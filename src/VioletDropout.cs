@@ -15,7 +15,7 @@ public class VioletDropout : CoinDropout
 		base.gameObject.GetComponent<Animator>().enabled = false;
 		// Each pickup gets a random duration between 0.3 and 1.3 seconds, so a burst of them lands
 		// staggered.
-		LeanTween.move(base.gameObject, coinFlyTarget.position, UnityEngine.Random.Range(0.3f, 1.3f)).setEase(LeanTweenType.easeInQuart).setOnComplete((Action)DestroyGameObject);
+		LeanTween.move(base.gameObject, coinFlyTarget.position, UnityEngine.Random.Range(0.3f, 1.3f)).setEase(LeanTweenType.easeInQuart).setOnComplete(DestroyGameObject);
 	}
 
 	protected override void DestroyGameObject()
