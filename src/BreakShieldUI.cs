@@ -107,8 +107,7 @@ public class BreakShieldUI : ZalvanoUIBase
 
         // Shows seconds left, e.g. value 0.5 with spellTime 5 shows "2.5".
         float time = spellTime * value;
-        string strTime = time.ToString("F1");
-        timeText.text = strTime;
+        timeText.text = time.ToString("F1");
     }
 
     void KillCountDown()
