@@ -9,13 +9,13 @@ public class BattleTpSlider : MonoBehaviour
 	public Slider sliderTp;		// 默認的slider
 	public GameObject image_0;
 	public GameObject image_1;
-	GameObject currentSilder;	// 當前使用的滑桿
+	GameObject currentSlider;	// 當前使用的滑桿
 
 	void Awake()
 	{
 		// 初始化為預設
 		sliderTp.maxValue = CharacterControllerBase.DEFAULT_MAX_TP;
-		currentSilder = sliderTp.gameObject;
+		currentSlider = sliderTp.gameObject;
 
 		EventManager.instance.RegisterEvent(EventManager.EventID.UpdateMaxTp, OnUpdateMaxTp);
 	}
@@ -27,16 +27,16 @@ public class BattleTpSlider : MonoBehaviour
 
 	void OnDisable()
 	{
-		LeanTween.cancel(currentSilder);
-		Debug.Log(currentSilder.transform);
+		LeanTween.cancel(currentSlider);
+		Debug.Log(currentSlider.transform);
 	}
 
 	public void SetTpCount(int count)
 	{
-		LeanTween.cancel(currentSilder);
+		LeanTween.cancel(currentSlider);
 		// Any running slider tween is cancelled first so a new count starts from the value shown
 		// now.
-		LeanTween.value(currentSilder, OnTweenSlider, sliderTp.value, count, 0.1f);
+		LeanTween.value(currentSlider, OnTweenSlider, sliderTp.value, count, 0.1f);
 	}
 
 	void OnTweenSlider (float value)
