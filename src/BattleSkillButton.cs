@@ -22,12 +22,12 @@ public class BattleSkillButton : MonoBehaviour
 	private int tpCount = 0;
 	private bool isSkillChain;
 	private float waitTime;
-	private CoroutineHandle coroutineHandleColddown;
+	private CoroutineHandle coroutineHandleCooldown;
 	private Color tmpHighlightColor = Color.white;
 
 	void OnDestroy()
 	{
-		Timing.KillCoroutines(coroutineHandleColddown);
+		Timing.KillCoroutines(coroutineHandleCooldown);
 	}
 
 	public void SetFirstSkillData(int skillid)
@@ -37,9 +37,9 @@ public class BattleSkillButton : MonoBehaviour
 		if (firstSkillData == null)
 		{
 			SkillTable table = TableManager.instance.GetLoadedTable<SkillTable>("skill");
-			List<SkillData> mSkillDataList = table.GetSkillDataList(ZalvanoPlayerData.instance.CurrentCharacterID, skillid);
+			List<SkillData> skillDataList = table.GetSkillDataList(ZalvanoPlayerData.instance.CurrentCharacterID, skillid);
 			// The base entry is the one without a rune; its unlock level decides the lock overlay.
-			firstSkillData = mSkillDataList.Find((x) => { return x.rune_type == RuneType.none; });
+			firstSkillData = skillDataList.Find((x) => { return x.rune_type == RuneType.none; });
 		}
 
 		// The lock shows while the current character's level is below the base unlock level, for
@@ -139,7 +139,7 @@ public class BattleSkillButton : MonoBehaviour
 
 	public void EnableCooldown()
 	{
-		coroutineHandleColddown = Timing.RunCoroutine(StartColddown());
+		coroutineHandleCooldown = Timing.RunCoroutine(StartCooldown());
 	}
 
 	public void SubCooldownTime(float sec)
@@ -149,7 +149,7 @@ public class BattleSkillButton : MonoBehaviour
 		waitTime -= sec;
 	}
 
-	IEnumerator<float> StartColddown()
+	IEnumerator<float> StartCooldown()
 	{
 		isCooldown = true;
 		imageColddownMask.gameObject.SetActive(true);
