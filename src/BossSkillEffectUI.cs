@@ -4,12 +4,12 @@ using UnityEngine.UI;
 public class BossSkillEffectUI : ZalvanoUIBase
 {
     public Text textSkillName;
-    private UIManager.CloseComplete onEffectFinsih;
+    private UIManager.CloseComplete onEffectFinish;
 
-    public void Setup(string skillName, UIManager.CloseComplete p_onEffectFinsih = null)
+    public void Setup(string skillName, UIManager.CloseComplete p_onEffectFinish = null)
     {
         textSkillName.text = skillName;
-        onEffectFinsih = p_onEffectFinsih;
+        onEffectFinish = p_onEffectFinish;
         // Registers for the close event every time Setup runs; OnCloseUI removes it again.
         EventManager.instance.RegisterEvent(EventManager.EventID.CloseBossSkillEffectUI, OnCloseUI);
     }
@@ -18,6 +18,6 @@ public class BossSkillEffectUI : ZalvanoUIBase
     {
         // Unregisters before closing, so later close events do not close this UI again.
         EventManager.instance.UnRegisterEvent(EventManager.EventID.CloseBossSkillEffectUI, OnCloseUI);
-        UIManager.instance.CloseUI(gameObject, onEffectFinsih, UIManager.TransferEffect.ANIMATION);
+        UIManager.instance.CloseUI(gameObject, onEffectFinish, UIManager.TransferEffect.ANIMATION);
     }
 }
