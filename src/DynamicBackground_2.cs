@@ -16,22 +16,22 @@ public class DynamicBackground_2 : DynamicBackground {
     {
         // Copy index starts at 1, so groupNum * 2 - 1 copies are added per layer; groupNum 2 gives
         // 3 copies each.
-        int tempGroudNum = groupNum * 2;
-        for (int i = 1; i < tempGroudNum; ++i)
+        int copyLimit = groupNum * 2;
+        for (int i = 1; i < copyLimit; ++i)
         {
-            Transform tempBg = GameObject.Instantiate(bg_2);
-            tempBg.SetParent(offsetBg_2, false);
+            Transform bgCopy = GameObject.Instantiate(bg_2);
+            bgCopy.SetParent(offsetBg_2, false);
             // Each copy steps 720 right and 125 up; i = 1 lands at (360, -208).
-            tempBg.localPosition = new Vector3(720 * i - 320 - 40, 125 * i - 308 - 25, 1f);
+            bgCopy.localPosition = new Vector3(720 * i - 320 - 40, 125 * i - 308 - 25, 1f);
         }
 
-        for (int i = 1; i < tempGroudNum; ++i)
+        for (int i = 1; i < copyLimit; ++i)
         {
-            Transform tempBg = GameObject.Instantiate(bg_1);
-            tempBg.SetParent(offsetBg_1, false);
+            Transform bgCopy = GameObject.Instantiate(bg_1);
+            bgCopy.SetParent(offsetBg_1, false);
             // The back layer climbs 118 per copy, so it drifts against the front layer; i = 1
             // lands at (360, -715).
-            tempBg.localPosition = new Vector3(720 * i - 320 - 40, 118 * i - 158 - 675, 1f);
+            bgCopy.localPosition = new Vector3(720 * i - 320 - 40, 118 * i - 158 - 675, 1f);
         }
     }
 
