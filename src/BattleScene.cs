@@ -3382,18 +3382,18 @@ public class BattleScene : MonoBehaviour
     /// <summary>
     /// 背景與角色的提前選項
     /// </summary>
-    void UpdateHometopSetting(int nowAreadId, bool isEd = false)
+    void UpdateHometopSetting(int clearedAreaID, bool isEd = false)
     {
         // Only a newer cleared area, or the ending, updates the saved home background and
         // character.
-        if (ZalvanoPlayerData.instance.ClearAreaMaxId < nowAreadId || isEd)
+        if (ZalvanoPlayerData.instance.ClearAreaMaxId < clearedAreaID || isEd)
         {
             if (!isEd)
             {
-                if (areaDicTable.ContainsKey(nowAreadId))
+                if (areaDicTable.ContainsKey(clearedAreaID))
                 {
-                    if (areaDicTable[nowAreadId].category == AreaCategory.boss_towertop
-                        || areaDicTable[nowAreadId].category == AreaCategory.realm_changearea)
+                    if (areaDicTable[clearedAreaID].category == AreaCategory.boss_towertop
+                        || areaDicTable[clearedAreaID].category == AreaCategory.realm_changearea)
                     {
                         //王城清除不提前更新
                         return;
@@ -3401,8 +3401,8 @@ public class BattleScene : MonoBehaviour
                 }
 
             }
-            ZalvanoPlayerData.instance.ClearAreaMaxId = nowAreadId;
-            var idsetDatas = indexSetTable.GetAutoSwitchDataList(nowAreadId);
+            ZalvanoPlayerData.instance.ClearAreaMaxId = clearedAreaID;
+            var idsetDatas = indexSetTable.GetAutoSwitchDataList(clearedAreaID);
             for (int i = 0; i < idsetDatas.Count; i++)
             {
                 if (idsetDatas[i].type == IndexSetTable.IndexSetType.background)
@@ -3424,18 +3424,18 @@ public class BattleScene : MonoBehaviour
                 {
                     // A record pointing at a boss tower or realm area is replaced by the current
                     // area.
-                    ZalvanoPlayerData.instance.ClearAreaMaxId = nowAreadId;
+                    ZalvanoPlayerData.instance.ClearAreaMaxId = clearedAreaID;
                 }
             }
-            else if (areaDicTable.ContainsKey(nowAreadId))
+            else if (areaDicTable.ContainsKey(clearedAreaID))
             {
-                if (areaDicTable[nowAreadId].category == AreaCategory.boss_towertop
-                    || areaDicTable[nowAreadId].category == AreaCategory.realm_changearea)
+                if (areaDicTable[clearedAreaID].category == AreaCategory.boss_towertop
+                    || areaDicTable[clearedAreaID].category == AreaCategory.realm_changearea)
                 {
                     //王城清除不提前更新
                     return;
                 }
-                ZalvanoPlayerData.instance.ClearAreaMaxId = nowAreadId;
+                ZalvanoPlayerData.instance.ClearAreaMaxId = clearedAreaID;
             }
         }
 
