@@ -128,8 +128,8 @@ public class BattleScene : MonoBehaviour
     float currentPartnerComboSkillFactor = 1f;  //partner技能的倍率計算
     float currentAdsWaitTime;  //計時器解鎖廣告寶箱時間
     DynamicBackground currentBG;
-    Vector3 tmpZalvanoOffsetPos;
-    Vector3 tmpPartnerOffsetPos;
+    Vector3 zalvanoOffsetStartPos;
+    Vector3 partnerOffsetStartPos;
 
     bool isMoveBattleBgLocalX;
 
@@ -207,8 +207,8 @@ public class BattleScene : MonoBehaviour
         EventManager.instance.RegisterEvent(EventManager.EventID.TutorialEvent, OnStartCheckTutorialEvent);
         EventManager.instance.RegisterEvent(EventManager.EventID.BattleShowQuestClearComplete, OnShowQuestClearComplete);
 
-        tmpZalvanoOffsetPos = offsetZalvano.transform.localPosition;
-        tmpPartnerOffsetPos = partnerOffset.localPosition;
+        zalvanoOffsetStartPos = offsetZalvano.transform.localPosition;
+        partnerOffsetStartPos = partnerOffset.localPosition;
 
         // Most tables load only once per session; interval and realm tables are loaded every time.
         if (!ZalvanoPlayerData.IsloadTableComplete)
@@ -590,8 +590,8 @@ public class BattleScene : MonoBehaviour
         characterControllerBase.PlayRun();
         // The hero starts one screen to the left and runs back to the saved position over 2
         // seconds.
-        offsetZalvano.transform.localPosition = tmpZalvanoOffsetPos - new Vector3(1440, 0, 0);
-        LeanTween.moveLocalX(offsetZalvano, tmpZalvanoOffsetPos.x, 2f);
+        offsetZalvano.transform.localPosition = zalvanoOffsetStartPos - new Vector3(1440, 0, 0);
+        LeanTween.moveLocalX(offsetZalvano, zalvanoOffsetStartPos.x, 2f);
         yield return Timing.WaitForSeconds(2);
         characterControllerBase.PlayIdle();
         yield return Timing.WaitForSeconds(1);
@@ -1744,19 +1744,19 @@ public class BattleScene : MonoBehaviour
                     break;
             }
 
-            long mod = 0;
+            long coinSp = 0;
             if (i == batchNum - 1)
             {
                 // The last coin carries the remainder so the batches add up to sp exactly; e.g.
                 // sp=1234 with 50 batches gives 49 coins of 24 and a last coin of 24+34=58.
-                mod = sp / batchNum + (sp % batchNum);
+                coinSp = sp / batchNum + (sp % batchNum);
             }
             else
             {
-                mod = sp / batchNum;
+                coinSp = sp / batchNum;
             }
 
-            poolData.go.GetComponentInChildren<CoinDropout>().Setup(mod, poolData);
+            poolData.go.GetComponentInChildren<CoinDropout>().Setup(coinSp, poolData);
         }
         TipManager.instance.CheckCharacterLvTip();
     }
@@ -1809,21 +1809,21 @@ public class BattleScene : MonoBehaviour
                     break;
             }
 
-            long mod = 0;
+            long coinSp = 0;
             if (i == batchNum - 1)
             {
                 // Same remainder rule as the ads drop: totalSp=107 over batchNum=5 gives four
                 // coins of 21 and a last coin of 21+2=23. A batchNum of 0 from mob data throws a
                 // divide-by-zero here only if the loop is entered, so zero batches simply drop no
                 // coins while SP is still added.
-                mod = totalSp / batchNum + (totalSp % batchNum);
+                coinSp = totalSp / batchNum + (totalSp % batchNum);
             }
             else
             {
-                mod = totalSp / batchNum;
+                coinSp = totalSp / batchNum;
             }
 
-            poolData.go.GetComponentInChildren<CoinDropout>().Setup(mod, poolData);
+            poolData.go.GetComponentInChildren<CoinDropout>().Setup(coinSp, poolData);
         }
         TipManager.instance.CheckCharacterLvTip();
         TipManager.instance.CheckWeaponTipState();
@@ -2397,8 +2397,8 @@ public class BattleScene : MonoBehaviour
             // The second damage application happens only when the random roll is at or below
             // battleWeaponElementDoubleAtkBuff; a buff of 0 almost never triggers it and 1 always
             // does.
-            bool checkElemnt = UnityEngine.Random.Range(0f, 1f) > characterControllerBase.battleWeaponElementDoubleAtkBuff ? false : true;
-            if (checkElemnt)
+            bool isDoubleAtk = UnityEngine.Random.Range(0f, 1f) > characterControllerBase.battleWeaponElementDoubleAtkBuff ? false : true;
+            if (isDoubleAtk)
             {
                 currentBattleMobData.CalculateDamage(atkDamage);
                 ShowBattleDamageEffect(atkDamage);
@@ -2799,7 +2799,7 @@ public class BattleScene : MonoBehaviour
         AreaData areaData = areaDicTable[currentAreaID];
         // Fraction of waves cleared; e.g. 3 of 10 gives 0.3. A wave of 0 in the table yields
         // infinity or NaN here.
-        return (float)areaData.currentWaveCount / (float)areaData.wave;
+        return (float)areaData.currentWaveCount / areaData.wave;
     }
 
     /// <summary>
@@ -2837,12 +2837,12 @@ public class BattleScene : MonoBehaviour
         return characterControllerBase.battleCri > UnityEngine.Random.Range(0, 100);
     }
 
-    int GetAreaPosIndex(int currentAreaID)
+    int GetAreaPosIndex(int areaID)
     {
-        int firstAreaGroupID = areaTable.GetFirstAreaGroupAreaID(areaDicTable[currentAreaID].mapid);
+        int firstAreaGroupID = areaTable.GetFirstAreaGroupAreaID(areaDicTable[areaID].mapid);
         // Position of the area within its map, counted from 1; e.g. first area id 40 and current
         // id 42 gives index 3, which places the camera at 1440*3.
-        return (currentAreaID - firstAreaGroupID + 1);
+        return (areaID - firstAreaGroupID + 1);
     }
 
     /// <summary>
@@ -3306,10 +3306,10 @@ public class BattleScene : MonoBehaviour
                 currentPartnerData = partnerTable[partnerId];
                 currentPartnerData.battleRank = data.rank;
 
-                ResourceManager.instance.LoadGameObject<PartnerAnimController>("BattlePartner/" + currentPartnerData.model, (obj) =>
+                ResourceManager.instance.LoadGameObject<PartnerAnimController>("BattlePartner/" + currentPartnerData.model, (partnerAnimController) =>
                 {
-                    partnerOffset.localPosition = tmpPartnerOffsetPos;
-                    currentPartnerAnimController = obj;
+                    partnerOffset.localPosition = partnerOffsetStartPos;
+                    currentPartnerAnimController = partnerAnimController;
                     currentPartnerAnimController.transform.SetParent(partnerOffset, false);
                     if (!coroutineStatePartnerAttackMob.IsValid)
                     {
@@ -3382,18 +3382,18 @@ public class BattleScene : MonoBehaviour
     /// <summary>
     /// 背景與角色的提前選項
     /// </summary>
-    void UpdateHometopSetting(int nowAreadId, bool isEd = false)
+    void UpdateHometopSetting(int clearedAreaID, bool isEd = false)
     {
         // Only a newer cleared area, or the ending, updates the saved home background and
         // character.
-        if (ZalvanoPlayerData.instance.ClearAreaMaxId < nowAreadId || isEd)
+        if (ZalvanoPlayerData.instance.ClearAreaMaxId < clearedAreaID || isEd)
         {
             if (!isEd)
             {
-                if (areaDicTable.ContainsKey(nowAreadId))
+                if (areaDicTable.ContainsKey(clearedAreaID))
                 {
-                    if (areaDicTable[nowAreadId].category == AreaCategory.boss_towertop
-                        || areaDicTable[nowAreadId].category == AreaCategory.realm_changearea)
+                    if (areaDicTable[clearedAreaID].category == AreaCategory.boss_towertop
+                        || areaDicTable[clearedAreaID].category == AreaCategory.realm_changearea)
                     {
                         //王城清除不提前更新
                         return;
@@ -3401,8 +3401,8 @@ public class BattleScene : MonoBehaviour
                 }
 
             }
-            ZalvanoPlayerData.instance.ClearAreaMaxId = nowAreadId;
-            var idsetDatas = indexSetTable.GetAutoSwitchDataList(nowAreadId);
+            ZalvanoPlayerData.instance.ClearAreaMaxId = clearedAreaID;
+            var idsetDatas = indexSetTable.GetAutoSwitchDataList(clearedAreaID);
             for (int i = 0; i < idsetDatas.Count; i++)
             {
                 if (idsetDatas[i].type == IndexSetTable.IndexSetType.background)
@@ -3424,18 +3424,18 @@ public class BattleScene : MonoBehaviour
                 {
                     // A record pointing at a boss tower or realm area is replaced by the current
                     // area.
-                    ZalvanoPlayerData.instance.ClearAreaMaxId = nowAreadId;
+                    ZalvanoPlayerData.instance.ClearAreaMaxId = clearedAreaID;
                 }
             }
-            else if (areaDicTable.ContainsKey(nowAreadId))
+            else if (areaDicTable.ContainsKey(clearedAreaID))
             {
-                if (areaDicTable[nowAreadId].category == AreaCategory.boss_towertop
-                    || areaDicTable[nowAreadId].category == AreaCategory.realm_changearea)
+                if (areaDicTable[clearedAreaID].category == AreaCategory.boss_towertop
+                    || areaDicTable[clearedAreaID].category == AreaCategory.realm_changearea)
                 {
                     //王城清除不提前更新
                     return;
                 }
-                ZalvanoPlayerData.instance.ClearAreaMaxId = nowAreadId;
+                ZalvanoPlayerData.instance.ClearAreaMaxId = clearedAreaID;
             }
         }
 

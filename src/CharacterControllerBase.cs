@@ -158,8 +158,8 @@ public class CharacterControllerBase : MonoBehaviour
 		EventManager.instance.RegisterEvent(EventManager.EventID.UpdatePartnerSkillBuff, OnUpdatePartnerSkillBuff);
 
 		// Event Coruntine
-		coroutineStartAutoRevertHp = Timing.RunCoroutine(StartAutoRevrtHp());
-		coroutineStartAutoRevertTp = Timing.RunCoroutine(StartAutoRevrtTp());
+		coroutineStartAutoRevertHp = Timing.RunCoroutine(StartAutoRevertHp());
+		coroutineStartAutoRevertTp = Timing.RunCoroutine(StartAutoRevertTp());
 	}
 
 	void OnDisable()
@@ -529,19 +529,19 @@ public class CharacterControllerBase : MonoBehaviour
 		// throws.
 		for (int i = 0; i < ZalvanoPlayerData.instance.ListPartnerData.Count; i++)
 		{
-			ZalvanoPartnerData sData = ZalvanoPlayerData.instance.ListPartnerData[i];
-			PartnerData pData = partnerTable[sData.id];
+			ZalvanoPartnerData ownedPartner = ZalvanoPlayerData.instance.ListPartnerData[i];
+			PartnerData partnerData = partnerTable[ownedPartner.id];
 
 			// Each skill unlocks on its own once the partner's rank reaches its unlock rank, so a
 			// partner can add both of its skills.
-			if (sData.rank >= pData.skill1getrank)
+			if (ownedPartner.rank >= partnerData.skill1getrank)
 			{
-				UpdateSkillValue(pData.skill1type, pData.skill1value);
+				UpdateSkillValue(partnerData.skill1type, partnerData.skill1value);
 			}
 
-			if (sData.rank >= pData.skill2getrank)
+			if (ownedPartner.rank >= partnerData.skill2getrank)
 			{
-				UpdateSkillValue(pData.skill2type, pData.skill2value);
+				UpdateSkillValue(partnerData.skill2type, partnerData.skill2value);
 			}
 		}
 
@@ -572,7 +572,7 @@ public class CharacterControllerBase : MonoBehaviour
 			case PartnerSkillType.PartnerFireAtk:		// 火攻擊+7%
 				// 此技能為攻擊力倍率，與武器攻擊有關
 				// 主角武器屬性為火，則將值累積
-				if (element == 0)
+				if (element == ZalvanoElement.fire)
 				{
 					battlePartnerElementBuff += skillValue;
 				}
@@ -828,14 +828,14 @@ public class CharacterControllerBase : MonoBehaviour
 
 	public void FairyRevertTp(int tpCount)
 	{
-		coroutineStartAutoRevertTpFairy = Timing.RunCoroutine(StartAutoRevrtTp(tpCount));
+		coroutineStartAutoRevertTpFairy = Timing.RunCoroutine(StartAutoRevertTp(tpCount));
 	}
 
 	/// <summary>
 	/// Grants TP once per second for 10 seconds, for a total of 10 * tpCount. The battleTP setter
 	/// caps it at MaxTp.
 	/// </summary>
-	IEnumerator<float> StartAutoRevrtTp(int tpCount)
+	IEnumerator<float> StartAutoRevertTp(int tpCount)
 	{
 		int revertSec = 10;
 
@@ -914,7 +914,7 @@ public class CharacterControllerBase : MonoBehaviour
 		UpdateCharacterData();
 	}
 
-	IEnumerator<float> StartAutoRevrtHp()
+	IEnumerator<float> StartAutoRevertHp()
 	{
 		while (true)
 		{
@@ -931,7 +931,7 @@ public class CharacterControllerBase : MonoBehaviour
 		}
 	}
 
-	IEnumerator<float> StartAutoRevrtTp()
+	IEnumerator<float> StartAutoRevertTp()
 	{
 		while (true)
 		{
