@@ -27,7 +27,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	private string currentGoogleToken;
 
-	private bool isGoogleIsInitialized;
+	private bool isGoogleInitialized;
 
 	private const string KEY_AUTO_LOGIN = "zalvano_enable_auto_login";
 
@@ -49,7 +49,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 	{
 		get
 		{
-			if ((UnityEngine.Object)m_instance == (UnityEngine.Object)null)
+			if (m_instance == null)
 			{
 				m_instance = new GameObject("ZalvanoLoginManager").AddComponent<ZalvanoLoginManager>();
 			}
@@ -65,7 +65,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	private void Awake()
 	{
-		if ((UnityEngine.Object)m_instance != (UnityEngine.Object)null && (UnityEngine.Object)m_instance != (UnityEngine.Object)this)
+		if (m_instance != null && m_instance != this)
 		{
 			UnityEngine.Debug.LogWarning("ZalvanoLoginManager has been instantiated.");
 			UnityEngine.Object.Destroy(base.gameObject);
@@ -89,7 +89,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	public void CheckGoogleIsLogin()
 	{
-		if (PlayerPrefs.HasKey("zalvano_enable_auto_login"))
+		if (PlayerPrefs.HasKey(KEY_AUTO_LOGIN))
 		{
 			UnityEngine.Debug.Log("CheckGoogleIsLogin");
 			IsLogined = false;
@@ -110,7 +110,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 				auth.SignOut();
 			}
 			GoogleSignIn.DefaultInstance.SignOut();
-			PlayerPrefs.DeleteKey("zalvano_enable_auto_login");
+			PlayerPrefs.DeleteKey(KEY_AUTO_LOGIN);
 		}
 	}
 
@@ -121,7 +121,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 			if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
 			{
 				string saveTime = DateTime.UtcNow.Ticks.ToString();
-				PlayerPrefs.SetString("zalvano_last_save_time", saveTime);
+				PlayerPrefs.SetString(KEY_LAST_SAVE_TIME, saveTime);
 				if (!ZalvanoUtility.IsNullOrDestroyed(result))
 				{
 					result(true, saveTime);
@@ -174,10 +174,10 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	public static DateTime GetLastSaveTime()
 	{
-		long result = 0L;
-		if (long.TryParse(PlayerPrefs.GetString("zalvano_last_save_time", null), out result))
+		long ticks = 0L;
+		if (long.TryParse(PlayerPrefs.GetString(KEY_LAST_SAVE_TIME, null), out ticks))
 		{
-			return new DateTime(result, DateTimeKind.Utc);
+			return new DateTime(ticks, DateTimeKind.Utc);
 		}
 		return default(DateTime);
 	}
@@ -203,12 +203,12 @@ public class ZalvanoLoginManager : MonoBehaviour
 
 	private void InitGoogleSignIn()
 	{
-		if (!isGoogleIsInitialized)
+		if (!isGoogleInitialized)
 		{
-			isGoogleIsInitialized = true;
+			isGoogleInitialized = true;
 			GoogleSignIn.Configuration = new GoogleSignInConfiguration
 			{
-				WebClientId = "YOUR_WEB_CLIENT_ID.apps.googleusercontent.com",
+				WebClientId = WEB_CLIENT_ID,
 				RequestIdToken = true
 			};
 			GoogleSignIn.Configuration.UseGameSignIn = false;
@@ -250,7 +250,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 	{
 		dependencyStatus = FirebaseApp.CheckDependencies();
 		UnityEngine.Debug.Log("InitFirebaseAndLogin: dependencyStatus=" + dependencyStatus);
-		if (dependencyStatus != 0)
+		if (dependencyStatus != DependencyStatus.Available)
 		{
 			FirebaseApp.FixDependenciesAsync().ContinueWithOnMainThread(delegate(Task task)
 			{
@@ -260,7 +260,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 					if (dependencyStatus == DependencyStatus.Available)
 					{
 						InitializeFirebaseAuth();
-						LoginFirebaseWithGoogle_1();
+						SignInFirebaseWithGoogleToken();
 					}
 					else
 					{
@@ -276,7 +276,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 		else
 		{
 			InitializeFirebaseAuth();
-			LoginFirebaseWithGoogle_1();
+			SignInFirebaseWithGoogleToken();
 		}
 	}
 
@@ -303,7 +303,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 		// The signed-in user is read from auth: its StateChanged may not have updated user yet.
 		UnityEngine.Debug.Log("InitializeFirebaseDatabase: user.UserId=" + auth.CurrentUser.UserId);
 		FirebaseApp defaultInstance = FirebaseApp.DefaultInstance;
-		FirebaseEditorExtensions.SetEditorDatabaseUrl(defaultInstance, "https://game-database.example/");
+		FirebaseEditorExtensions.SetEditorDatabaseUrl(defaultInstance, FIREBASE_DATABASE_URL);
 		if (defaultInstance.Options.DatabaseUrl != null)
 		{
 			FirebaseEditorExtensions.SetEditorDatabaseUrl(defaultInstance, defaultInstance.Options.DatabaseUrl);
@@ -355,7 +355,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 		UnityEngine.Debug.Log("\nDisplay Name: " + userInfo.DisplayName + "\nEmail: " + userInfo.Email + "\nProvider ID: " + userInfo.ProviderId + "\nUser ID: " + userInfo.UserId);
 	}
 
-	private void LoginFirebaseWithGoogle_1()
+	private void SignInFirebaseWithGoogleToken()
 	{
 		Firebase.Auth.Credential credential = GoogleAuthProvider.GetCredential(currentGoogleToken, null);
 		auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(delegate(Task<FirebaseUser> task)
@@ -373,7 +373,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 				InitializeFirebaseDatabase();
 				FirebaseUser firebaseUser = task.Result;
 				OnLoginResult(true, "Google signed in successfully: UserId=" + firebaseUser.UserId, ReturnCode.Success);
-				PlayerPrefs.SetInt("zalvano_enable_auto_login", 1);
+				PlayerPrefs.SetInt(KEY_AUTO_LOGIN, 1);
 			}
 		});
 	}
