@@ -22,7 +22,7 @@ public class AdsManager : MonoBehaviour
 	/// <summary>
 	/// Flipped at the start of every ShowAd: true means AdMob, false means Unity Ads.
 	/// </summary>
-	private bool unityOrAdmob;
+	private bool useAdmob;
 
 	/// <summary>
 	/// Only one request runs at a time; OnAdFinish clears this flag.
@@ -71,7 +71,7 @@ public class AdsManager : MonoBehaviour
 		// the flag before using it.
 		if (UnityEngine.Random.Range(0, 2) == 1)
 		{
-			unityOrAdmob = true;
+			useAdmob = true;
 		}
 	}
 
@@ -99,8 +99,8 @@ public class AdsManager : MonoBehaviour
 		this.onFinish = onFinish;
 		// The turn switches even when the previous ad failed, so a failed network is not retried
 		// right away.
-		unityOrAdmob = !unityOrAdmob;
-		if (unityOrAdmob)
+		useAdmob = !useAdmob;
+		if (useAdmob)
 		{
 			// Loading only starts here; HandleAdmobLoaded shows the ad once it arrives.
 			rewardBasedVideo.LoadAd(new AdRequest.Builder().Build(), adUnitId);
@@ -115,13 +115,13 @@ public class AdsManager : MonoBehaviour
 				Advertisement.Initialize(unityAdsGameId);
 				OnAdFinish(false);
 			}
-			else if (Advertisement.IsReady("rewardedVideo"))
+			else if (Advertisement.IsReady(ADS_PLACEMENID_REWARDVIDEO))
 			{
 				ShowOptions showOptions = new ShowOptions
 				{
 					resultCallback = HandleUnityAdsResult
 				};
-				Advertisement.Show("rewardedVideo", showOptions);
+				Advertisement.Show(ADS_PLACEMENID_REWARDVIDEO, showOptions);
 			}
 			else
 			{
@@ -190,8 +190,7 @@ public class AdsManager : MonoBehaviour
 		if (enableCheckAdsRewardTime)
 		{
 			TimeSpan timeSpan = new TimeSpan(DateTime.UtcNow.Ticks - ZalvanoPlayerData.instance.LastAdsRewardTime);
-			// Same six hours as ADS_COOLDOWN_HOUR, but written as a literal.
-			if (timeSpan.TotalHours >= 6.0)
+			if (timeSpan.TotalHours >= ADS_COOLDOWN_HOUR)
 			{
 				// The timestamp moves only when a reward is granted, so a denied view does not
 				// restart the cooldown.
