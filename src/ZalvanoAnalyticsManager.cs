@@ -7,10 +7,6 @@ using UnityEngine;
 /// </summary>
 public class ZalvanoAnalyticsManager : MonoBehaviour
 {
-	/// <summary>
-	/// The Log helpers below repeat these names as string literals, so renaming a constant here
-	/// does not change what is sent.
-	/// </summary>
 	private const string ADS_REWARD = "ads_reward";
 
 	public const string ADS_REWARD_VIOLET = "violet";
@@ -109,7 +105,7 @@ public class ZalvanoAnalyticsManager : MonoBehaviour
 	{
 		// Logs "ads_reward" with "violet" as the parameter name and the caller's string as its
 		// value.
-		LogEvent("ads_reward", "violet", parameterValue);
+		LogEvent(ADS_REWARD, ADS_REWARD_VIOLET, parameterValue);
 	}
 
 	/// <summary>
@@ -118,18 +114,18 @@ public class ZalvanoAnalyticsManager : MonoBehaviour
 	/// </summary>
 	public static void LogAdsReward(string parameterName, int parameterValue)
 	{
-		LogEvent("ads_reward", parameterName, parameterValue);
+		LogEvent(ADS_REWARD, parameterName, parameterValue);
 	}
 
 	public static void LogClearPrologue(string parameterName)
 	{
-		LogEvent("clear_prologue");
+		LogEvent(CLEAR_PROLOGUE);
 	}
 
 	public static void LogGetChest(string parameterValue)
 	{
 		// Logs "get_chest" with the chest's item id under "item_id".
-		LogEvent("get_chest", "item_id", parameterValue);
+		LogEvent(GET_CHEST, GET_CHEST_ITEMID, parameterValue);
 	}
 
 	public static void LogLevelup(int parameterValue)
@@ -163,7 +159,7 @@ public class ZalvanoAnalyticsManager : MonoBehaviour
 	public static void LogMap(string parameterValue)
 	{
 		// Map completion is reported under the "area_complete" event, keyed by "map_id".
-		LogEvent("area_complete", "map_id", parameterValue);
+		LogEvent(AREA_COMPLETE, AREA_COMPLETE_MAPID, parameterValue);
 	}
 
 	public static void LogTutorial(string parameterName, string parameterValue)
