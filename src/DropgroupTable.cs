@@ -57,16 +57,14 @@ public class DropgroupTable : TableBase
 	public DropgroupData GetDropgroupData(int dropGroupId)
 	{
 		// Returns the first row of the group in load order, or null if none match.
-		DropgroupData returnData = listTableData.Find(data => data.dropGroupId == dropGroupId);
-		return returnData;
+		return listTableData.Find(data => data.dropGroupId == dropGroupId);
 	}
 
 
 	// 搜尋Dropgroup中某個dropGroupId所有的資料
 	public List<DropgroupData> GetDropgroup(int dropGroupId)
 	{
-		List<DropgroupData> returnList = listTableData.FindAll(data => data.dropGroupId == dropGroupId);
-		return returnList;
+		return listTableData.FindAll(data => data.dropGroupId == dropGroupId);
 	}
 
 
@@ -77,8 +75,8 @@ public class DropgroupTable : TableBase
 
 		foreach (int dropGroupId in arrayDropGroupId)
 		{
-			List<DropgroupData> list = GetDropgroup(dropGroupId);
-			if (list.Count == 0)
+			List<DropgroupData> groupList = GetDropgroup(dropGroupId);
+			if (groupList.Count == 0)
 			{
 				Debug.LogError("can't find DropgroupData, dropGroupId=" + dropGroupId);
 				continue;
@@ -87,13 +85,13 @@ public class DropgroupTable : TableBase
 
 			// Only the first row's category is read, so mixed categories within a group are
 			// treated by that row's rule.
-			switch (list[0].category)
+			switch (groupList[0].category)
 			{
 				case DropgroupCategory.weight:
 					int probability = 0;    //機率，如果有三筆資料，[0] 表示第一筆的資料機率，[3]表示第二筆的資料機率，以此類推。
 
 					int total_weight = 0;
-					foreach (DropgroupData data in list)
+					foreach (DropgroupData data in groupList)
 					{
 						total_weight += data.value;
 					}
@@ -102,7 +100,7 @@ public class DropgroupTable : TableBase
 					// 50 pick the first row.
 					int randomPercent = UnityEngine.Random.Range(1, total_weight + 1); //1, 2, ... , total_weight 其中之一
 
-					foreach (DropgroupData data in list)
+					foreach (DropgroupData data in groupList)
 					{
 						probability += data.value;
 						if (probability >= randomPercent)
@@ -118,35 +116,35 @@ public class DropgroupTable : TableBase
 				case DropgroupCategory.chances:
 					// The value is read in hundredths of a percent: 250 gives 2.5, compared with a
 					// draw from 0 to 100, so a 2.5% chance.
-					float percent = (float)(list[0].value) / 100;
+					float percent = (float)(groupList[0].value) / 100;
 					// Random.Range for floats includes both ends, so a value of 0 can still drop
 					// on an exact 0 draw.
-					float randomPercent1 = UnityEngine.Random.Range(0f, 100f); //0~100.0
-					if (randomPercent1 <= percent)
+					float randomChance = UnityEngine.Random.Range(0f, 100f); //0~100.0
+					if (randomChance <= percent)
 					{
 						// Only the first row of a chance group can ever drop.
-						returnList.Add(list[0]);
+						returnList.Add(groupList[0]);
 					}
 
 					break;
 
 				case DropgroupCategory.cardChances:
-					float percent2 = (float)(list[0].value) / 100;
-					float randomPercent2 = UnityEngine.Random.Range(0f, 100f); //0~100.0
+					float cardPercent = (float)(groupList[0].value) / 100;
+					float randomCardChance = UnityEngine.Random.Range(0f, 100f); //0~100.0
 
 					// Scales the chance before comparing; for example 250 with partnerCardDrop 2
 					// gives 5%.
-					percent2 *= partnerCardDrop;	//要考慮夥伴卡的掉落機率
+					cardPercent *= partnerCardDrop;	//要考慮夥伴卡的掉落機率
 
-					if (randomPercent2 <= percent2)
+					if (randomCardChance <= cardPercent)
 					{
-						returnList.Add(list[0]);
+						returnList.Add(groupList[0]);
 					}
 
 					break;
 
 				default:
-					Debug.LogError("list[0].category=" + list[0].category);
+					Debug.LogError("list[0].category=" + groupList[0].category);
 					break;
 			}
 
