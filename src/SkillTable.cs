@@ -113,15 +113,15 @@ public class SkillTable : TableBase
     /// </summary>
     public void UpdateSkillUnlock()
     {
-        var characterDtata = ZalvanoPlayerData.instance.GetCurrentCharacterData();
-        for (int i = 0; i < 4; i++)
+        var characterData = ZalvanoPlayerData.instance.GetCurrentCharacterData();
+        for (int i = 0; i < ZalvanoCharacterData.MAX_SKILL_SOLT; i++)
         {
             var skillData = GetUnlockSkillData(ZalvanoPlayerData.instance.CurrentCharacterID, i);
             // A missing base row gives null here and throws. A slot value of 0 means not yet
             // unlocked, so a skill is given only once.
-            if (skillData.unlocklv <= characterDtata.Level && characterDtata.CurrentSkillRuneList[i] == 0)
+            if (skillData.unlocklv <= characterData.Level && characterData.CurrentSkillRuneList[i] == 0)
             {
-                characterDtata.CurrentSkillRuneList[i] = skillData.id;
+                characterData.CurrentSkillRuneList[i] = skillData.id;
                 UnityEngine.Debug.Log("UpdateSkillUnlock: unlock new skill, skillData.id=" + skillData.id);
                 // Skills unlocked at level 1 are filled in quietly with no popup.
                 if (skillData.unlocklv != 1)
@@ -134,24 +134,24 @@ public class SkillTable : TableBase
                 }
             }
 
-            var list = GetSkillDataList(ZalvanoPlayerData.instance.CurrentCharacterID, i);
+            var skillDataList = GetSkillDataList(ZalvanoPlayerData.instance.CurrentCharacterID, i);
             for (int j = 0; j < SkillTable.MAX_SKILL_RUNE; j++)
             {
                 // Throws if fewer than MAX_SKILL_RUNE rows exist for this skill.
-                var temp = list[j];
-                if (temp.rune_type == RuneType.none || temp.unlocklv == 1)
+                var runeData = skillDataList[j];
+                if (runeData.rune_type == RuneType.none || runeData.unlocklv == 1)
                 {
                     continue;
                 }
                 // The list keeps the highest unlock level seen per skill, so each rune pops up
                 // once. Example: at level 12 with stored 5, runes at 8 and 12 both pass in file
                 // order and each opens a popup.
-                if (temp.unlocklv <= characterDtata.Level && characterDtata.CurrentSkillRuneUnlockList[i] < temp.unlocklv)
+                if (runeData.unlocklv <= characterData.Level && characterData.CurrentSkillRuneUnlockList[i] < runeData.unlocklv)
                 {
-                    characterDtata.CurrentSkillRuneUnlockList[i] = temp.unlocklv;
+                    characterData.CurrentSkillRuneUnlockList[i] = runeData.unlocklv;
                     UIManager.instance.OpenUI<SkillUnlockUI>("UI/ui_skillunlock", (ui) =>
                     {
-                        ui.Setup(temp, temp.rune_type);
+                        ui.Setup(runeData, runeData.rune_type);
                         EventManager.instance.SendEvent(EventManager.EventID.UpdateSkillUnlock);
                     }, UIManager.TransferEffect.NONE, false);
                 }
