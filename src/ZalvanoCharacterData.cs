@@ -45,25 +45,24 @@ public class ZalvanoCharacterData
     /// </summary>
     public List<ZalvanoEquipData> GetEquipDataList()
     {
-        List<ZalvanoEquipData> ret = new List<ZalvanoEquipData>();
+        List<ZalvanoEquipData> equipList = new List<ZalvanoEquipData>();
         for (int i = 0; i < CurrentEquipList.Length; ++i)
         {
             long uid = CurrentEquipList[i];
 
-            ZalvanoEquipData tmp = ZalvanoPlayerData.instance.ListEquipData.Find(equipData => equipData.uid == uid);
+            ZalvanoEquipData equip = ZalvanoPlayerData.instance.ListEquipData.Find(equipData => equipData.uid == uid);
 
-            if (tmp != null)
+            if (equip != null)
             {
-                ret.Add(tmp);
+                equipList.Add(equip);
             }
             else
             {
-                ZalvanoEquipData empty = new ZalvanoEquipData();
-                ret.Add(empty);
+                equipList.Add(new ZalvanoEquipData());
             }
         }
 
-        return ret;
+        return equipList;
     }
 
     /// <summary>
@@ -72,28 +71,27 @@ public class ZalvanoCharacterData
     /// </summary>
     public List<ZalvanoEquipData> GetAllSetEquipDataList()
     {
-        List<ZalvanoEquipData> ret = new List<ZalvanoEquipData>();
+        List<ZalvanoEquipData> equipList = new List<ZalvanoEquipData>();
 
         for (int i = 0; i < equipListSet.Length; ++i)
         {
             for (int j = 0; j < equipListSet[i].Length; ++j)
             {
                 long uid = equipListSet[i][j];
-                ZalvanoEquipData tmp = ZalvanoPlayerData.instance.ListEquipData.Find(equipData => equipData.uid == uid);
+                ZalvanoEquipData equip = ZalvanoPlayerData.instance.ListEquipData.Find(equipData => equipData.uid == uid);
 
-                if (tmp != null)
+                if (equip != null)
                 {
-                    ret.Add(tmp);
+                    equipList.Add(equip);
                 }
                 else
                 {
-                    ZalvanoEquipData empty = new ZalvanoEquipData();
-                    ret.Add(empty);
+                    equipList.Add(new ZalvanoEquipData());
                 }
             }
         }
 
-        return ret;
+        return equipList;
     }
 
     /// <summary>
@@ -116,10 +114,10 @@ public class ZalvanoCharacterData
     public void SetEquip(int slot, long uid)
     {
         //if new equiping weapon is already equiping at anotehr slot, clear the original slot to no equiping
-        int equipingwpnindex = System.Array.FindIndex(CurrentEquipList, x => x == uid);
-        if (equipingwpnindex != -1)
+        int equippedSlot = System.Array.FindIndex(CurrentEquipList, x => x == uid);
+        if (equippedSlot != -1)
         {
-            CurrentEquipList[equipingwpnindex] = 0;
+            CurrentEquipList[equippedSlot] = 0;
         }
         // slot is not range-checked; a value outside 0..4 throws IndexOutOfRangeException.
         CurrentEquipList[slot] = uid;
@@ -131,8 +129,8 @@ public class ZalvanoCharacterData
     /// </summary>
     public void SwitchEquip(int oldslot, int slot, long uid)
     {
-        long targetSlotWeaponId = CurrentEquipList[oldslot];
+        long oldSlotUid = CurrentEquipList[oldslot];
         CurrentEquipList[oldslot] = uid;
-        CurrentEquipList[slot] = targetSlotWeaponId;
+        CurrentEquipList[slot] = oldSlotUid;
     }
 }
