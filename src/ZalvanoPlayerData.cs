@@ -158,13 +158,11 @@ public class ZalvanoPlayerData {
 	}
 
 	public List<string> GetReadedMainStoryID () {
-		List<string> _list = ListReadedStoryID.FindAll(x => x.StartsWith("main"));
-		return _list;
+		return ListReadedStoryID.FindAll(x => x.StartsWith("main"));
 	}
 
 	public List<string> GetReadedSubStoryID () {
-		List<string> _list = ListReadedStoryID.FindAll(x => !x.StartsWith("main"));
-		return _list;
+		return ListReadedStoryID.FindAll(x => !x.StartsWith("main"));
 	}
 
 	public bool AddListReadedStoryID(string storyID) {
@@ -182,20 +180,20 @@ public class ZalvanoPlayerData {
 	}
 
 	public void SaveClearMap(int mapId) {
-		long _clearMap = 1;
+		long mapBit = 1;
 		// Each map is one bit of a long, so mapId must be 0–63. For example, mapId 3 sets bit
 		// value 8. C# masks the shift count for long to its low 6 bits, so 64 would wrap to bit 0.
-		_clearMap <<= mapId;
-		ClearMap |= _clearMap;
+		mapBit <<= mapId;
+		ClearMap |= mapBit;
 	}
 
 	public void SaveClearGodRealm() {
 		// Must be called while SelectGodRealmIdx is valid. It is reset to -1 afterwards, so a
 		// second call would shift by -1, which masks to 63 and sets bit 63.
 		int idx = SelectGodRealmIdx;
-		long _idx = 1;
-		_idx <<= idx;
-		ClearGodRealm |= _idx;
+		long realmBit = 1;
+		realmBit <<= idx;
+		ClearGodRealm |= realmBit;
 		SelectGodRealmIdx = -1;
 	}
 
@@ -243,10 +241,10 @@ public class ZalvanoPlayerData {
 				// getSpCap, TotalOfflineRewardSP and getSpMin appear to be integers, so the
 				// division truncates before becoming double. If getSpMin is 0, this throws
 				// DivideByZeroException.
-				double remainSeconds = (_offlineRewardData.getSpCap - TotalOfflineRewardSP) / _offlineRewardData.getSpMin;
-				if (remainSeconds > 0) {
+				double remainMinutes = (_offlineRewardData.getSpCap - TotalOfflineRewardSP) / _offlineRewardData.getSpMin;
+				if (remainMinutes > 0) {
 					//提示離線獎勵存滿的時間
-					TimeSpan minuteToCap = TimeSpan.FromMinutes(remainSeconds);
+					TimeSpan minuteToCap = TimeSpan.FromMinutes(remainMinutes);
 					Debug.Log("SetLastOfflineRewardTime: minuteToCap=" + minuteToCap);
 					string appContent = LocalizationManager.instance.GetString("NOTIFICATION_OFFLINEREWARD");
 					SetLocalNotification(1, minuteToCap, appName, appContent);
@@ -255,7 +253,7 @@ public class ZalvanoPlayerData {
 		}
 
 		//紫力恢復時間
-		TimeSpan nextAdsTime = new TimeSpan(6, 0, 0) - new TimeSpan(DateTime.UtcNow.Ticks - LastAdsRewardTime);
+		TimeSpan nextAdsTime = new TimeSpan(AdsManager.ADS_COOLDOWN_HOUR, 0, 0) - new TimeSpan(DateTime.UtcNow.Ticks - LastAdsRewardTime);
 		if (nextAdsTime.Ticks > 0) {
 			string appContent = LocalizationManager.instance.GetString("NOTIFICATION_VIOLET");
 			SetLocalNotification(2, nextAdsTime, appName, appContent);
@@ -364,26 +362,26 @@ public class ZalvanoPlayerData {
 	}
 
 	public bool IsNeedAddBagSpace () {
-		List<ZalvanoEquipData> tmpList = new List<ZalvanoEquipData>(ListEquipData);
+		List<ZalvanoEquipData> bagEquipList = new List<ZalvanoEquipData>(ListEquipData);
 		// Equipment currently set on the character does not take bag space, so it is removed from
 		// the count. Throws if CurrentCharacterID has no data.
-		List<ZalvanoEquipData> tmpListSet = GetCurrentCharacterData().GetAllSetEquipDataList();
-		for (int i = 0; i < tmpListSet.Count; i++) {
-			long uid = tmpListSet[i].uid;
-			ZalvanoEquipData tmpData = tmpList.Find(x => {
+		List<ZalvanoEquipData> setEquipList = GetCurrentCharacterData().GetAllSetEquipDataList();
+		for (int i = 0; i < setEquipList.Count; i++) {
+			long uid = setEquipList[i].uid;
+			ZalvanoEquipData setEquip = bagEquipList.Find(x => {
 				if (x.uid == uid)
 					return true;
 
 				return false;
 			});
 
-			if (tmpData != null)
-				tmpList.Remove(tmpData);
+			if (setEquip != null)
+				bagEquipList.Remove(setEquip);
 		}
 
 		// Returns true only when the bag is full (the count reaches bagSpace) and bagSpace is
 		// still below bagSpaceMAX.
-		if (bagSpace >= ZalvanoDefineScriptableObject.instance.bagSpaceMAX || bagSpace > tmpList.Count)
+		if (bagSpace >= ZalvanoDefineScriptableObject.instance.bagSpaceMAX || bagSpace > bagEquipList.Count)
 			return false;
 
 		return true;
@@ -480,8 +478,7 @@ public class ZalvanoPlayerData {
 
 	private static string RevertBackupSave () {
 		string saveObsJson = PlayerPrefs.GetString(ZALVANO_PLAYERDATA_KEY, null);
-		string saveDecJson = ObscuredPrefs.DecryptStringValue(ZALVANO_PLAYERDATA_KEY, saveObsJson);
-		return saveDecJson;
+		return ObscuredPrefs.DecryptStringValue(ZALVANO_PLAYERDATA_KEY, saveObsJson);
 	}
 
 	public static bool IsloadTableComplete = false;
