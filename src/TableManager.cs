@@ -50,21 +50,21 @@ public class TableManager : MonoBehaviour {
             }
             return;
         }
-        ResourceManager.instance.Load("Table/" + tableName, (UnityEngine.Object obj) => {
-            TextAsset _asset = obj as TextAsset;
-            if (_asset != null) {
-                string _rawStr = System.Text.Encoding.UTF8.GetString(_asset.bytes);
+        ResourceManager.instance.Load("Table/" + tableName, (UnityEngine.Object asset) => {
+            TextAsset textAsset = asset as TextAsset;
+            if (textAsset != null) {
+                string _rawStr = System.Text.Encoding.UTF8.GetString(textAsset.bytes);
 				string text = ObscuredString.EncryptDecrypt(_rawStr, TABLE_ENCRYPT_KEY);
                 // Tables are flat: row key, then column name, then string value. Typed parsing is
                 // left to T.Setup.
                 Dictionary<string, Dictionary<string, string>> _tableData = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(text);
                 if (_tableData != null) {
-                    T _tableObj_1 = new T();
-                    _tableObj_1.Setup(_tableData);
+                    T table = new T();
+                    table.Setup(_tableData);
                     // Failed loads are never cached, so they are retried on the next request.
-                    m_dicTableCache[tableName] = _tableObj_1;
+                    m_dicTableCache[tableName] = table;
                     if (onComplete != null) {
-                        onComplete(tableName, _tableObj_1);
+                        onComplete(tableName, table);
                     }
                 } else {
                     Debug.LogError("LoadTable<T>: json parse error");
@@ -105,9 +105,9 @@ public class TableManager : MonoBehaviour {
             yield break;
         }
         bool isLoadEnd = false;
-        LoadTable<T>(tableName, (string tableName_0, T tableObj_0) => {
-            if (tableObj_0 == null) {
-                Debug.LogError("StartLoadTable: load table failed, tableName_0=" + tableName_0);
+        LoadTable<T>(tableName, (string loadedName, T loadedTable) => {
+            if (loadedTable == null) {
+                Debug.LogError("StartLoadTable: load table failed, tableName_0=" + loadedName);
             }
             isLoadEnd = true;
         });
