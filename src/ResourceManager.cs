@@ -72,7 +72,7 @@ public class ResourceManager : MonoBehaviour {
             return;
         }
 
-        Load(bundlePrefabName, (obj) => {
+        Load(bundlePrefabName, (asset) => {
             if (checkGameObject != null && !checkGameObject.activeInHierarchy) {
                 Debug.LogError("LoadGameObject: checkGameObject is disabled");
                 UnloadCache(bundlePrefabName);
@@ -87,23 +87,23 @@ public class ResourceManager : MonoBehaviour {
                 return;
             }
 
-            if (obj == null) {
+            if (asset == null) {
                 Debug.LogError("Can't load asset from assetbundle, bundlePrefabName=" + bundlePrefabName);
                 onComplete(null);
             } else {
-                GameObject uiPrefab = UnityEngine.Object.Instantiate(obj) as GameObject;
-                if (uiPrefab == null) {
+                GameObject clone = UnityEngine.Object.Instantiate(asset) as GameObject;
+                if (clone == null) {
                     Debug.LogError("Can't instantiate object, bundlePrefabName=" + bundlePrefabName);
                     onComplete(null);
                     return;
                 }
 
-                T script = uiPrefab.GetComponent<T>();
+                T script = clone.GetComponent<T>();
                 if (script == null) {
                     Debug.LogError("Unable to get component on gameobject, bundlePrefabName=" + bundlePrefabName);
                     // An instance without the wanted component is destroyed so it is not left in
                     // the scene.
-                    Destroy(uiPrefab);
+                    Destroy(clone);
                     onComplete(null);
                 } else {
                     onComplete(script);
@@ -151,9 +151,9 @@ public class ResourceManager : MonoBehaviour {
     /// </summary>
     public IEnumerator<float> StartLoad(string bundlePrefabName, LoadComplete<UnityEngine.Object> onComplete = null) {
         bool isLoadEnd = false;
-        Load(bundlePrefabName, (obj) => {
+        Load(bundlePrefabName, (asset) => {
             if (onComplete != null)
-                onComplete(obj);
+                onComplete(asset);
             // If Load returns early on an empty name, this flag is never set and the loop runs
             // forever.
             isLoadEnd = true;
@@ -227,10 +227,10 @@ public class ResourceManager : MonoBehaviour {
         }
 
         if (onComplete != null && !onComplete.Target.IsNullOrDestroyed()) {
-            UnityEngine.Object obj = resourceRequest.asset;
+            UnityEngine.Object asset = resourceRequest.asset;
             // A null asset is cached too, so later requests return null without loading again.
-            AddLoadedResourceCache(prefabName, obj);
-            onComplete(obj);
+            AddLoadedResourceCache(prefabName, asset);
+            onComplete(asset);
         } else {
             Debug.LogError("StartLoadFromLocalResources: onComplete.Target is null");
         }
@@ -251,17 +251,17 @@ public class ResourceManager : MonoBehaviour {
         yield return Timing.WaitUntilDone(Timing.RunCoroutine(request));
 
         if (onComplete != null && !onComplete.Target.IsNullOrDestroyed()) {
-            UnityEngine.Object obj = request.GetAsset<UnityEngine.Object>();
-            AddLoadedResourceCache(bundlePrefabName, obj);
-            onComplete(obj);
+            UnityEngine.Object asset = request.GetAsset<UnityEngine.Object>();
+            AddLoadedResourceCache(bundlePrefabName, asset);
+            onComplete(asset);
         } else {
             Debug.LogError("StartLoadAssetBundleObject: onComplete.Target is null");
         }
     }
 
-    private void AddLoadedResourceCache(string bundlePrefabName, UnityEngine.Object obj) {
+    private void AddLoadedResourceCache(string bundlePrefabName, UnityEngine.Object asset) {
         if (!dicLoadedResourceCache.ContainsKey(bundlePrefabName)) {
-            dicLoadedResourceCache.Add(bundlePrefabName, obj);
+            dicLoadedResourceCache.Add(bundlePrefabName, asset);
         } else {
             // Two loads of the same name started before either finished both call back, but only
             // the first result is cached.
