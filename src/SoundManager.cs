@@ -92,10 +92,10 @@ public class SoundManager : MonoBehaviour
 	public void PlaySound(string audioClipName)
 	{
 		ResourceManager.instance.Load("SoundFX/" + audioClipName,
-			delegate(Object obj)
+			delegate(Object asset)
 			{
-				if (obj as AudioClip != null)
-					soundAudioSource.PlayOneShot(obj as AudioClip);
+				if (asset as AudioClip != null)
+					soundAudioSource.PlayOneShot(asset as AudioClip);
 			}
 		);
 	}
@@ -108,9 +108,9 @@ public class SoundManager : MonoBehaviour
 		}
 
 		ResourceManager.instance.Load("SoundFX/" + audioClipName,
-			delegate(Object obj)
+			delegate(Object asset)
 			{
-				AudioClip clip = obj as AudioClip;
+				AudioClip clip = asset as AudioClip;
 				if (clip != null)
 				{
 					soundAudioSourceLoop.loop = true;
@@ -140,7 +140,7 @@ public class SoundManager : MonoBehaviour
 		}
 	}
 
-	public void PlayBgm(string audioClipName, float fadeVolume = 1, bool fade = true)
+	public void PlayBgm(string audioClipName, float fadeTime = 1, bool fade = true)
 	{
 		if (!bgmAudioSource.loop)
 		{
@@ -163,22 +163,22 @@ public class SoundManager : MonoBehaviour
 		//如果正在播放，先做漸變再切換
 		if (bgmAudioSource.isPlaying && fade)
 		{
-			Timing.RunCoroutine(StartExchangeBgm(audioClipName, fadeVolume));
+			Timing.RunCoroutine(StartExchangeBgm(audioClipName, fadeTime));
 		}
 		else
 		{
 			// The factor drops to 0 at once, so the new clip starts silent and then fades in over
-			// fadeVolume seconds.
+			// fadeTime seconds.
 			SetBgmVolume(0, 0);
 
 			ResourceManager.instance.Load("BGM/" + audioClipName,
-				delegate(Object obj)
+				delegate(Object asset)
 				{
-					if (obj as AudioClip != null)
+					if (asset as AudioClip != null)
 					{
-						bgmAudioSource.clip = obj as AudioClip;
+						bgmAudioSource.clip = asset as AudioClip;
 						bgmAudioSource.Play();
-						SetBgmVolume(1, fadeVolume);
+						SetBgmVolume(1, fadeTime);
 
 						CurrentPlayingBGM = audioClipName;
 					}
@@ -187,17 +187,17 @@ public class SoundManager : MonoBehaviour
 		}
 	}
 
-	public void StopBgm(float fadeVolume = 1)
+	public void StopBgm(float fadeTime = 1)
 	{
 		if (bgmAudioSource.isPlaying)
 		{
-			Timing.RunCoroutine(StartExchangeBgm(null, fadeVolume));
+			Timing.RunCoroutine(StartExchangeBgm(null, fadeTime));
 		}
 	}
 
-	IEnumerator<float> StartExchangeBgm(string audioClipName, float fadeVolume)
+	IEnumerator<float> StartExchangeBgm(string audioClipName, float fadeTime)
 	{
-		SetBgmVolume(0, fadeVolume);
+		SetBgmVolume(0, fadeTime);
 
 		// The next clip waits until the fade-out reaches 0. If a fade-in (another PlayBgm) cancels
 		// the fade-out first, this switch is dropped.
@@ -218,13 +218,13 @@ public class SoundManager : MonoBehaviour
 		else
 		{
 			ResourceManager.instance.Load("BGM/" + audioClipName,
-				delegate(Object obj)
+				delegate(Object asset)
 				{
-					if (obj as AudioClip != null)
+					if (asset as AudioClip != null)
 					{
-						bgmAudioSource.clip = obj as AudioClip;
+						bgmAudioSource.clip = asset as AudioClip;
 						bgmAudioSource.Play();
-						SetBgmVolume(1, fadeVolume);
+						SetBgmVolume(1, fadeTime);
 
 						CurrentPlayingBGM = audioClipName;
 					}
@@ -327,11 +327,11 @@ public class SoundManager : MonoBehaviour
 		// The clip plays once on the BGM source; the next PlayBgm turns looping back on.
 		bgmAudioSource.loop = false;
 		ResourceManager.instance.Load("BGM/" + audioClipName,
-			delegate(Object obj)
+			delegate(Object asset)
 			{
-				if (obj as AudioClip != null)
+				if (asset as AudioClip != null)
 				{
-					bgmAudioSource.clip = obj as AudioClip;
+					bgmAudioSource.clip = asset as AudioClip;
 					bgmAudioSource.Play();
 					SetBgmVolume(1, 0);
 
