@@ -34,11 +34,11 @@ public class BootupScene : MonoBehaviour {
 
             // Each prefab is instantiated once and destroyed at once. A null load is skipped, but
             // its entry is still removed.
-            yield return Timing.WaitUntilDone(Timing.RunCoroutine(ResourceManager.instance.StartLoad(prefabName, delegate (UnityEngine.Object obj) {
-                if (obj != null) {
-                    GameObject chickPrefab = Instantiate(obj) as GameObject;
-                    Debug.Log("StartPreloadResource: " + chickPrefab);
-                    Destroy(chickPrefab);
+            yield return Timing.WaitUntilDone(Timing.RunCoroutine(ResourceManager.instance.StartLoad(prefabName, delegate (UnityEngine.Object prefab) {
+                if (prefab != null) {
+                    GameObject preloaded = Instantiate(prefab) as GameObject;
+                    Debug.Log("StartPreloadResource: " + preloaded);
+                    Destroy(preloaded);
                 }
             })));
 
@@ -106,7 +106,7 @@ public class BootupScene : MonoBehaviour {
         // selection still set is reset, and the last area is restored with its progress zeroed,
         // before HomeTop opens.
         if(!ZalvanoPlayerData.instance.isClearPrologue) {
-            SceneManager.instance.ChangeScene("Battle", OnLoadingSceneCB);
+            SceneManager.instance.ChangeScene(SceneManager.SCENE_NAME_BATTLE, OnLoadingSceneCB);
         } else {
             if(ZalvanoPlayerData.instance.SelectRealmIdx != -1 || ZalvanoPlayerData.instance.SelectGodRealmIdx != -1) {
                 ZalvanoPlayerData.instance.CurrentAreaID = ZalvanoPlayerData.instance.LastAreaID;
@@ -114,7 +114,7 @@ public class BootupScene : MonoBehaviour {
                 ZalvanoPlayerData.instance.SelectRealmIdx = -1;
                 ZalvanoPlayerData.instance.SelectGodRealmIdx = -1;
             }
-            SceneManager.instance.ChangeScene("HomeTop", OnLoadingSceneCB);
+            SceneManager.instance.ChangeScene(SceneManager.SCENE_NAME_HOME_TOP, OnLoadingSceneCB);
         }
     }
 
