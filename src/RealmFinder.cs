@@ -151,7 +151,7 @@ public class RealmFinder : MonoBehaviour
             return;
         }
 
-        int realmIndex = 0;
+        int realmId = 0;
         sum = 0;
         allSum = 0;
         for ( index = 0; index < realmList.Count; ++index )
@@ -166,14 +166,14 @@ public class RealmFinder : MonoBehaviour
             if (sum >= randomWeight)
             {
                 // This stores the realm id, not its list position.
-                realmIndex = realmList[index].id;
+                realmId = realmList[index].id;
                 break;
             }
         }
 
         // 最後儲存
         SetCurrentInterval( intervalData );
-        SetRealmId( realmIndex );
+        SetRealmId( realmId );
     }
 
     void SetCurrentInterval( IntervalData p_intervalData = null )
@@ -288,17 +288,17 @@ public class RealmFinder : MonoBehaviour
 	{
 		UIManager.instance.OpenUI<RealmUI>("UI/ui_realm", ( RealmUI ui ) =>
 		{
-			List<RealmData> msgList = new List<RealmData>();
+			List<RealmData> realmList = new List<RealmData>();
 
 			int index = 0;
 			// The loop runs over the expiry list, so only realms that already have an expiry time
 			// are shown.
 			for ( index = 0; index < ZalvanoPlayerData.instance.ListRealmRemainTime.Count; ++ index )
 			{
-				msgList.Add( realmTable.dicTableData[ ZalvanoPlayerData.instance.ListRealmId[ index ] ] );
+				realmList.Add( realmTable.dicTableData[ ZalvanoPlayerData.instance.ListRealmId[ index ] ] );
 			}
 
-			ui.Setup( msgList , ZalvanoPlayerData.instance.ListRealmRemainTime.Count - 1 , (RealmUI.AnimatorState)args[0] );
+			ui.Setup( realmList , ZalvanoPlayerData.instance.ListRealmRemainTime.Count - 1 , (RealmUI.AnimatorState)args[0] );
 		}, UIManager.TransferEffect.FADE, false );
 	}
 
