@@ -79,8 +79,7 @@ public class ChestTable : TableBase
 	public List<ChestData> GetChestGroupProtectList(int p_groupId)
 	{
 		return listTableData.FindAll (delegate(ChestData x) {
-			var b = true;
-			return x.groupId == p_groupId && x.protect == b;
+			return x.groupId == p_groupId && x.protect;
 		});
 	}
 }

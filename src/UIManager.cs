@@ -83,8 +83,7 @@ public class UIManager : MonoBehaviour {
     /// </summary>
     private void UpdateBlockerState() {
         ZalvanoUIBase uiData = m_uiDataList.Find(x => {
-            bool value = true;
-            return x.isEnableBlocker == value;
+            return x.isEnableBlocker;
         });
 
         if (uiData == null) {
