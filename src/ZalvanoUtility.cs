@@ -49,11 +49,11 @@ public static class ZalvanoUtility
 
         go.layer = layer;
 
-        Transform T = go.transform;
-        int count = T.childCount;
+        Transform parent = go.transform;
+        int count = parent.childCount;
         for (int i = 0; i < count; i++)
         {
-            Transform child = (Transform)T.GetChild(i);
+            Transform child = parent.GetChild(i);
             SetAllGameObjectLayer(child.gameObject, layer);
         }
     }
@@ -67,11 +67,11 @@ public static class ZalvanoUtility
 
         sr.sortingOrder = sortingOrder;
 
-        Transform T = sr.transform;
-        int count = T.childCount;
+        Transform parent = sr.transform;
+        int count = parent.childCount;
         for (int i = 0; i < count; i++)
         {
-            Transform child = (Transform)T.GetChild(i);
+            Transform child = parent.GetChild(i);
             // If a child has no SpriteRenderer the call returns at once, so deeper descendants
             // under it keep their order.
             SetAllSpriteSortingOrder(child.GetComponent<SpriteRenderer>(), sortingOrder);
