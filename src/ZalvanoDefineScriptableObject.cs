@@ -11,7 +11,7 @@ public class ZalvanoDefineScriptableObject : ScriptableObject {
 	public static ZalvanoDefineScriptableObject instance {
 		get {
 			if (m_instance == null) {
-				m_instance = (ZalvanoDefineScriptableObject)Resources.Load<ZalvanoDefineScriptableObject>("ZalvanoDefineScriptableObject");
+				m_instance = Resources.Load<ZalvanoDefineScriptableObject>("ZalvanoDefineScriptableObject");
 			}
 			return m_instance;
 		}
