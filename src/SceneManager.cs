@@ -160,10 +160,10 @@ public class SceneManager : MonoBehaviour
 
     private IEnumerator<float> StartLoadingScene(string sceneName, LoadingSceneCallback loadingCB, params object[] paramObj)
     {
-        AsyncOperation ao = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneName);
+        AsyncOperation loadOperation = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneName);
 
         // A failed start clears the loading flag and reports progress -1 with isDone true.
-        if (ao == null)
+        if (loadOperation == null)
         {
             //loaded scene false.
             CurrentLoadingScene = null;
@@ -173,11 +173,11 @@ public class SceneManager : MonoBehaviour
             yield break;
         }
 
-        while (!ao.isDone)
+        while (!loadOperation.isDone)
         {
             //return progress
             if (loadingCB != null)
-                loadingCB(sceneName, ao.progress, false, paramObj);
+                loadingCB(sceneName, loadOperation.progress, false, paramObj);
 
             yield return Timing.WaitForOneFrame;
         }
