@@ -23,9 +23,9 @@ public class SignInHelperObject : MonoBehaviour {
             if (Application.isPlaying) {
                 // The helper object is kept across scene loads so its messages keep arriving after
                 // a scene change.
-                GameObject obj = new GameObject("GoogleSignInHelperObject");
-                GameObject.DontDestroyOnLoad(obj);
-                instance = obj.AddComponent<SignInHelperObject>();
+                GameObject helperObject = new GameObject("GoogleSignInHelperObject");
+                GameObject.DontDestroyOnLoad(helperObject);
+                instance = helperObject.AddComponent<SignInHelperObject>();
             } else {
                 instance = new SignInHelperObject();
             }
