@@ -65,39 +65,39 @@ public class ShopTable : TableBase
 
 	public List<ShopData> GetAllShopData()
 	{
-		List<ShopData> list = new List<ShopData>();
-		foreach (KeyValuePair<string, ShopData> dicTableDatum in dicTableData)
+		List<ShopData> shopList = new List<ShopData>();
+		foreach (KeyValuePair<string, ShopData> pair in dicTableData)
 		{
-			list.Add(dicTableDatum.Value);
+			shopList.Add(pair.Value);
 		}
 		// Sorted by order, ascending. List.Sort is not stable, so rows with equal order have no
 		// fixed relative position.
-		list.Sort((ShopData x, ShopData y) => x.order.CompareTo(y.order));
-		return list;
+		shopList.Sort((ShopData x, ShopData y) => x.order.CompareTo(y.order));
+		return shopList;
 	}
 
 	public ShopData GetShopData(string shopID)
 	{
-		ShopData value = null;
+		ShopData shopData = null;
 		// Returns null for an unknown id.
-		dicTableData.TryGetValue(shopID, out value);
-		return value;
+		dicTableData.TryGetValue(shopID, out shopData);
+		return shopData;
 	}
 
 	public List<ShopData> GetAllVisableShopData()
 	{
-		List<ShopData> list = new List<ShopData>();
-		foreach (KeyValuePair<string, ShopData> dicTableDatum in dicTableData)
+		List<ShopData> shopList = new List<ShopData>();
+		foreach (KeyValuePair<string, ShopData> pair in dicTableData)
 		{
-			ShopData value = dicTableDatum.Value;
+			ShopData shopData = pair.Value;
 			// Only store product ids with this prefix are listed. An entry such as "violet" is
 			// left out even when it is visible.
-			if (value.visable && value.id.StartsWith("com.pridefen.eternalsenia2"))
+			if (shopData.visable && shopData.id.StartsWith("com.pridefen.eternalsenia2"))
 			{
-				list.Add(value);
+				shopList.Add(shopData);
 			}
 		}
-		list.Sort((ShopData x, ShopData y) => x.order.CompareTo(y.order));
-		return list;
+		shopList.Sort((ShopData x, ShopData y) => x.order.CompareTo(y.order));
+		return shopList;
 	}
 }
