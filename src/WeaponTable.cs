@@ -95,10 +95,10 @@ public class WeaponTable : TableBase
             tableData.count3 = int.Parse(tableObj[FIELD_COUNT3]);
             tableData.undoDropGroupId = new List<int>();
             // For example, "3;7;12" becomes [3, 7, 12].
-            string[] count3arr = tableObj[FIELD_UNDODROPGROUP_ID].Split(';');
-            for (int i = 0; i < count3arr.Length; ++i)
+            string[] undoDropGroupIds = tableObj[FIELD_UNDODROPGROUP_ID].Split(';');
+            for (int i = 0; i < undoDropGroupIds.Length; ++i)
             {
-                tableData.undoDropGroupId.Add(int.Parse(count3arr[i]));
+                tableData.undoDropGroupId.Add(int.Parse(undoDropGroupIds[i]));
             }
             tableData.bonusAtk = int.Parse(tableObj[FIELD_BONUSATK]);
             // If two rows share an id, the later row replaces the earlier one.
