@@ -57,12 +57,12 @@ public class TutorialTable : TableBase
 
 			// A position is written "x;y", for example "120;-40". Fewer than two parts throws
 			// IndexOutOfRangeException, and any extra parts are ignored.
-			string[] arrayPosition = data[FIELD_ARROW_POSTION].Split(';');
-			item.arrowPosition = new Vector2(int.Parse(arrayPosition[0]), int.Parse(arrayPosition[1]));
+			string[] arrowPositionCells = data[FIELD_ARROW_POSTION].Split(';');
+			item.arrowPosition = new Vector2(int.Parse(arrowPositionCells[0]), int.Parse(arrowPositionCells[1]));
 
 
-			string[] arrayPosition1 = data[FIELD_Window_POSTION].Split(';');
-			item.windowsPosition = new Vector2(int.Parse(arrayPosition1[0]), int.Parse(arrayPosition1[1]));
+			string[] windowPositionCells = data[FIELD_Window_POSTION].Split(';');
+			item.windowsPosition = new Vector2(int.Parse(windowPositionCells[0]), int.Parse(windowPositionCells[1]));
 
 
 
