@@ -76,8 +76,7 @@ public class AreaTable : TableBase
 	// 找出指定Map有幾個Area
 	public List<AreaData> GetAreaList(int mapid)
 	{
-		List<AreaData> returnList = listTableData.FindAll(x => x.mapid == mapid);
-		return returnList;
+		return listTableData.FindAll(x => x.mapid == mapid);
     }
 
 	// 是否為地圖的第一個 AreaGroup
@@ -91,18 +90,18 @@ public class AreaTable : TableBase
 		}
 
 
-		AreaData aragroup_now = null;
-		this.dicTableData.TryGetValue(areaid, out aragroup_now);
+		AreaData areaNow = null;
+		this.dicTableData.TryGetValue(areaid, out areaNow);
 
-		AreaData aragroup_Before = null;
-		this.dicTableData.TryGetValue(areaid - 1, out aragroup_Before);
+		AreaData areaBefore = null;
+		this.dicTableData.TryGetValue(areaid - 1, out areaBefore);
 
 
 		// If either id is absent from the table, the area is treated as not first; this relies on
 		// area ids within a map being consecutive.
-		if ((aragroup_now != null) && (aragroup_Before != null))
+		if ((areaNow != null) && (areaBefore != null))
 		{
-			if (aragroup_now.mapid != aragroup_Before.mapid)
+			if (areaNow.mapid != areaBefore.mapid)
             {
 				return true;
 			}
