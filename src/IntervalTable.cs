@@ -74,8 +74,7 @@ public class IntervalTable : TableBase
     public List<IntervalData> GetIntervalList(int areaId)
     {
         // Both bounds are inclusive, and overlapping intervals all match.
-        List<IntervalData> returnList = listTableData.FindAll(x => x.minAreaId <= areaId && x.maxAreaId >= areaId);
-        return returnList;
+        return listTableData.FindAll(x => x.minAreaId <= areaId && x.maxAreaId >= areaId);
     }
 
 }   // class

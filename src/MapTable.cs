@@ -83,9 +83,8 @@ public class MapTable : TableBase
     /// </summary>
     public MapData GetLastMapDataByDifficulty(GameDifficulty gameDifficulty)
     {
-        List<MapData> tempList = listTableData.FindAll(x => x.tab == gameDifficulty);
-        MapData tempData = tempList[tempList.Count - 1];
-        return tempData;
+        List<MapData> mapList = listTableData.FindAll(x => x.tab == gameDifficulty);
+        return mapList[mapList.Count - 1];
     }
 }
 

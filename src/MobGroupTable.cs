@@ -51,8 +51,7 @@ public class MobGroupTable : TableBase
 	/// <summary> 查詢mob_group table，返回此mobgroup全部的sql資料。如果查詢不到，返回空的List </summary>
 	public List<MobGroupData> GetAllMobGroupData(int mobgroup)
 	{
-		List<MobGroupData> returnList = listTableData.FindAll(x => x.mobgroup == mobgroup);
-		return returnList;
+		return listTableData.FindAll(x => x.mobgroup == mobgroup);
 	}
 
 
