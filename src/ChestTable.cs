@@ -40,23 +40,23 @@ public class ChestTable : TableBase
 	{
 		foreach(KeyValuePair<string, Dictionary<string, string>> pair in dicTableObj)
 		{
-			Dictionary<string, string> subDic = pair.Value;
+			Dictionary<string, string> row = pair.Value;
 
-			ChestData table = new ChestData ();
-			table.id = int.Parse (subDic [FIELD_ID]);
-			table.groupId = int.Parse (subDic [FIELD_GROUP_ID]);
-			table.rank = int.Parse (subDic [FIELD_RANK]);
-			table.protect = Convert.ToBoolean (subDic [FIELD_PROTECT]);
-			table.type = (DropgroupType)Enum.Parse (typeof(DropgroupType), subDic [FIELD_TYPE]);
-			table.itemId = int.Parse (subDic [FIELD_ITEM_ID]);
-			table.prefab = subDic [FIELD_PREFAB];
-			table.count = int.Parse (subDic [FIELD_COUNT]);
-			table.weight = int.Parse (subDic [FIELD_WEIGHT]);
+			ChestData chest = new ChestData ();
+			chest.id = int.Parse (row [FIELD_ID]);
+			chest.groupId = int.Parse (row [FIELD_GROUP_ID]);
+			chest.rank = int.Parse (row [FIELD_RANK]);
+			chest.protect = Convert.ToBoolean (row [FIELD_PROTECT]);
+			chest.type = (DropgroupType)Enum.Parse (typeof(DropgroupType), row [FIELD_TYPE]);
+			chest.itemId = int.Parse (row [FIELD_ITEM_ID]);
+			chest.prefab = row [FIELD_PREFAB];
+			chest.count = int.Parse (row [FIELD_COUNT]);
+			chest.weight = int.Parse (row [FIELD_WEIGHT]);
 
 			// With duplicate ids the dictionary keeps the last row but the list keeps every row,
 			// so group draws can see both.
-			dicTableData[table.id] = table;
-			listTableData.Add (table);
+			dicTableData[chest.id] = chest;
+			listTableData.Add (chest);
 		}
 
 
