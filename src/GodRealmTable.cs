@@ -65,9 +65,9 @@ public class GodRealmTable : TableBase
 
     public override void Setup(Dictionary<string, Dictionary<string, string>> dicTableObj)
     {
-        foreach (var item in dicTableObj)
+        foreach (var pair in dicTableObj)
         {
-            var obj = item.Value;
+            var row = pair.Value;
 
             GodRealmData data = new GodRealmData();
             // Every stage has exactly three reward slots, stored as parallel arrays of type and
@@ -75,26 +75,26 @@ public class GodRealmTable : TableBase
             data.types = new DropgroupType[3];
             data.ids = new int[3];
 
-            data.id = int.Parse(obj[FIELD_ID]);
-            data.name = obj[FIELD_NAME];
-            data.title = obj[FIELD_TITLE];
-            data.tab = (GodRealmTab)System.Enum.Parse(typeof(GodRealmTab), obj[FIELD_TAB]);
-            data.reqType = (ReqType)System.Enum.Parse(typeof(ReqType), obj[FIELD_REQ_TYPE]);
-            data.reqId = int.Parse(obj[FIELD_REQ_ID]);
-            data.areaId = int.Parse(obj[FIELD_AREA_ID]);
-            data.difficulty = (Difficulty)System.Enum.Parse(typeof(Difficulty), obj[FIELD_DIFFICULTY]);
-            data.bpCost = int.Parse(obj[FIELD_BP_COST]);
-            data.star = int.Parse(obj[FIELD_STAR]);
-            data.bg = obj[FIELD_BG];
-            data.chara = obj[FIELD_CHARA];
-            data.bossPrefab = obj[FIELD_BOSS_PREFAB];
-            data.sp = int.Parse(obj[FIELD_SP]);
-            data.types[0] = (DropgroupType)System.Enum.Parse(typeof(DropgroupType), obj[FIELD_TYPE_1]);
-            data.types[1] = (DropgroupType)System.Enum.Parse(typeof(DropgroupType), obj[FIELD_TYPE_2]);
-            data.types[2] = (DropgroupType)System.Enum.Parse(typeof(DropgroupType), obj[FIELD_TYPE_3]);
-            data.ids[0] = int.Parse(obj[FIELD_ID_1]);
-            data.ids[1] = int.Parse(obj[FIELD_ID_2]);
-            data.ids[2] = int.Parse(obj[FIELD_ID_3]);
+            data.id = int.Parse(row[FIELD_ID]);
+            data.name = row[FIELD_NAME];
+            data.title = row[FIELD_TITLE];
+            data.tab = (GodRealmTab)System.Enum.Parse(typeof(GodRealmTab), row[FIELD_TAB]);
+            data.reqType = (ReqType)System.Enum.Parse(typeof(ReqType), row[FIELD_REQ_TYPE]);
+            data.reqId = int.Parse(row[FIELD_REQ_ID]);
+            data.areaId = int.Parse(row[FIELD_AREA_ID]);
+            data.difficulty = (Difficulty)System.Enum.Parse(typeof(Difficulty), row[FIELD_DIFFICULTY]);
+            data.bpCost = int.Parse(row[FIELD_BP_COST]);
+            data.star = int.Parse(row[FIELD_STAR]);
+            data.bg = row[FIELD_BG];
+            data.chara = row[FIELD_CHARA];
+            data.bossPrefab = row[FIELD_BOSS_PREFAB];
+            data.sp = int.Parse(row[FIELD_SP]);
+            data.types[0] = (DropgroupType)System.Enum.Parse(typeof(DropgroupType), row[FIELD_TYPE_1]);
+            data.types[1] = (DropgroupType)System.Enum.Parse(typeof(DropgroupType), row[FIELD_TYPE_2]);
+            data.types[2] = (DropgroupType)System.Enum.Parse(typeof(DropgroupType), row[FIELD_TYPE_3]);
+            data.ids[0] = int.Parse(row[FIELD_ID_1]);
+            data.ids[1] = int.Parse(row[FIELD_ID_2]);
+            data.ids[2] = int.Parse(row[FIELD_ID_3]);
 
             // A duplicate id overwrites the dictionary entry but is still added to the list, so
             // the banner list shows both rows.
