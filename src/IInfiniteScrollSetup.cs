@@ -7,5 +7,5 @@ using UnityEngine;
 public interface IInfiniteScrollSetup
 {
     void OnPostSetupItems();
-    void OnUpdateItem(int itemCount, GameObject obj);
+    void OnUpdateItem(int itemNo, GameObject item);
 }
