@@ -72,13 +72,13 @@ public class CharacterTable : TableBase
     {
         // Linear search on the list; with duplicate (characterID, level) rows the first in file
         // order wins.
-        CharacterData tempData = listTableData.Find(x => x.characterID == characterID && x.level == level);
-        if (tempData == null)
+        CharacterData characterData = listTableData.Find(x => x.characterID == characterID && x.level == level);
+        if (characterData == null)
         {
             // Returns null after logging, so callers must check the result.
             Debug.LogErrorFormat("GetCharacterData: can't find CharacterData, characterID={0}, level={1}", characterID, level);
         }
-        return tempData;
+        return characterData;
     }
 
     /// <summary>
