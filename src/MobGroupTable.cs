@@ -72,9 +72,9 @@ public class MobGroupTable : TableBase
 		int probability = 0;    //機率，如果有三筆怪物，[0] 表示第一怪物機率，[3]表示第二怪物機率，以此類推。
 
 		int total_weight = 0;
-		foreach (MobGroupData m in selectList)
+		foreach (MobGroupData data in selectList)
 		{
-			total_weight += m.weight;
+			total_weight += data.weight;
 		}
 
 
