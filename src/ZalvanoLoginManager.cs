@@ -78,11 +78,11 @@ public class ZalvanoLoginManager : MonoBehaviour
 		}
 	}
 
-	public void LoginFirebaseWithGoogle(Action<bool, string, ReturnCode> result)
+	public void LoginFirebaseWithGoogle(Action<bool, string, ReturnCode> callback)
 	{
 		IsLogined = false;
 		currentGoogleToken = null;
-		onLoginResultCallback = result;
+		onLoginResultCallback = callback;
 		InitGoogleSignIn();
 		GoogleSignIn.DefaultInstance.SignIn().ContinueWithOnMainThread(OnGoogleAuthenticationFinished);
 	}
@@ -114,7 +114,7 @@ public class ZalvanoLoginManager : MonoBehaviour
 		}
 	}
 
-	public void SaveData(string jsonData, Action<bool, string> result = null)
+	public void SaveData(string jsonData, Action<bool, string> callback = null)
 	{
 		userDatabaseRef.SetRawJsonValueAsync(jsonData).ContinueWithOnMainThread(delegate(Task task)
 		{
@@ -122,34 +122,34 @@ public class ZalvanoLoginManager : MonoBehaviour
 			{
 				string saveTime = DateTime.UtcNow.Ticks.ToString();
 				PlayerPrefs.SetString(KEY_LAST_SAVE_TIME, saveTime);
-				if (!ZalvanoUtility.IsNullOrDestroyed(result))
+				if (!ZalvanoUtility.IsNullOrDestroyed(callback))
 				{
-					result(true, saveTime);
+					callback(true, saveTime);
 				}
 			}
-			else if (!ZalvanoUtility.IsNullOrDestroyed(result))
+			else if (!ZalvanoUtility.IsNullOrDestroyed(callback))
 			{
-				result(false, null);
+				callback(false, null);
 			}
 		});
 	}
 
-	public void SaveLastLoadTime(long tick, Action<bool> result)
+	public void SaveLastLoadTime(long tick, Action<bool> callback)
 	{
 		lastLoadTimeDatabaseRef.SetValueAsync(tick).ContinueWithOnMainThread(delegate(Task task)
 		{
 			if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
 			{
-				result(true);
+				callback(true);
 			}
 			else
 			{
-				result(false);
+				callback(false);
 			}
 		});
 	}
 
-	public void LoadData(Action<bool, string> result)
+	public void LoadData(Action<bool, string> callback)
 	{
 		userDatabaseRef.GetValueAsync().ContinueWithOnMainThread(delegate(Task<DataSnapshot> task)
 		{
@@ -158,16 +158,16 @@ public class ZalvanoLoginManager : MonoBehaviour
 				DataSnapshot snapshot = task.Result;
 				if (snapshot.Exists)
 				{
-					result(true, snapshot.GetRawJsonValue());
+					callback(true, snapshot.GetRawJsonValue());
 				}
 				else
 				{
-					result(false, null);
+					callback(false, null);
 				}
 			}
 			else
 			{
-				result(false, task.ToString());
+				callback(false, task.ToString());
 			}
 		});
 	}
