@@ -185,8 +185,8 @@ public class ResourceManager : MonoBehaviour {
                 if (unloadAssetbundle) {
                     // Names have the form "<bundle>/<asset>"; the whole bundle is unloaded,
                     // including other assets loaded from it.
-                    string[] urlAndName = bundlePrefabName.Split('/');
-                    string bundleName = urlAndName[0];
+                    string[] bundleAndAsset = bundlePrefabName.Split('/');
+                    string bundleName = bundleAndAsset[0];
                     AssetBundleManager.UnloadAssetBundle(bundleName);
                 }
                 Resources.UnloadUnusedAssets();
@@ -206,8 +206,8 @@ public class ResourceManager : MonoBehaviour {
         // Load from AssetBundle
         else if (m_resourceLoadType == ResourceLoadType.LocalAssetbundle || m_resourceLoadType == ResourceLoadType.RemoteAssetbundle) {
             foreach (KeyValuePair<string, UnityEngine.Object> kvp in dicLoadedResourceCache) {
-                string[] urlAndName = kvp.Key.Split('/');
-                string bundleName = urlAndName[0];
+                string[] bundleAndAsset = kvp.Key.Split('/');
+                string bundleName = bundleAndAsset[0];
                 // Several keys can share one bundle, so the same bundle may be unloaded more than
                 // once.
                 AssetBundleManager.UnloadAssetBundle(bundleName);
@@ -237,10 +237,10 @@ public class ResourceManager : MonoBehaviour {
     }
 
     private IEnumerator<float> StartLoadAssetBundleObject(string bundlePrefabName, LoadComplete<UnityEngine.Object> onComplete) {
-        string[] urlAndName = bundlePrefabName.Split('/');
-        string bundleName = urlAndName[0];
+        string[] bundleAndAsset = bundlePrefabName.Split('/');
+        string bundleName = bundleAndAsset[0];
         // The name needs a '/'; without one this index throws.
-        string prefabName = urlAndName[1];
+        string prefabName = bundleAndAsset[1];
 
         AssetBundleLoadAssetOperation request = AssetBundleManager.LoadAssetAsync(bundleName, prefabName, typeof(UnityEngine.Object));
         if (request == null) {
