@@ -29,15 +29,15 @@ public class ZalvanoUIBase : MonoBehaviour
    	/// </summary>
     protected void LoadGameObject<T>(string bundlePrefabName, ResourceManager.LoadComplete<T> onComplete) where T : Component
     {
-        ResourceManager.instance.LoadGameObject<T>(bundlePrefabName, (go) => {
+        ResourceManager.instance.LoadGameObject<T>(bundlePrefabName, (loaded) => {
             // Async loads can finish after the UI is destroyed. In that case the object is
             // destroyed here instead of being handed to a dead callback.
             if(isDestroyed)
             {
                 Debug.LogError("LoadGameObject: ui is destroyed, bundlePrefabName=" + bundlePrefabName);
-                GameObject.Destroy(go.gameObject);
+                GameObject.Destroy(loaded.gameObject);
             } else {
-                onComplete(go);
+                onComplete(loaded);
             }
         });
     }
