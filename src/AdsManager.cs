@@ -162,10 +162,10 @@ public class AdsManager : MonoBehaviour
 		OnAdFinish(false);
 	}
 
-	private void HandleAdmobResult(object sender, Reward args)
+	private void HandleAdmobResult(object sender, Reward reward)
 	{
-		string type = args.Type;
-		double amount = args.Amount;
+		string type = reward.Type;
+		double amount = reward.Amount;
 		Debug.Log("HandleAdmobResult event received for " + amount + " " + type);
 		// The reward event arrives before the close event, so the result is stored here and
 		// reported in HandleAdmobClosed.
