@@ -107,7 +107,7 @@ public class TableManager : MonoBehaviour {
         bool isLoadEnd = false;
         LoadTable<T>(tableName, (string loadedName, T loadedTable) => {
             if (loadedTable == null) {
-                Debug.LogError("StartLoadTable: load table failed, tableName_0=" + loadedName);
+                Debug.LogError("StartLoadTable: load table failed, tableName=" + loadedName);
             }
             isLoadEnd = true;
         });
