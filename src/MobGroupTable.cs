@@ -51,8 +51,7 @@ public class MobGroupTable : TableBase
 	/// <summary> 查詢mob_group table，返回此mobgroup全部的sql資料。如果查詢不到，返回空的List </summary>
 	public List<MobGroupData> GetAllMobGroupData(int mobgroup)
 	{
-		List<MobGroupData> returnList = listTableData.FindAll(x => x.mobgroup == mobgroup);
-		return returnList;
+		return listTableData.FindAll(x => x.mobgroup == mobgroup);
 	}
 
 
@@ -73,9 +72,9 @@ public class MobGroupTable : TableBase
 		int probability = 0;    //機率，如果有三筆怪物，[0] 表示第一怪物機率，[3]表示第二怪物機率，以此類推。
 
 		int total_weight = 0;
-		foreach (MobGroupData m in selectList)
+		foreach (MobGroupData data in selectList)
 		{
-			total_weight += m.weight;
+			total_weight += data.weight;
 		}
 
 
