@@ -7,5 +7,5 @@ using UnityEngine;
 public interface IInfiniteScrollSetup
 {
     void OnPostSetupItems();
-    void OnUpdateItem(int itemNo, GameObject item);
+    void OnUpdateItem(int rowIndex, GameObject row);
 }
