@@ -291,7 +291,6 @@ public class PartnerUI : MonoBehaviour
     private void DropOutViolet(int violetNum)
     {
         var max = violetObj.Length;
-        var total = violetNum;
         for (int i = 0; i < max; i++)
         {
             var violet = violetObj[i];
@@ -321,10 +320,10 @@ public class PartnerUI : MonoBehaviour
             var amount = 0L;
             if (i==(max-1))
             {
-                amount = ((total / max) + (total % max));
+                amount = ((violetNum / max) + (violetNum % max));
             }else
             {
-                amount = (total / max);
+                amount = (violetNum / max);
             }
             violet.GetComponentInChildren<VioletDropout> ().Setup (amount, null);
         }
